@@ -1,0 +1,13 @@
+namespace Ralvitra.Model.Compaction
+{
+    /// <summary>
+    /// NotEnabled is 0 and therefore the default value of an uninitialised CompactionState.
+    /// </summary>
+    public enum CompactionState
+    {
+       NotEnabled,
+       NotComputed,
+       Failed,
+       Passed
+    }
+}
