@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Ralvitra.Model.App;
 using Ralvitra.Model.Drop;
 using Ralvitra.Model.Hardware;
-using Ralvitra.Model.Models;
 using Ralvitra.Model.Project;
 using Ralvitra.Model.Session;
 using Ralvitra.Model.Settings;

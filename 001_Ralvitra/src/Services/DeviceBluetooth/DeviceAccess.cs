@@ -7,7 +7,6 @@ using Ralvitra.Model.Drop;
 using Ralvitra.Model.Hardware.Contracts;
 using Ralvitra.Model.Hardware.Globals;
 using Ralvitra.Model.Hardware.Implementation;
-using Ralvitra.Model.MaterialTypes;
 using Ralvitra.Model.Settings;
 using Ralvitra.Services.DataAccess;
 using Prism.Events;
@@ -301,7 +300,7 @@ namespace Ralvitra.Services.DeviceBluetooth
                 {
                     try
                     {
-                        equipment.SynchCloseConnection();
+                        equipment.SynchCloseConnection(false);
                         State = DeviceState.Disconnected;
                         OnDeviceDisconnectedEventArgs(new RemoteDeviceArgs
                         {
@@ -330,7 +329,7 @@ namespace Ralvitra.Services.DeviceBluetooth
                         SpinWait.SpinUntil(() => listeningFroDrops == null || listeningFroDrops.IsCompleted);
                         if (equipment.SynchCancelDrop())
                         {
-                            equipment.SynchCloseConnection();
+                            equipment.SynchCloseConnection(false);
                             State = DeviceState.Disconnected;
                             OnDeviceDisconnectedEventArgs(new RemoteDeviceArgs
                             {
@@ -398,6 +397,12 @@ namespace Ralvitra.Services.DeviceBluetooth
             }
         }
 
+
+        public Task DisconnectAsync() => Task.Run(Disconnect);
+
+        public Task StartDropDetectionAsync() => Task.Run(StartDropDetection);
+
+        public Task StopDropDetectionAsync() => Task.Run(StopDropDetection);
 
         /// <summary>
         /// Stop detection.

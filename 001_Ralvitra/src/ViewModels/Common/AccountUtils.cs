@@ -6,7 +6,6 @@ using Ralvitra.AppResources;
 using Ralvitra.Model.Drop;
 using Ralvitra.Model.Hardware;
 using Ralvitra.Model.User;
-using Ralvitra.Services.Data;
 using Ralvitra.Services.DataAccess;
 using Ralvitra.Services.DataAccess.OData.DSC.Model.LCMSDataModel.Hardware;
 using Microsoft.AppCenter.Crashes;
@@ -57,7 +56,7 @@ namespace Ralvitra.ViewModels.Common
 
                             if (l != null && l.Any())
                             {
-                                var pl = l.Where(i => i.Type == LicenseType.Paid)
+                                var pl = l.Where(i => i.Type == Model.User.LicenseType.Paid)
                                     .OrderBy(i => i.ExpiresOn).ToList();
 
 
@@ -129,9 +128,9 @@ namespace Ralvitra.ViewModels.Common
             return state;
         }
 
-        public static List<License> GetSoonExpiringLicenses(List<License> li)
+        public static List<Model.User.License> GetSoonExpiringLicenses(List<Model.User.License> li)
         {
-            var expiring = new List<License>();
+            var expiring = new List<Model.User.License>();
             foreach (var m in li)
             {
                 // Already expired licenses are excluded. A license expiring 10 days from now is
@@ -145,9 +144,9 @@ namespace Ralvitra.ViewModels.Common
             return expiring;
         }
 
-        public static List<License> GetNonExpiredLicenses(List<License> li)
+        public static List<Model.User.License> GetNonExpiredLicenses(List<Model.User.License> li)
         {
-            var nonexpired = new List<License>();
+            var nonexpired = new List<Model.User.License>();
             foreach (var m in li)
             {
                 // A license that expires exactly now counts as expired, because the comparison is
@@ -260,14 +259,14 @@ namespace Ralvitra.ViewModels.Common
                             // An existing local copy is deleted and re-created rather than
                             // updated, so every field follows the server values on each sync.
                             if (ll != null) await modelProvider.DeleteLicense(ll.LicenseId);
-                            ll = new License
+                            ll = new Model.User.License
                             {
                                 EquipmentId = eq.EquipmentId,
                                 IssuedOn = odataLicense.IssuedOn.UtcDateTime,
                                 ExpiresOn = odataLicense.ExpiresOn.UtcDateTime,
                                 Type = odataLicense.RalvitraLicenseType == RalvitraLicenseType.Pro
-                                    ? LicenseType.Paid
-                                    : LicenseType.Trial,
+                                    ? Model.User.LicenseType.Paid
+                                    : Model.User.LicenseType.Free,
                                 OdataLicenseId = odataLicense.LicenseId
                             };
 
@@ -283,9 +282,9 @@ namespace Ralvitra.ViewModels.Common
         /// Retrieves list of all licenses for all paired devices.
         /// </summary>
         /// <returns> List of licenses with parent Equipment included</returns>
-        public static async Task<List<License>> GetPairedDevicesLicenses(IModelProvider modelProvider)
+        public static async Task<List<Model.User.License>> GetPairedDevicesLicenses(IModelProvider modelProvider)
         {
-            var licenses = new List<License>();
+            var licenses = new List<Model.User.License>();
             try
             {
                 var pairedDevices = await modelProvider.GetPairedEquipments();

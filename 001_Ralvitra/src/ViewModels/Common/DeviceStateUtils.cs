@@ -7,14 +7,14 @@ namespace Ralvitra.ViewModels.Common
     /// Static helpers that turn connection and device states into the text and colour shown in the
     /// UI.
     /// </summary>
-    public class DeviceStateUtils
+    public static class DeviceStateUtils
     {
         /// <summary>
         /// Maps the auto connect service state onto the UI state. Any value not listed falls back
         /// to Disconnected, so a new service state shows as disconnected until a case is added
         /// here.
         /// </summary>
-        public static UiStateDevice GetUiState(ServiceState servState)
+        public static UiStateDevice GetUiState(this ServiceState servState)
         {
             UiStateDevice state = UiStateDevice.Disconnected;
             switch (servState)
@@ -44,7 +44,7 @@ namespace Ralvitra.ViewModels.Common
         /// Maps the device mode onto the UI state. Only Idle and Armed have cases; every other mode
         /// yields Disconnected, not a connected state.
         /// </summary>
-        public static UiStateDevice GetUiState(DeviceMode servState)
+        public static UiStateDevice GetUiState(this DeviceMode servState)
         {
             UiStateDevice state = UiStateDevice.Disconnected;
             switch (servState)

@@ -177,7 +177,7 @@ namespace Ralvitra.ViewModels.Hardware
                         // device is copied into Device through OnDeviceDataInfoUpdate while the
                         // call runs.
                         var state = await this.autoConnectService.ConnectToPotentialRalvitra(TimeSpan.FromSeconds(30), device, (g) => OnDeviceDataInfoUpdate(g));
-                        if (state == DeviceConnectionValidation.DidNotConnect)
+                        if (state == DeviceConnectionValidation.NotConnected)
                         {
                             await this.dialogService.DisplayAlertAsync("Bluetooth Connection", "The connection process was unsuccessful, make sure you have selected a RALVITRA device and try again", "Ok");
                         }

@@ -34,7 +34,7 @@ namespace Ralvitra.Model.Hardware.Implementation
         /// element work arrays. It throws ApplicationException naming the channel when the load
         /// cell, or a geophone in use, overloads, and drop is then left unchanged.
         /// </summary>
-        public void EvaluateDrop(int indexStart, int indexEnd, byte[] rawBuffer, Drop drop)
+        public void EvaluateDrop(int indexStart, int indexEnd, byte[] rawBuffer, Globals.Drop drop)
         {
             bool OverloadF;
             bool OverloadD1;
@@ -239,9 +239,9 @@ namespace Ralvitra.Model.Hardware.Implementation
         /// New drop labelled with a running number and time, with the current settings copied in.
         /// Later settings changes therefore do not alter how this drop is interpreted.
         /// </summary>
-        public Drop CreateDrop()
+        public Globals.Drop CreateDrop()
         {
-            var drop = new Drop
+            var drop = new Globals.Drop
             {
                 Location = $"Drop#{dropNo++} - {DateTimeOffset.Now.ToString()}",
                 SampleTime = DataModel.UserSettings.sampleTime,

@@ -21,7 +21,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Calibration
 		/// Turns a calibration string of up to 8 characters into a geophone resonance frequency in
 		/// Hz and a damping value. The bool is false, with zeros, only when decoding throws.
 		/// </summary>
-		public static (double, double, bool) Decrypt(string encryptedString)
+		public static (double f0, double h, bool isValid) Decrypt(string encryptedString)
 		{
 
 

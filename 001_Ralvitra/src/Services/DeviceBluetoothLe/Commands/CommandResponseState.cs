@@ -6,6 +6,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Commands
     public enum CommandResponseState
     {
         Failed = 0,
+        Failure = 0,
         Successful = 1,
     }
 }

@@ -54,6 +54,12 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Commands
 			return false;
 		}
 
+		/// <inheritdoc />
+		public override object CommandValue(byte[] response)
+		{
+			return null;
+		}
+
 		public override string ToString()
 		{
 			return string.Join(" ", Tokens);

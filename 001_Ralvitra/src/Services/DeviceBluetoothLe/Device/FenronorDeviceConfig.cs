@@ -21,7 +21,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device
 	/// These delegates match the signatures of the EventHandler types used by the events below.
 	/// </summary>
 	public delegate void ArmStateDelegate(object sender, DeviceConnectedArmStates e);
-	public delegate void DropMeasuredDelegate(object sender, Calibration.RawMeasurment e);
+	public delegate void DropMeasuredDelegate(object sender, DeviceBluetoothLe.Calibration.RawMeasurment e);
 
 
 	/// <summary>
@@ -50,7 +50,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device
 		/// Raised with the raw measurement of a drop. RegisterDropMeasuredDelegate and
 		/// UnRegisterDropMeasuredDelegate add and remove handlers for it.
 		/// </summary>
-		event EventHandler<Calibration.RawMeasurment> DropMeasured;
+		event EventHandler<DeviceBluetoothLe.Calibration.RawMeasurment> DropMeasured;
 		DeviceConnectedArmStates ArmedState { get; }
 		/// <summary>
 		/// The calibration argument may be left out; it then defaults to null. The returned bool
@@ -67,13 +67,13 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device
 		/// Allows other parties to handle drop measurments
 		/// </summary>
 		/// <param name="del">Del.</param>
-		void RegisterDropMeasuredDelegate(EventHandler<Calibration.RawMeasurment> del);
+		void RegisterDropMeasuredDelegate(EventHandler<DeviceBluetoothLe.Calibration.RawMeasurment> del);
 
 		/// <summary>
 		/// Unregister a party from DropMeasured
 		/// </summary>
 		/// <param name="del">Del.</param>
-		void UnRegisterDropMeasuredDelegate(EventHandler<Calibration.RawMeasurment> del);
+		void UnRegisterDropMeasuredDelegate(EventHandler<DeviceBluetoothLe.Calibration.RawMeasurment> del);
 
 		/// <summary>
 		/// Subscribes a party to the connected device ArmState changes

@@ -30,7 +30,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
           private readonly IModelProvider modelProvider;
           #region privateServiceMembers
           private IDictionary<string, IScanResult> locatedDevices;
-          private IDevice connection;
+          private Plugin.BluetoothLE.IDevice connection;
           private IGattCharacteristic readCharacteristic;
           private IGattCharacteristic writeCharacteristic;
           private IDisposable readCharacteristicObserver;

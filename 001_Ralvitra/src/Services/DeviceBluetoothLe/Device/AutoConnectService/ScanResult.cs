@@ -10,7 +10,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
     /// </summary>
     public class ScanResult : IScanResult
     {
-        private readonly IDevice device;
+        private readonly Plugin.BluetoothLE.IDevice device;
         private string name;
         private string uuid;
 
@@ -18,7 +18,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
         /// Name and Uuid are copied from the device when the result is created; only Name is kept
         /// current afterwards, through the name-update subscription.
         /// </summary>
-        public ScanResult(IDevice dev)
+        public ScanResult(Plugin.BluetoothLE.IDevice dev)
         {
             device = dev;
             Name = dev.Name;
@@ -52,6 +52,6 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
         /// Gets the device.
         /// </summary>
         /// <value>The device.</value>
-        public IDevice Device => device;
+        public Plugin.BluetoothLE.IDevice Device => device;
     }
 }
