@@ -45,6 +45,11 @@ namespace Ralvitra.AppResources
         public const string B64JustCred = "";
 
         /// <summary>
+        /// Address that licence requests are mailed to.
+        /// </summary>
+        public const string LicenseRequestMail = "licence-requests@example.com";
+
+        /// <summary>
         /// Serial numbers under which demo drops are stored.
         /// </summary>
         public static readonly string[] DemoEquipmentNames = { "DEMO-0001" };

@@ -7,6 +7,7 @@ namespace Ralvitra.Model.App
     public enum UnitSystem
     {
         Mertic,
-        Imperial
+        Imperial,
+        Metric = Mertic
     }
 }

@@ -8,6 +8,8 @@ namespace Ralvitra.Model.Compaction
        NotEnabled,
        NotComputed,
        Failed,
-       Passed
+       Passed,
+       Compacted = Passed,
+       NotCompacted = Failed
     }
 }

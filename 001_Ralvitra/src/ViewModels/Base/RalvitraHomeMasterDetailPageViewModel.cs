@@ -7,10 +7,6 @@ using Ralvitra.Model.Hardware;
 using Ralvitra.Model.Project;
 using Ralvitra.Model.Synching;
 using Ralvitra.Services.DataAccess;
-using Ralvitra.Services.DeviceBluetoothLe.BluetoothLe;
-using Ralvitra.Services.DeviceBluetoothLe.BluetoothLe.Auto;
-using Ralvitra.Services.DeviceBluetoothLe.BluetoothLe.DeviceInfo;
-using Ralvitra.Services.DeviceBluetoothLe.BluetoothLe.Service;
 using Ralvitra.Services.DeviceBluetoothLe.Device;
 using Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService;
 using Ralvitra.Services.FileSharing;
@@ -38,7 +34,7 @@ namespace Ralvitra.ViewModels.Base
         private readonly IDocumentShare documentShareService;
         private readonly IAutoConectService bleservice;
         private readonly IPageDialogService dialogService;
-        private Project project;
+        private Model.Project.Project project;
         /// <summary>
         /// Replaced with a new ProcessState on each change rather than mutated, so SetProperty sees
         /// a new reference and notifies the UI.
@@ -57,7 +53,7 @@ namespace Ralvitra.ViewModels.Base
         // Public Member
 
         // Project Property
-        public Project Project {
+        public Model.Project.Project Project {
             get => project;
             set
             {
@@ -184,7 +180,7 @@ namespace Ralvitra.ViewModels.Base
                 // cleared instead of loaded.
                 if (appsettings.LastProjectId.GetValueOrDefault() != 0)
                 {
-                    Project currentproject = await modelProvider.GetRalvitraProject((int)appsettings.LastProjectId);
+                    Model.Project.Project currentproject = await modelProvider.GetRalvitraProject((int)appsettings.LastProjectId);
                     Project = currentproject;
                 }
                 else

@@ -28,7 +28,7 @@ namespace Ralvitra.ViewModels.Common
             var compactionSettings = await modelProvider.GetCompactionSettings();
             if (compactionSettings.TargetEmoduliSelected)
             {
-                var cEmoduli = new Compaction()
+                var cEmoduli = new Model.Compaction.Compaction()
                 {
                     LocationId = locationId,
                     Type = CustomCompactionType.Emoduli,
@@ -44,7 +44,7 @@ namespace Ralvitra.ViewModels.Common
             }
             if (compactionSettings.TargetDeflectionSelected)
             {
-                var cDeflection = new Compaction()
+                var cDeflection = new Model.Compaction.Compaction()
                 {
                     LocationId = locationId,
                     Type = CustomCompactionType.Deflection,
@@ -60,7 +60,7 @@ namespace Ralvitra.ViewModels.Common
             }
             if (compactionSettings.DeltaDeflectionSelected)
             {
-                var cDelta = new Compaction()
+                var cDelta = new Model.Compaction.Compaction()
                 {
                     LocationId = locationId,
                     Type = CustomCompactionType.DeflectionDelta,
@@ -75,7 +75,7 @@ namespace Ralvitra.ViewModels.Common
             }
             if (compactionSettings.TargetCorrectedEmoduliSelected)
             {
-                var cTgCorEmoduli = new Compaction()
+                var cTgCorEmoduli = new Model.Compaction.Compaction()
                 {
                     LocationId = locationId,
                     Type = CustomCompactionType.TargetCorrectedEmoduli,
@@ -98,10 +98,10 @@ namespace Ralvitra.ViewModels.Common
         /// found and matched their type. With no compactions, drops are not loaded and an empty
         /// list is returned.
         /// </summary>
-        public static async Task<List<Compaction>> UpdateCompactions(int locationId, IModelProvider modelProvider, UserDeviceSettings devSettings)
+        public static async Task<List<Model.Compaction.Compaction>> UpdateCompactions(int locationId, IModelProvider modelProvider, UserDeviceSettings devSettings)
         {
             var compactions = await modelProvider.GetCompactions(locationId);
-            var computed = new List<Compaction>();
+            var computed = new List<Model.Compaction.Compaction>();
             if (compactions.Any())
             {
                 // Drops are loaded once and shared by every evaluator in the loop.
@@ -111,7 +111,7 @@ namespace Ralvitra.ViewModels.Common
                 {
                     // Stays null for a type with no evaluator, so such rows are left untouched and
                     // are not returned.
-                    Compaction updated = null;
+                    Model.Compaction.Compaction updated = null;
                     if (compaction.Type == CustomCompactionType.Emoduli)
                     {
                         updated = await UpdateEmoduliCompaction(compaction.CompactionId, modelProvider, drops);
@@ -142,7 +142,7 @@ namespace Ralvitra.ViewModels.Common
         /// 50 gives a ratio of 1.2, which passes the default 0.95. Returns null when the id is
         /// unknown, and the row unchanged without saving when the type differs.
         /// </summary>
-        public static async Task<Compaction> UpdateEmoduliCompaction(int compactionId, IModelProvider modelProvider, List<RalvitraDrop> drops)
+        public static async Task<Model.Compaction.Compaction> UpdateEmoduliCompaction(int compactionId, IModelProvider modelProvider, List<RalvitraDrop> drops)
         {
             var compaction = await modelProvider.GetCompaction(compactionId);
             if (compaction != null && compaction.Type == CustomCompactionType.Emoduli)
@@ -180,7 +180,7 @@ namespace Ralvitra.ViewModels.Common
         /// Lower is better here. For example, PeakD1 2.1 against a target of 2.0 gives 1.05, which
         /// passes the default 1.1.
         /// </summary>
-        public static async Task<Compaction> UpdateDeflectionCompaction(int compactionId, IModelProvider modelProvider, List<RalvitraDrop> drops)
+        public static async Task<Model.Compaction.Compaction> UpdateDeflectionCompaction(int compactionId, IModelProvider modelProvider, List<RalvitraDrop> drops)
         {
             var compaction = await modelProvider.GetCompaction(compactionId);
             if (compaction != null && compaction.Type == CustomCompactionType.Deflection)
@@ -213,7 +213,7 @@ namespace Ralvitra.ViewModels.Common
         /// example, 1.8 after 2.0 gives |1.8 - 2.0| / 2.0 = 0.1, which passes when 0.1 is at or
         /// below TargetPercentageDeltaDeflection.
         /// </summary>
-        public static async Task<Compaction> UpdateDeflectionDeltaCompaction(int compactionId, IModelProvider modelProvider, List<RalvitraDrop> drops)
+        public static async Task<Model.Compaction.Compaction> UpdateDeflectionDeltaCompaction(int compactionId, IModelProvider modelProvider, List<RalvitraDrop> drops)
         {
             var compaction = await modelProvider.GetCompaction(compactionId);
             if (compaction != null && compaction.Type == CustomCompactionType.DeflectionDelta)
@@ -247,7 +247,7 @@ namespace Ralvitra.ViewModels.Common
         /// modulus One with the given thickness, lower layer modulus Two, and the device's D1
         /// radial offset.
         /// </summary>
-        public static async Task<Compaction> UpdateTargetCorrectedEmoduliCompaction(int compactionId, IModelProvider modelProvider, UserDeviceSettings devSettings, List<RalvitraDrop> drops)
+        public static async Task<Model.Compaction.Compaction> UpdateTargetCorrectedEmoduliCompaction(int compactionId, IModelProvider modelProvider, UserDeviceSettings devSettings, List<RalvitraDrop> drops)
         {
             var compaction = await modelProvider.GetCompaction(compactionId);
             if (compaction != null && compaction.Type == CustomCompactionType.TargetCorrectedEmoduli)

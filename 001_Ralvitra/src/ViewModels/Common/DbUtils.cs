@@ -1,14 +1,11 @@
 using Ralvitra.AppResources;
 using Ralvitra.Model.App;
 using Ralvitra.Model.Compaction;
-using Ralvitra.Model.Navigation;
 using Ralvitra.Model.Settings;
 using Ralvitra.Services.DataAccess;
 using Ralvitra.Services.DemoDataService;
 using Ralvitra.Services.DeviceBluetoothLe;
 using Ralvitra.Services.DeviceBluetoothLe.Device;
-using Ralvitra.Services.MeasurementDataAccess;
-using Ralvitra.ViewModels.Builders;
 using Microsoft.AppCenter.Crashes;
 using System;
 using System.Collections.Generic;

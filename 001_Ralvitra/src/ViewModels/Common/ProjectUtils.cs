@@ -43,7 +43,7 @@ namespace Ralvitra.ViewModels.Common
             {
                 try
                 {
-                    IQueryable<Project> projects = await modelProvider.GetRalvitraProjects();
+                    IQueryable<Model.Project.Project> projects = await modelProvider.GetRalvitraProjects();
 
                     List<string> projectFiles = new List<string>();
                     // A null project list is skipped, but the private files are still deleted.
@@ -90,7 +90,7 @@ namespace Ralvitra.ViewModels.Common
             {
                 try
                 {
-                    IQueryable<Project> projects = await modelProvider.GetRalvitraProjects();
+                    IQueryable<Model.Project.Project> projects = await modelProvider.GetRalvitraProjects();
                     
                     List<Tuple<string, List<string>>> projectFiles = new List<Tuple<string, List<string>>>();
                     List<Tuple<string, string>> overwrideNames = new List<Tuple<string, string>>();

@@ -6,7 +6,6 @@ using Ralvitra.ViewModels.Base;
 using Ralvitra.Model.Drop;
 using Ralvitra.Model.Hardware;
 using Ralvitra.Model.Location;
-using Ralvitra.ViewModels.Common.DropGrph;
 using OxyPlot;
 using Prism.Commands;
 

@@ -1,7 +1,6 @@
 using Ralvitra.ViewModels.Base;
 using Prism.Commands;
 using Ralvitra.Model.Hardware;
-using Ralvitra.Services.DeviceBluetoothLe.Utills;
 
 namespace Ralvitra.ViewModels.Hardware
 {

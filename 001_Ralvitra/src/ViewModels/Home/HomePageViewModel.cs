@@ -23,7 +23,7 @@ namespace Ralvitra.ViewModels.Home
         private readonly IModelProvider modelProvider;
         private readonly IPageDialogService dialogService;
         private bool setProjectVisible;
-        private Project userProject;
+        private Model.Project.Project userProject;
         private bool loading;
         private bool showLicenseWarning;
 
@@ -236,7 +236,7 @@ namespace Ralvitra.ViewModels.Home
         }
 
         public bool SetProjectVisible { get => setProjectVisible; set => SetProperty(ref setProjectVisible, value); }
-        public Project UserProject { get => userProject; set => SetProperty(ref userProject, value); }
+        public Model.Project.Project UserProject { get => userProject; set => SetProperty(ref userProject, value); }
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {

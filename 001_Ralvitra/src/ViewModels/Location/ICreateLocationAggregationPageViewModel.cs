@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using Ralvitra.ViewModels.Base;
 using Prism.Commands;
 using Ralvitra.Model.Settings;
-using Ralvitra.ViewModels.Common.AggregationUtils;
+using static Ralvitra.ViewModels.Common.AggregationUtils;
 
 namespace Ralvitra.ViewModels.Location
 {

@@ -2,7 +2,6 @@ using Ralvitra.Events;
 using Ralvitra.Events.Args;
 using Ralvitra.Model.Project;
 using Ralvitra.Model.Settings;
-using Ralvitra.Repositories.DataLogger;
 using Ralvitra.Services.DataAccess;
 using Ralvitra.ViewModels.Base;
 using Ralvitra.ViewModels.Common;

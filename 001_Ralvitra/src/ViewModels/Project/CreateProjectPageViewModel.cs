@@ -1,6 +1,5 @@
 using Ralvitra.Services.DataAccess;
 using Ralvitra.ViewModels.Base;
-using Ralvitra.ViewModels.Helpers;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

@@ -13,7 +13,6 @@ using Prism.Events;
 using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Forms;
-using Ralvitra.Common;
 using System.Collections.ObjectModel;
 using Ralvitra.AppResources;
 using Ralvitra.ViewModels.Common;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Ralvitra.Diagnostics;
 using Ralvitra.Model.Settings;
 using Ralvitra.Model.Session;
 using Ralvitra.Services.DataAccess;
@@ -12,7 +11,6 @@ using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Ralvitra.Common;
 using System.Collections.Generic;
 using Ralvitra.AppResources;
 using Microsoft.AppCenter.Crashes;

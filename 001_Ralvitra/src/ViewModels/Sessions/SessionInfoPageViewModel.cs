@@ -225,7 +225,7 @@ namespace Ralvitra.ViewModels.Sessions
 			try
 			{
 				var settings = await modelProvider.GetApplicationSettings();
-				Project project = await this.modelProvider.GetRalvitraProject(settings.LastProjectId ?? 0);
+				Model.Project.Project project = await this.modelProvider.GetRalvitraProject(settings.LastProjectId ?? 0);
 				NavigationParameters p = new NavigationParameters();
 				p.Add("Project", project);
 				// Tells the create page which page opened it.

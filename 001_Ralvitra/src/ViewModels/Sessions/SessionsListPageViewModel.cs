@@ -1,8 +1,6 @@
 using Ralvitra.Model.Session;
-using Ralvitra.Repositories.DataLogger;
 using Ralvitra.Services.DataAccess;
 using Ralvitra.ViewModels.Base;
-using Ralvitra.ViewModels.Helpers;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

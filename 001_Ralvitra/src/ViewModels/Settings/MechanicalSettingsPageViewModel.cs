@@ -5,7 +5,6 @@ using Prism.Navigation;
 using Prism.Services;
 using Microsoft.AppCenter.Crashes;
 using System.Collections.Generic;
-using Ralvitra.Model.Measurements;
 using System.Linq;
 using Ralvitra.Services.DataAccess;
 using Ralvitra.Model.Settings;

@@ -5,7 +5,6 @@ using Ralvitra.ViewModels.Common;
 using Ralvitra.AppResources;
 using Ralvitra.ViewModels.Base;
 using Microsoft.AppCenter.Crashes;
-using Ralvitra.Helpers;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;

@@ -6,7 +6,6 @@ using Ralvitra.AppResources;
 using Ralvitra.ViewModels.Base;
 using Ralvitra.Model.Settings;
 using Microsoft.AppCenter.Crashes;
-using Ralvitra.Helpers;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;

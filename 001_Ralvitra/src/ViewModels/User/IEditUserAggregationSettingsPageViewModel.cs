@@ -1,6 +1,6 @@
 using Ralvitra.Model.Settings;
 using Ralvitra.ViewModels.Base;
-using Ralvitra.ViewModels.Common.AggregationUtils;
+using static Ralvitra.ViewModels.Common.AggregationUtils;
 using Prism.Commands;
 using System.Collections.ObjectModel;
 
