@@ -1,38 +1,43 @@
-using FFImageLoading;
-using Ralvitra.Model.Settings;
+using Ralvitra.Pages.About;
+using Ralvitra.Pages.Base;
+using Ralvitra.Pages.Compaction;
+using Ralvitra.Pages.Component;
+using Ralvitra.Pages.DataCollection;
+using Ralvitra.Pages.Hardware;
+using Ralvitra.Pages.Home;
+using Ralvitra.Pages.License;
+using Ralvitra.Pages.Location;
+using Ralvitra.Pages.Login;
+using Ralvitra.Pages.Map;
+using Ralvitra.Pages.Project;
+using Ralvitra.Pages.Session;
+using Ralvitra.Pages.Settings;
+using Ralvitra.Pages.User;
 using Ralvitra.Services.DataAccess;
-using Ralvitra.Services.Settings;
-using Ralvitra.Views.Berlese;
-using Ralvitra.Views.Project;
-using Ralvitra.Views.Sample;
-using Ralvitra.Views.Statistics;
-using Ralvitra.Views.User;
+using Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService;
+using Ralvitra.ViewModels.About;
+using Ralvitra.ViewModels.Base;
+using Ralvitra.ViewModels.Compaction;
+using Ralvitra.ViewModels.DataCollection;
+using Ralvitra.ViewModels.Hardware;
+using Ralvitra.ViewModels.Home;
+using Ralvitra.ViewModels.License;
+using Ralvitra.ViewModels.Location;
+using Ralvitra.ViewModels.Login;
+using Ralvitra.ViewModels.Map;
+using Ralvitra.ViewModels.Project;
+using Ralvitra.ViewModels.Sessions;
+using Ralvitra.ViewModels.Settings;
+using Ralvitra.ViewModels.User;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Prism;
 using Prism.Ioc;
-using Prism.Services.Dialogs;
+using Prism.Plugin.Popups;
 using Prism.Unity;
 using Xamarin.Forms;
-using Ralvitra.Views;
-using Ralvitra.ViewModels;
-using Ralvitra.Views.Location;
-using Length = Ralvitra.Model.Settings.Length;
 using Xamarin.Essentials;
-using Ralvitra.Helpers;
-using Ralvitra.Services;
-using Ralvitra.Services.Sensors;
-using Ralvitra.Services.DataInterpretation;
-using Ralvitra.Services.ConnectionSettings;
-using Ralvitra.Views.Common;
-using Ralvitra.Services.Language;
-using Microsoft.Extensions.Localization;
-using Microsoft.Extensions.Localization.Internal;
-using RalvitraDatabase;
-using Microsoft.Extensions.Options;
-using Microsoft.Extensions.Logging.Abstractions;
-using Ralvitra.Helpers.Logging;
 
 namespace Ralvitra
 {
@@ -88,93 +93,84 @@ namespace Ralvitra
         /// </summary>
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
-            // The log validator is a singleton, so all consumers share one instance.
-            containerRegistry.RegisterSingleton<ILogValidator, LogValidator>();
+            // One connection provider and one model provider serve the whole app: the provider
+            // holds the database locks and the model provider caches the settings rows.
+            containerRegistry.RegisterSingleton<ISqLiteConenctionProvider, SqlConnectionProvider>();
+            containerRegistry.RegisterSingleton<IModelProvider, ModelProvider>();
+            containerRegistry.RegisterSingleton<IDatabaseStructureModel, DatabaseStructureModel>();
+            containerRegistry.RegisterSingleton<IOdataModelProvider, OdataModelProvider>();
+            // The auto connect service starts its device loop when it is built, so there is one.
+            containerRegistry.RegisterSingleton<IAutoConectService, AutoConectService>();
 
-            // The localizer types are transient, but the resource-name cache is one shared
-            // instance, so resource lookups are cached across every localizer built.
-            containerRegistry.Register<IStringLocalizer, StringLocalizer<object>>();
-            containerRegistry.Register<IStringLocalizerFactory, StringLocalizerFactory>();
-            containerRegistry.RegisterInstance<IResourceNamesCache>(new ResourceNamesCache());
-
-            // Services below are transient: each resolution gets a new instance.
-            containerRegistry.Register<IDialogService, DialogService>();
-            containerRegistry.Register<IUserInteractionService, UserInteractionService>();
-            containerRegistry.Register<IAppLanguageService, AppLanguageService>();
-            containerRegistry.Register<ILocalizedRandomStringProvider, LocalizedRandomStringProvider>();
-            containerRegistry.Register<IValidationService, ValidationService>();
+            // The formula pages are popups, opened on the popup stack.
+            containerRegistry.RegisterPopupNavigationService();
 
             // Each page is registered under its class name, and that name is the string passed to
             // NavigateAsync, for example "ColorPickerPage" from the statistics editors. Renaming a
             // page class changes its navigation key.
-            containerRegistry.RegisterForNavigation<RalvitraCrearNavigationPage>();
-            containerRegistry.RegisterForNavigation<Views.Project.ProjectMenuPage, ProjectMenuPageViewModel>();
-            containerRegistry.RegisterForNavigation<ProjectSettingsPage, ProjectSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<ProjectStatisticsPage, ProjectStatisticsPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseMenuPage, BerleseMenuPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseListPage, BerleseListPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseDetailPage, BerleseDetailPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseConfigPage, BerleseConfigPageViewModel>();
-            containerRegistry.RegisterForNavigation<CreateBerleseStatisticsPage, CreateBerleseStatisticsPageViewModel>();
-            containerRegistry.RegisterForNavigation<EditBerleseStatisticsPage, EditBerleseStatisticsPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseStatisticsPage, BerleseStatisticsPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseCalibratingPage, BerleseCalibratingPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseMapPage, BerleseMapPageViewModel>();
-            containerRegistry.RegisterForNavigation<SampleMenuPage, SampleMenuPageViewModel>();
-            containerRegistry.RegisterForNavigation<SampleListPage, SampleListPageViewModel>();
-            containerRegistry.RegisterForNavigation<SampleDetailPage, SampleDetailPageViewModel>();
-            containerRegistry.RegisterForNavigation<SampleMapPage>();
-            containerRegistry.RegisterForNavigation<SampleStatisticsPage, SampleStatisticsPageViewModel>();
-            containerRegistry.RegisterForNavigation<CreateSampleStatisticsPage, CreateSampleStatisticsPageViewModel>();
-            containerRegistry.RegisterForNavigation<EditSampleStatisticsPage, EditSampleStatisticsPageViewModel>();
-            containerRegistry.RegisterForNavigation<UserSettingsPage, UserSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<UnitSettingsPage, UnitSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<ExportPage, ExportPageViewModel>();
-            containerRegistry.RegisterForNavigation<ImportPage, ImportPageViewModel>();
-            containerRegistry.RegisterForNavigation<Views.User.ColorPickerPage, ColorPickerPageViewModel>();
-            containerRegistry.RegisterForNavigation<CreateUserAggregationSettingsPage, ViewModels.User.CreateUserAggregationSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<EditUserAggregationSettingsPage, ViewModels.User.EditUserAggregationSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<TimePickerPage, TimePickerPageViewModel>();
-            // LocationPage is registered again further down with a namespace-qualified type; the
-            // later registration for the same name takes effect.
-            containerRegistry.RegisterForNavigation<LocationPage, LocationPageViewModel>();
-            containerRegistry.RegisterForNavigation<DownloaderPage, DownloaderPageViewModel>();
-            containerRegistry.RegisterForNavigation<BtAccessPointsPage, BtAccessPointsPageViewModel>();
-            containerRegistry.RegisterForNavigation<AutoUpdateSettingsPage, AutoUpdateSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<CalibrateGpsPage, CalibrateGpsPageViewModel>();
-            containerRegistry.RegisterForNavigation<LoadingPopupPage>();
-            // Dialogs are opened through IDialogService by name, not through navigation.
-            containerRegistry.RegisterDialog<MessageDialog, MessageDialogViewModel>();
-            containerRegistry.RegisterDialog<DialogInput, DialogInputViewModel>();
+            containerRegistry.RegisterForNavigation<RalvitraCrearNavigationPage, RalvitraNavigationPageViewModel>();
+            containerRegistry.RegisterForNavigation<RalvitraNavigationPage, RalvitraNavigationPageViewModel>();
+            containerRegistry.RegisterForNavigation<RalvitraMasterDetailPage, RalvitraHomeMasterDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<RalvitraTabbedPage>();
+            containerRegistry.RegisterForNavigation<RalvitraAboutTabbedPage>();
+            containerRegistry.RegisterForNavigation<RalvitraSettingsTabbedPage>();
             containerRegistry.RegisterForNavigation<WelcomePage, WelcomePageViewModel>();
-            containerRegistry.RegisterForNavigation<SignInPage, SignInPageViewModel>();
-            containerRegistry.RegisterForNavigation<SignUpPage, SignUpPageViewModel>();
-            containerRegistry.RegisterForNavigation<ChooseLanguagePage, ChooseLanguagePageViewModel>();
-            containerRegistry.RegisterForNavigation<ResetPasswordPage, ResetPasswordPageViewModel>();
-            containerRegistry.RegisterForNavigation<AccountSettingsPage, AccountSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<HomePage, HomePageViewModel>();
             containerRegistry.RegisterForNavigation<MapPage, MapPageViewModel>();
-            containerRegistry.RegisterForNavigation<MapSettingsPage, MapSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<MapViewSettingsPage, MapViewSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<Views.User.SettingsPage, SettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<AddDeviceToProjectPage, AddDeviceToProjectPageViewModel>();
-            containerRegistry.RegisterForNavigation<DeviceAddMethodPage, DeviceAddMethodPageViewModel>();
-            containerRegistry.RegisterForNavigation<ConnectionSettingsPage, ConnectionSettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<ConnectionSettingsDetailsPage, ConnectionSettingsDetailsPageViewModel>();
-            containerRegistry.RegisterForNavigation<Pages.ProjectPage, ProjectPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseMappingPage, BerleseMappingPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseAggregatePage, BerleseAggregatePageViewModel>();
-            containerRegistry.RegisterForNavigation<BertlestModalAggregateMenu, BertlestModalAggregateMenuViewModel>();
-            containerRegistry.RegisterForNavigation<OverviewPage, OverviewPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseModalPage, BerleseModalPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseAggregateModalPage, BerleseAggregateModalPageViewModel>();
+
+            containerRegistry.RegisterForNavigation<ProjectsListPage, ProjectsListPageViewModel>();
+            containerRegistry.RegisterForNavigation<ProjectInfoPage, ProjectInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<CreateProjectPage, CreateProjectPageViewModel>();
+            containerRegistry.RegisterForNavigation<EditProjectPage, EditProjectPageViewModel>();
+            containerRegistry.RegisterForNavigation<CreateProjectAggregationPage, CreateProjectAggregationPageViewModel>();
+            containerRegistry.RegisterForNavigation<EditProjectAggregationPage, EditProjectAggregationPageViewModel>();
+
+            containerRegistry.RegisterForNavigation<SessionsListPage, SessionsListPageViewModel>();
+            containerRegistry.RegisterForNavigation<SessionInfoPage, SessionInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<CreateSessionPage, CreateSessionPageViewModel>();
+            containerRegistry.RegisterForNavigation<EditSessionPage, EditSessionPageViewModel>();
+            containerRegistry.RegisterForNavigation<CreateSessionAggregationPage, CreateSessionAggregationPageViewModel>();
+            containerRegistry.RegisterForNavigation<EditSessionAggregationPage, EditSessionAggregationPageViewModel>();
+
+            containerRegistry.RegisterForNavigation<LocationListPage, LocationListPageViewModel>();
+            containerRegistry.RegisterForNavigation<LocationInfoPage, LocationInfoPageViewModel>();
             containerRegistry.RegisterForNavigation<CreateLocationPage, CreateLocationPageViewModel>();
             containerRegistry.RegisterForNavigation<EditLocationPage, EditLocationPageViewModel>();
-            containerRegistry.RegisterForNavigation<Views.Location.ChooseLocationPage, ChooseLocationPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseResultsPage, BerleseResultsPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseSingleResultPage, BerleseSingleResultPageViewModel>();
-            containerRegistry.RegisterForNavigation<BerleseResultResultDisplayPage, BerleseResultResultDisplayPageViewModel>();
-            containerRegistry.RegisterForNavigation<Views.Location.LocationPage, LocationPageViewModel>();
-            containerRegistry.RegisterDialog<LocationSettingsDialog, LocationSettingsDialogViewModel>();
+            containerRegistry.RegisterForNavigation<CreateLocationAggregationPage, CreateLocationAggregationPageViewModel>();
+            containerRegistry.RegisterForNavigation<EditLocationAggregationPage, EditLocationAggregationPageViewModel>();
+            containerRegistry.RegisterForNavigation<LocationImagesPage, LocationImagesPageViewModel>();
+            containerRegistry.RegisterForNavigation<LocationImagePage, LocationImagePageViewModel>();
+            containerRegistry.RegisterForNavigation<DataCollectionPage, DataCollectionPageViewModel>();
+            containerRegistry.RegisterForNavigation<CompactionInfoPage, CompactionInfoPageViewModel>();
+
+            containerRegistry.RegisterForNavigation<PairedDeviceListPage, PairedDeviceListPageViewModel>();
+            containerRegistry.RegisterForNavigation<PairDevicePage, PairDevicePageViewModel>();
+            containerRegistry.RegisterForNavigation<DeviceInformationPage, DeviceInformationPageViewModel>();
+            containerRegistry.RegisterForNavigation<CalibrationPage, CalibrationPageViewModel>();
+
+            containerRegistry.RegisterForNavigation<MainSettingsPage, MainSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<TemplateSettingsPage, TemplateSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<DataAcquisitionSettingsPage, DataAcquisitionSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<MechanicalSettingsPage, MechanicalSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<FormulaSettingsPage, FormulaSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<StatisticsSettingsPage, StatisticsSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<CompactionSettingsPage, CompactionSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<UserSettingsPage, UserSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<CreateUserAggregationSettingsPage, CreateUserAggregationSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<EditUserAggregationSettingsPage, EditUserAggregationSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<ColorPickerPage, ColorPickerPageViewModel>();
+            containerRegistry.RegisterForNavigation<FormulaPopupPage, FormulaPopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<DeflectionFormulaPopupPage, FormulaPopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<DeltaDeflectionFormulaPopupPage, FormulaPopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<EmoduliFormulaPopupPage, FormulaPopupPageViewModel>();
+            containerRegistry.RegisterForNavigation<TargetCorrectedEmoduliFormulaPopupPage, FormulaPopupPageViewModel>();
+
+            containerRegistry.RegisterForNavigation<LicensesListPage, LicensesListPageViewModel>();
+            containerRegistry.RegisterForNavigation<RequestLicensePage, RequestLicensePageViewModel>();
+
+            containerRegistry.RegisterForNavigation<AboutPage>();
+            containerRegistry.RegisterForNavigation<PrivacyPolicyPage>();
+            containerRegistry.RegisterForNavigation<VersionPage, VersionPageViewModel>();
         }
     }
 }

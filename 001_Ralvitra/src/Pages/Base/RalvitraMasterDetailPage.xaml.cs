@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace Ralvitra.Pages.Base
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class RalvitraMasterDetailPage:MasterDetailPage, IMasterDetailPageOptions
+    public partial class RalvitraMasterDetailPage:Xamarin.Forms.MasterDetailPage, IMasterDetailPageOptions
     {
         public RalvitraMasterDetailPage()
         {

@@ -6,5 +6,9 @@ namespace Ralvitra.Pages.DataCollection
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataCollectionPage : ContentPage
     {
+        public DataCollectionPage()
+        {
+            InitializeComponent();
+        }
     }
 }

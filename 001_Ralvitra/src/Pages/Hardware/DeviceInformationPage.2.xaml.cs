@@ -1,17 +1,11 @@
 using FFImageLoading.Cache;
 using FFImageLoading.Svg.Forms;
 using FFImageLoading.Transformations;
-using Ralvitra.Contracts;
-using Ralvitra.Controls;
-using Ralvitra.Helpers;
-using Ralvitra.Pages.Equipment;
-using Ralvitra.ViewModels.Devices;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Ralvitra.Pages.Hardware {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceInformationPage : ContentPage {
         /// <summary>
         /// Builds the page in code: battery tile in row 0, drop-count tile in row 1, equipment card

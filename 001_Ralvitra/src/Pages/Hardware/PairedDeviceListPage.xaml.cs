@@ -1,5 +1,4 @@
 using FFImageLoading.Transformations;
-using Ralvitra.ViewModels.BlueTooth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -25,7 +24,7 @@ namespace Ralvitra.Pages.Hardware
         /// </summary>
         private void ListViewLicenses_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
 
 

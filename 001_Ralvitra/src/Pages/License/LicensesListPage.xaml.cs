@@ -21,7 +21,7 @@ namespace Ralvitra.Pages.License
         /// </summary>
         void ListViewLicenses_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
     }
 }

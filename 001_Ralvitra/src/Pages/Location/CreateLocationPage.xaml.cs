@@ -20,6 +20,7 @@ namespace Ralvitra.Pages.Location
         public CreateLocationPage()
         {
             InitializeComponent();
+            PicturesList.ItemTemplate = CreatePictureTemplate();
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(this.On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
         }
 

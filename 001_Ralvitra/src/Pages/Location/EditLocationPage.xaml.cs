@@ -1,5 +1,4 @@
 using Ralvitra.Model.Location;
-using Ralvitra.Services.Location;
 using Ralvitra.ViewModels.Location;
 using Microsoft.AppCenter.Analytics;
 using Prism;

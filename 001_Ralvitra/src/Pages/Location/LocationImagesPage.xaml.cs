@@ -11,7 +11,7 @@ namespace Ralvitra.Pages.Location
         {
             InitializeComponent();
             // Keeps the thumbnail grid and toolbar clear of the iOS notch and home indicator.
-            On<iOS>().SetUseSafeArea(true);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
     }
 }

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralvitra.Pages.Location
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LocationInfoPage : ContentPage, INavigationAware
     {
-        public LocationInfoPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one entry's cell. Its binding context is the entry itself, which supplies Label,
         /// SubLabel, Value, UnitsLabel and Color.

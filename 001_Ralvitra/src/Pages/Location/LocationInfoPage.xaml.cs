@@ -15,6 +15,7 @@ namespace Ralvitra.Pages.Location {
 
         public LocationInfoPage() {
             InitializeComponent();
+            AggregationsList.ItemTemplate = new DataTemplate(CreateLocationAggregationCell);
 
             // On iOS this keeps page content inside the safe area.
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);

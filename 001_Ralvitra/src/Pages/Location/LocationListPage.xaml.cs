@@ -22,7 +22,7 @@ namespace Ralvitra.Pages.Location
         /// </summary>
         void ListViewLocations_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
 
     }

@@ -12,15 +12,11 @@ using Xamarin.Forms.Xaml;
 namespace Ralvitra.Pages.Project
 
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProjectInfoPage : ContentPage, INavigationAware
     {
-         
-        public ProjectInfoPage ()
-		{
-          
-
-        }
+        // The page itself and its map, named as the generated XAML code would name them.
+        private ProjectInfoPage PiPage;
+        private Xamarin.Forms.Maps.Map PojectInfoMap;
 
         private void InitializeComponent()
         {
@@ -105,7 +101,7 @@ namespace Ralvitra.Pages.Project
             };
             aggregationsList.SetBinding(ListView.ItemsSourceProperty, "Aggregations", BindingMode.TwoWay);
             aggregationsList.ItemSelected += ListViewProjects_ItemSelected;
-            aggregationsList.ItemTemplate = new DataTemplate(LoadAggregationTemplate);
+            aggregationsList.ItemTemplate = LoadDataTemplate();
             aggregationsLayout.Children.Add(aggregationsList,
                 Constraint.RelativeToParent(parent => parent.Width * 0.5 - 80),
                 Constraint.RelativeToParent(parent => parent.Width * -0.5 + 80),

@@ -1,12 +1,10 @@
 using Ralvitra.Model;
-using Ralvitra.Pages.Common;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Ralvitra.Pages.Project
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProjectInfoPage : ContentPage, INavigationAware
     {
         /// <summary>

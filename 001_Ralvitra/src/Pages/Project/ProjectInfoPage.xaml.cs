@@ -17,7 +17,7 @@ namespace Ralvitra.Pages.Project
             InitializeComponent();
 
             // Keeps content clear of the notch and home indicator on iOS.
-            Page.SetUseSafeArea(this.On<iOS>(), true);
+            this.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
 
         public void OnNavigatedFrom(Prism.Navigation.INavigationParameters parameters)
@@ -32,7 +32,7 @@ namespace Ralvitra.Pages.Project
         /// </summary>
         private void ListViewProjects_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
 
         private void Binding_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -21,6 +21,6 @@ namespace Ralvitra.Pages.Project
         /// so the selection highlight is never kept.
         /// </summary>
         private void ListViewProjects_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-            => ((ListView) sender).SelectedItem = null;
+            => ((Xamarin.Forms.ListView) sender).SelectedItem = null;
     }
 }

@@ -1,6 +1,4 @@
 using Ralvitra.Behaviors;
-using Ralvitra.Constants;
-using Ralvitra.ViewModels.Session;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -1,5 +1,4 @@
 using System;
-using Ralvitra.ViewModels.Session;
 using Prism.Navigation;
 using Xamarin.Forms;
 

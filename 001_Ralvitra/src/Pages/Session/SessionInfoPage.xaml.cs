@@ -17,6 +17,7 @@ namespace Ralvitra.Pages.Session
         public SessionInfoPage()
         {
             InitializeComponent();
+            AggregationsList.ItemTemplate = new DataTemplate(LoadDataTemplate);
 
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<iOS>(), true);
         }

@@ -6,5 +6,5 @@ using Xamarin.Forms.Xaml;
 namespace Ralvitra.Pages.Session
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SessionsListPage : ContentPage { public SessionsListPage() { InitializeComponent(); On<iOS>().SetUseSafeArea(true); } private void ListViewSessions_ItemSelected(object sender, SelectedItemChangedEventArgs e) { var listView = (ListView)sender; listView.SelectedItem = null; } }
+    public partial class SessionsListPage : ContentPage { public SessionsListPage() { InitializeComponent(); On<iOS>().SetUseSafeArea(true); } private void ListViewSessions_ItemSelected(object sender, SelectedItemChangedEventArgs e) { var listView = (Xamarin.Forms.ListView)sender; listView.SelectedItem = null; } }
 }

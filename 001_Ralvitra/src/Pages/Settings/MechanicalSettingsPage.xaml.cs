@@ -11,7 +11,7 @@ namespace Ralvitra.Pages.Settings
         {
             InitializeComponent();
             // Keeps the scrollable form clear of the iOS notch and home indicator areas.
-            this.On<iOS>().SetUseSafeArea(true);
+            this.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }
     }
 }

@@ -8,6 +8,9 @@ namespace Ralvitra.Pages.Settings
 {
 	public partial class StatisticsSettingsPage : ContentPage
 	{
+		// The page itself, named as the generated XAML code would name it.
+		private ContentPage SSettingsPage;
+
 		/// <summary>
 		/// Builds the page in code; lists rotated 270° scroll sideways, 160 wide each.
 		/// </summary>
@@ -169,12 +172,7 @@ namespace Ralvitra.Pages.Settings
 			projectListView.SetBinding(ListView.ItemsSourceProperty, "ProjectDefaultAggregations", BindingMode.OneWay);
 			projectListView.ItemSelected += ListViewProjects_ItemSelected;
 			var projectTemplate = new DataTemplate();
-			var projectTemplateLoader = new xl
-			{
-				parentValues = new object[] { projectTemplate, projectListView, projectLayout, projectGrid, projectFrame, rootGrid, scrollView, this },
-				root = this
-			};
-			((IDataTemplate)projectTemplate).LoadTemplate = projectTemplateLoader.LoadDataTemplate;
+			((IDataTemplate)projectTemplate).LoadTemplate = CreateProjectAggregationCell;
 			projectListView.ItemTemplate = projectTemplate;
 			projectLayout.Children.Add(projectListView,
 				Constraint.RelativeToParent(parent => parent.Width * 0.5 - 80),
@@ -334,12 +332,7 @@ namespace Ralvitra.Pages.Settings
 			sessionListView.SetBinding(ListView.ItemsSourceProperty, "SessionDefaultAggregations", BindingMode.OneWay);
 			sessionListView.ItemSelected += ListViewProjects_ItemSelected;
 			var sessionTemplate = new DataTemplate();
-			var sessionTemplateLoader = new xm
-			{
-				parentValues = new object[] { sessionTemplate, sessionListView, sessionLayout, sessionGrid, sessionFrame, rootGrid, scrollView, this },
-				root = this
-			};
-			((IDataTemplate)sessionTemplate).LoadTemplate = sessionTemplateLoader.LoadDataTemplate;
+			((IDataTemplate)sessionTemplate).LoadTemplate = CreateSessionAggregationCell;
 			sessionListView.ItemTemplate = sessionTemplate;
 			sessionLayout.Children.Add(sessionListView,
 				Constraint.RelativeToParent(parent => parent.Width * 0.5 - 80),
@@ -499,12 +492,7 @@ namespace Ralvitra.Pages.Settings
 			locationListView.SetBinding(ListView.ItemsSourceProperty, "LocationDefaultAggregations", BindingMode.OneWay);
 			locationListView.ItemSelected += ListViewProjects_ItemSelected;
 			var locationTemplate = new DataTemplate();
-			var locationTemplateLoader = new xn
-			{
-				parentValues = new object[] { locationTemplate, locationListView, locationLayout, locationGrid, locationFrame, rootGrid, scrollView, this },
-				root = this
-			};
-			((IDataTemplate)locationTemplate).LoadTemplate = locationTemplateLoader.LoadDataTemplate;
+			((IDataTemplate)locationTemplate).LoadTemplate = CreateLocationAggregationCell;
 			locationListView.ItemTemplate = locationTemplate;
 			locationLayout.Children.Add(locationListView,
 				Constraint.RelativeToParent(parent => parent.Width * 0.5 - 80),

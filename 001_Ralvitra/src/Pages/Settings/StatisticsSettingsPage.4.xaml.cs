@@ -3,8 +3,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralvitra.Pages.Settings
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class StatisticsSettingsPage : ContentPage { public StatisticsSettingsPage () { InitializeComponent (); } 
+    public partial class StatisticsSettingsPage : ContentPage {
 
         /// <summary>
         /// Builds one statistic card. The cell's BindingContext must be an item exposing Color,

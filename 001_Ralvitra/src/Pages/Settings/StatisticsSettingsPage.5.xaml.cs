@@ -3,16 +3,15 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralvitra.Pages.Settings
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StatisticsSettingsPage : ContentPage
     {
-        public StatisticsSettingsPage()
+        /// <summary>
+        /// Builds one session statistic card; the session list's DataTemplate calls it once for
+        /// each cell it creates. Each cell therefore gets its own menu items and views, and no
+        /// instances are shared between rows.
+        /// </summary>
+        private ViewCell CreateSessionAggregationCell()
         {
-            InitializeComponent();
-
-            // The factory runs once for each cell it creates. Each cell therefore gets its own
-            // menu items and views, and no instances are shared between rows.
-            LoadDataTemplate = new DataTemplate(() =>
             {
                 MenuItem mi1 = new MenuItem { Text = "Edit", };
                 // The menu item's own binding context is the summary, so the command is looked up
@@ -147,9 +146,7 @@ namespace Ralvitra.Pages.Settings
                 vcell.ContextActions.Add(mi2);
 
                 return vcell;
-            });
+            }
         }
-
-        DataTemplate LoadDataTemplate { get; }
     }
 }

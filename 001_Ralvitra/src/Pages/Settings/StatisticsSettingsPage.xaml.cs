@@ -17,7 +17,7 @@ namespace Ralvitra.Pages.Settings
         }
         void ListViewProjects_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }
     }
 }

@@ -152,14 +152,12 @@ namespace Ralvitra.Services.DataAccess
         }
 
         /// <summary>
-        /// The lock is released before closing, so the next caller can open while this close is
-        /// still running. A close error is reported, not thrown.
+        /// The lock is released after closing. A close error is reported, not thrown.
         /// </summary>
         public async System.Threading.Tasks.Task CloseAsyncPrivateConnection(SQLiteAsyncConnection con)
         {
             // Each call releases one slot, so a close with no matching get lets the lock admit
             // more than one holder.
-            privateConnecitonLock.Release();
             try
             {
                 await con.CloseAsync();
@@ -168,6 +166,9 @@ namespace Ralvitra.Services.DataAccess
             {
                 Crashes.TrackError(e);
             }
+            // sqlite-net shares one connection per file, so the next holder may open only after
+            // the close: released earlier, its commands ran on the connection being closed.
+            privateConnecitonLock.Release();
         }
 
         /// <summary>
@@ -176,7 +177,6 @@ namespace Ralvitra.Services.DataAccess
         /// </summary>
         public async System.Threading.Tasks.Task CloseAsyncConnection(SQLiteAsyncConnection con)
         {
-            publicConnecitonLock.Release();
             try
             {
                 await con.CloseAsync();
@@ -185,6 +185,7 @@ namespace Ralvitra.Services.DataAccess
             {
                 Crashes.TrackError(e);
             }
+            publicConnecitonLock.Release();
         }
 
 
