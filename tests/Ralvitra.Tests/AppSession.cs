@@ -130,12 +130,9 @@ namespace Ralvitra.Tests
             listener.Stop();
             Environment.SetEnvironmentVariable("RALVITRA_LICENSE_PORT", port.ToString());
 
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Ralvitra.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            }
-            var dll = Path.Combine(root, "stubs", "LicenseServer", "bin", "Debug", "net10.0", "LicenseServer.dll");
+            // The tests run from tests/Ralvitra.Tests/bin/<configuration>/net10.0/.
+            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
+            var dll = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "LicenseServer", "bin", output.Parent.Name, output.Name, "LicenseServer.dll");
             process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\"") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false });
             Assert.Contains("listening", process.StandardOutput.ReadLine());
         }

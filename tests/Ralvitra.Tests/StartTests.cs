@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Ralvitra.Services.DataAccess;
 using Xunit;
 
@@ -48,6 +49,26 @@ namespace Ralvitra.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("RALVITRA_CONNECTED", null);
+            }
+        }
+
+        /// <summary>
+        /// Every page of the app loads inside the running app: its XAML, the elements its code
+        /// looks up and every resource it names are there.
+        /// </summary>
+        [Fact]
+        public void EveryPageLoadsWithItsResources()
+        {
+            using (var app = AppSession.Started())
+            {
+                var pages = typeof(App).Assembly.GetTypes()
+                    .Where(t => typeof(Xamarin.Forms.Page).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+                    .ToList();
+                Assert.True(pages.Count > 50);
+                foreach (var type in pages)
+                {
+                    app.Host.Invoke(() => Activator.CreateInstance(type));
+                }
             }
         }
     }
