@@ -317,7 +317,7 @@ namespace Prism.Navigation
             {
                 var nav = ContainingNavigationPage(current, out _);
                 if (nav != null)
-                    await PushIntoAsync(nav, work);
+                    await PushIntoAsync(nav, work, clear: false);
                 else if (IsShown(current))
                     while (work.More)
                     {
@@ -334,8 +334,10 @@ namespace Prism.Navigation
             foreach (var page in work.Removed) PageUtilities.DestroyPage(page);
         }
 
-        /// <summary>Pushes the remaining segments, one page each, into nav.</summary>
-        async Task PushIntoAsync(NavigationPage nav, Work work)
+        /// <summary>Pushes the remaining segments, one page each, into nav. A push from a page inside nav
+        /// (clear false) keeps the stack, as Prism's push from a content page does; ClearNavigationStackOnNavigation
+        /// applies only to navigation through the NavigationPage itself.</summary>
+        async Task PushIntoAsync(NavigationPage nav, Work work, bool clear = true)
         {
             while (work.More)
             {
@@ -347,7 +349,7 @@ namespace Prism.Navigation
                     continue;
                 }
                 await nav.PushAsync(page, false);
-                if ((nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
+                if (clear && (nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
                     foreach (var old in nav.Navigation.NavigationStack.Where(p => p != page).ToList())
                     {
                         nav.Navigation.RemovePage(old);

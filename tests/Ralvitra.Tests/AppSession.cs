@@ -106,6 +106,7 @@ namespace Ralvitra.Tests
             }
             Host.Dispose();
             Host = null;
+            TempHome.QuietAfter = DateTime.UtcNow.AddSeconds(6.5);
         }
 
         public void Dispose()

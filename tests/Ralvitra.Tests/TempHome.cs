@@ -16,8 +16,19 @@ namespace Ralvitra.Tests
 
         public string Path { get; } = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ralvitra-" + Guid.NewGuid().ToString("N"))).FullName;
 
+        /// <summary>
+        /// Until then a stopped app's device service loop (it wakes every 6 s) may still run its
+        /// last tick, which opens the databases under whatever HOME is set then.
+        /// </summary>
+        public static DateTime QuietAfter { get; set; }
+
         public TempHome()
         {
+            var wait = QuietAfter - DateTime.UtcNow;
+            if (wait > TimeSpan.Zero)
+            {
+                System.Threading.Thread.Sleep(wait);
+            }
             Environment.SetEnvironmentVariable("HOME", Path);
             Directory.CreateDirectory(System.IO.Path.Combine(Path, "Documents"));
         }
