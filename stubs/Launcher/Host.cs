@@ -482,9 +482,14 @@ namespace Launcher
                 {
                     // A tappable card of labels/images: one line, found by any of its texts.
                     var texts = Texts(e).ToList();
-                    var item = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + (texts.Count > 0 ? string.Join(" · ", texts) : e.GetType().Name) + "]", Tap = TapAction(view), Enabled = view.IsEnabled };
+                    // With no text it is found by its type or its picture's file (an image view of a library, or
+                    // one inside it), also after the heading above it: "<heading> > <picture>".
+                    var picture = texts.Count > 0 ? null : Picture(e);
+                    var item = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + (texts.Count > 0 ? string.Join(" · ", texts) : picture ?? e.GetType().Name) + "]", Tap = TapAction(view), Enabled = view.IsEnabled };
                     item.Names.AddRange(texts);
                     item.Names.Add(string.Join(" ", texts));
+                    if (texts.Count == 0) item.Names.AddRange(new[] { e.GetType().Name, picture, picture == null ? null : Path.GetFileNameWithoutExtension(picture) });
+                    if (picture != null && lastLabel != null) item.Names.Add(lastLabel + " > " + Path.GetFileNameWithoutExtension(picture));
                     Add(item);
                     return;
                 }
@@ -492,9 +497,19 @@ namespace Launcher
                 var children = Children(e).ToList();
                 if (children.Count == 0 && view != null && e.GetType().Name == "Map") { Line(indent + MapLine(e)); return; }
                 if (view != null && Taps(view).Any())
-                    Add(new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + "]", Names = { e.GetType().Name }, Tap = TapAction(view), Enabled = view.IsEnabled });
+                {
+                    // A tappable card that holds controls is found by its type or by its first label (its heading).
+                    var heading = FirstLabel(e);
+                    Add(new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + (heading != null ? ": " + heading : "") + "]", Names = { e.GetType().Name, heading }, Tap = TapAction(view), Enabled = view.IsEnabled });
+                }
                 foreach (var c in children) Walk(c, indent);
             }
+
+            static string Picture(Element e) =>
+                ImageName(e.GetType().GetProperty("Source")?.GetValue(e) as ImageSource) ?? Children(e).Where(Visible).Select(Picture).FirstOrDefault(p => p != null);
+
+            static string FirstLabel(Element e) =>
+                e is Label l ? LabelText(l) : Children(e).Where(Visible).Select(FirstLabel).FirstOrDefault(t => !string.IsNullOrEmpty(t));
 
             static string MapLine(Element map)
             {

@@ -1,7 +1,8 @@
 // Stand-in for Prism.Forms (Prism.Navigation): navigation parameters, the navigation-aware interfaces and
 // PageNavigationService, which navigates Xamarin.Forms pages by URI as Prism does: "A/B" (pushes into the
 // current NavigationPage, or builds pages inside container pages), "../X", absolute "/A/B" (new MainPage),
-// NavigationPage / MasterDetailPage / TabbedPage (?createTab=&selectedTab=) segments, and GoBackAsync.
+// NavigationPage / MasterDetailPage / TabbedPage (?createTab=&selectedTab=) segments, GoBackAsync, and the
+// navigation callbacks of a page that the device's Back key pops.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -121,7 +122,7 @@ namespace Prism.Navigation
 
     public interface INavigationPageOptions
     {
-        /// <summary>True: a page pushed into this NavigationPage becomes its only page.</summary>
+        /// <summary>True: a page pushed through this NavigationPage becomes its only page.</summary>
         bool ClearNavigationStackOnNavigation { get; }
     }
 
@@ -234,7 +235,7 @@ namespace Prism.Navigation
                 else if (nav != null && nav.Navigation.NavigationStack.Count > 1)
                 {
                     left = nav.CurrentPage;
-                    await nav.PopAsync(false);
+                    await PopAsync(nav);
                     returnedTo = nav.CurrentPage;
                 }
                 else if (ModalTop() != null)
@@ -297,7 +298,7 @@ namespace Prism.Navigation
                 foreach (var page in leaving.Where(p => p != nav.CurrentPage && nav.Navigation.NavigationStack.Contains(p)))
                     nav.Navigation.RemovePage(page);
                 if (!work.More && leaving.Contains(nav.CurrentPage))
-                    await nav.PopAsync(false);
+                    await PopAsync(nav);
                 work.Removed.AddRange(leaving.Where(p => !work.Removed.Contains(p)));
                 if (!work.More && work.Created.Count == 0)
                     work.Created.Add((nav.CurrentPage, parameters));
@@ -315,9 +316,11 @@ namespace Prism.Navigation
                 await PushIntoAsync(navigationPage, work);
             else
             {
+                // From a page inside a NavigationPage the next page is pushed onto its stack; only
+                // navigation through the NavigationPage itself clears the stack.
                 var nav = ContainingNavigationPage(current, out _);
                 if (nav != null)
-                    await PushIntoAsync(nav, work);
+                    await PushIntoAsync(nav, work, clear: false);
                 else if (IsShown(current))
                     while (work.More)
                     {
@@ -335,7 +338,7 @@ namespace Prism.Navigation
         }
 
         /// <summary>Pushes the remaining segments, one page each, into nav.</summary>
-        async Task PushIntoAsync(NavigationPage nav, Work work)
+        async Task PushIntoAsync(NavigationPage nav, Work work, bool clear = true)
         {
             while (work.More)
             {
@@ -347,7 +350,7 @@ namespace Prism.Navigation
                     continue;
                 }
                 await nav.PushAsync(page, false);
-                if ((nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
+                if (clear && (nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
                     foreach (var old in nav.Navigation.NavigationStack.Where(p => p != page).ToList())
                     {
                         nav.Navigation.RemovePage(old);
@@ -383,6 +386,30 @@ namespace Prism.Navigation
             return page;
         }
 
+        static int servicePops;
+
+        /// <summary>A pop made by this service, which makes its own navigation callbacks.</summary>
+        static async Task PopAsync(NavigationPage nav)
+        {
+            servicePops++;
+            try { await nav.PopAsync(false); }
+            finally { servicePops--; }
+        }
+
+        /// <summary>
+        /// Prism's NavigationPageSystemGoBackBehavior: when the device's Back key or the navigation bar's back
+        /// button pops a page, that page gets OnNavigatedFrom and Destroy, and the page returned to OnNavigatedTo.
+        /// </summary>
+        static void OnSystemGoBack(object sender, NavigationEventArgs e)
+        {
+            if (servicePops > 0) return;
+            var parameters = new NavigationParameters();
+            NavigatedFrom(e.Page, parameters);
+            var returnedTo = ((NavigationPage)sender).CurrentPage;
+            if (returnedTo != null) NavigatedTo(returnedTo, parameters);
+            PageUtilities.DestroyPage(e.Page);
+        }
+
         /// <summary>A new page of the registered type; it gets its view model unless AutowireViewModel is false.</summary>
         Page CreatePage(string name)
         {
@@ -403,6 +430,7 @@ namespace Prism.Navigation
             }
             if (entry.ViewModelType != null && ViewModelLocator.GetAutowireViewModel(page) == null)
                 ViewModelLocator.SetAutowireViewModel(page, true);
+            if (page is NavigationPage navigationPage) navigationPage.Popped += OnSystemGoBack;
             return page;
         }
 

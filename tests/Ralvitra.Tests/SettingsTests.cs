@@ -1,0 +1,530 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Prism.Unity;
+using Ralvitra.Model.App;
+using Ralvitra.Model.Hardware;
+using Ralvitra.Model.Settings;
+using Ralvitra.Services.DataAccess;
+using Ralvitra.Services.DeviceBluetoothLe.Calibration;
+using Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService;
+using Ralvitra.ViewModels.Common;
+using Ralvitra.ViewModels.Settings;
+using Xunit;
+using SimulatedDeflectometer = Plugin.BluetoothLE.SimulatedDeflectometer;
+using DeviceCalibration = Ralvitra.Services.DeviceBluetoothLe.Device.Calibration;
+
+namespace Ralvitra.Tests
+{
+    /// <summary>
+    /// The settings pages (J25–J32), opened from the side menu's Settings as a user does.
+    /// </summary>
+    public class SettingsTests
+    {
+        private static void OpenSettings(AppSession app)
+        {
+            app.Host.Tap("Menu");
+            app.Host.Tap("Settings");
+            Assert.True(app.Host.WaitFor("Statistics Settings"), app.Host.Screen());
+        }
+
+        private static void Open(AppSession app, string row, string title)
+        {
+            app.Host.Tap(row);
+            Assert.True(app.Host.WaitFor("=== " + title + " ==="), app.Host.Screen());
+        }
+
+        private static T ViewModel<T>(AppSession app) => (T)app.Host.Invoke(() => app.Host.CurrentPage.BindingContext);
+
+        /// <summary>
+        /// What pairing leaves for the simulated device: its PairedEquipment row. With the seeded
+        /// Paid licence this makes the user Pro; no device is made the last used one.
+        /// </summary>
+        private static void SeedPairedDevice(AppSession app)
+        {
+            var models = app.Resolve<IModelProvider>();
+            var equipment = models.GetEquipments().Result.First();
+            Assert.True(models.CreatePairedEquipment(new PairedEquipment
+            {
+                EquipmentId = equipment.EquipmentId,
+                DeviceSn = equipment.SerialNumber,
+                DeviceName = SimulatedDeflectometer.Current.Name,
+                Uuid = SimulatedDeflectometer.Current.Uuid.ToString()
+            }).Result);
+        }
+
+        [Fact]
+        public void SettingsHubOpensEachPageAndShowsCompactionOnlyToPro()
+        {
+            using (var app = AppSession.Started())
+            {
+                OpenSettings(app);
+                Assert.DoesNotContain("Compaction Settings", app.Host.Screen());
+            }
+
+            using (var app = AppSession.Started(pro: true))
+            {
+                SeedPairedDevice(app);
+                OpenSettings(app);
+                var pages = new Dictionary<string, string>
+                {
+                    ["Licenses"] = "Licenses",
+                    ["General Settings"] = "General Settings",
+                    ["Data Acquisition Settings"] = "Data Acquisition Settings",
+                    ["Mechanical Settings"] = "Mechanical Settings",
+                    ["Calculation Settings"] = "Calculation Settings",
+                    ["Statistics Settings"] = "Statistics Settings",
+                    ["Compaction Settings"] = "Compaction Settings",
+                };
+                foreach (var page in pages)
+                {
+                    Open(app, page.Key, page.Value);
+                    app.Host.Back();
+                    Assert.True(app.Host.WaitFor("=== Settings ==="), app.Host.Screen());
+                }
+            }
+        }
+
+        /// <summary>
+        /// The name templates and the unit system survive a restart; the next project, session
+        /// and location are named from the templates, and the settings pages show imperial units.
+        /// </summary>
+        [Fact]
+        public void TemplatesNameNewItemsAndImperialUnitsAreShown()
+        {
+            Environment.SetEnvironmentVariable("RALVITRA_GPS", "47.1,8.5,400");
+            try
+            {
+                using (var app = AppSession.Started())
+                {
+                    OpenSettings(app);
+                    Open(app, "General Settings", "General Settings");
+                    app.Host.Type("Project Name Template", "Site {0}");
+                    app.Host.Type("Session Name Template", "Day {0}");
+                    app.Host.Type("Location Name Template", "Spot {0}");
+                    app.Host.Pick("Measuring Units", "Imperial");
+                    app.Host.Tap("Save");
+
+                    app.Restart();
+                    OpenSettings(app);
+                    Open(app, "General Settings", "General Settings");
+                    var screen = app.Host.Screen();
+                    Assert.Contains("[Entry Project Name Template: Site {0}]", screen);
+                    Assert.Contains("[Entry Location Name Template: Spot {0}]", screen);
+                    Assert.Contains("[Picker Measuring Units: Imperial]", screen);
+                    app.Host.Back();
+                    Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                    Assert.Contains("[Entry Trigger Level: 202.32804879]", app.Host.Screen());
+                    Assert.Contains("lbf", app.Host.Screen());
+
+                    app.Host.Tap("Menu");
+                    app.Host.Tap("Home");
+                    app.Host.Tap("Projects");
+                    Open(app, "addProject50.png", "Create Project");
+                    Assert.Contains("[Entry Title: Site 1]", app.Host.Screen());
+                    app.Host.Tap("Create");
+                    app.Host.Tap("Sessions");
+                    Open(app, "addSession50.png", "Create Session");
+                    Assert.Contains("[Entry Title: Day 1]", app.Host.Screen());
+                    app.Host.Tap("Create");
+                    app.Host.Tap("Locations");
+                    Open(app, "addLocation50.png", "Create Location");
+                    Assert.True(app.Host.WaitFor("[Entry Name: Spot 1]"), app.Host.Screen());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("RALVITRA_GPS", null);
+            }
+        }
+
+        /// <summary>
+        /// The acquisition values are stored and come back after a restart; a sample time above
+        /// the model's limit is refused and snaps back to 80 ms.
+        /// </summary>
+        [Fact]
+        public void DataAcquisitionSettingsAreStored()
+        {
+            using (var app = AppSession.Started())
+            {
+                OpenSettings(app);
+                Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                app.Host.Type("Pre Sample Time", "10");
+                app.Host.Type("Sample Time", "200");
+                Assert.Contains("[Entry Sample Time: 80]", app.Host.Screen());
+                app.Host.Type("Pulse Base", "5");
+                app.Host.Type("Trigger Level", "1.5");
+                app.Host.Type("Delay between Drops", "2500");
+                app.Host.Tap("Save");
+
+                app.Restart();
+                OpenSettings(app);
+                Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                var screen = app.Host.Screen();
+                Assert.Contains("[Entry Pre Sample Time: 10]", screen);
+                Assert.Contains("[Entry Sample Time: 80]", screen);
+                Assert.Contains("[Entry Pulse Base: 5]", screen);
+                Assert.Contains("[Entry Trigger Level: 1.5]", screen);
+                Assert.Contains("[Entry Delay between Drops: 2500]", screen);
+            }
+        }
+
+        /// <summary>
+        /// Leaving the page with Back stores the mechanical values, as its view model says.
+        /// </summary>
+        [Fact]
+        public void MechanicalSettingsAreStoredWhenLeaving()
+        {
+            using (var app = AppSession.Started())
+            {
+                OpenSettings(app);
+                Open(app, "Mechanical Settings", "Mechanical Settings");
+                app.Host.Pick("Load Plate Diameter", "200");
+                app.Host.Type("Number of Geophones", "2");
+                app.Host.Type("Radial Offeset D1", "0");
+                app.Host.Type("Radial Offeset D2", "40");
+                app.Host.Type("Radial Offeset D3", "80");
+                app.Host.Back();
+                Assert.True(app.Host.WaitFor("=== Settings ==="), app.Host.Screen());
+
+                app.Restart();
+                OpenSettings(app);
+                Open(app, "Mechanical Settings", "Mechanical Settings");
+                var screen = app.Host.Screen();
+                Assert.Contains("[Picker Load Plate Diameter: 200]", screen);
+                Assert.Contains("[Entry Number of Geophones: 2]", screen);
+                Assert.Contains("[Entry Radial Offeset D2: 40]", screen);
+                Assert.Contains("[Entry Radial Offeset D3: 80]", screen);
+            }
+        }
+
+        /// <summary>
+        /// Lab calculation (with its warning) and the mold height are stored; the info button opens
+        /// the formula popup and its button closes it.
+        /// </summary>
+        [Fact]
+        public void FormulaSettingsAreStoredAndTheFormulaPopupOpensAndCloses()
+        {
+            using (var app = AppSession.Started())
+            {
+                OpenSettings(app);
+                Open(app, "Calculation Settings", "Calculation Settings");
+                app.Host.Type("Stress Distribution f", "2.5");
+                app.Host.Tap("Lab (Proctor mold)");
+                Assert.True(app.Host.WaitFor("This calculation will only use Geophone 1"), app.Host.Screen());
+                app.Host.Answer("OK");
+                app.Host.Type("Mold Height H", "120");
+
+                app.Host.Tap("info.svg");
+                Assert.True(app.Host.WaitFor("--- popup: FormulaPopupPage ---"), app.Host.Screen());
+                app.Host.Tap("Ok");
+                Assert.DoesNotContain("FormulaPopupPage", app.Host.Screen());
+                app.Host.Tap("Save");
+
+                app.Restart();
+                OpenSettings(app);
+                Open(app, "Calculation Settings", "Calculation Settings");
+                var vm = ViewModel<FormulaSettingsPageViewModel>(app);
+                Assert.True(vm.LablTapped);
+                Assert.Equal(CalculationType.Lab, vm.CalculationSettings.Calculation);
+                Assert.Contains("[Entry Stress Distribution f: 2.5]", app.Host.Screen());
+                Assert.Contains("[Entry Mold Height H: 120]", app.Host.Screen());
+            }
+        }
+
+        /// <summary>
+        /// Statistics templates are added, edited, deleted and reset level by level, and a new
+        /// project, session and location start with copies of their level's templates.
+        /// </summary>
+        [Fact]
+        public void StatisticsTemplatesAreEditedAndCopiedIntoNewItems()
+        {
+            Environment.SetEnvironmentVariable("RALVITRA_GPS", "47.1,8.5,400");
+            try
+            {
+                using (var app = AppSession.Started())
+                {
+                    OpenSettings(app);
+                    Open(app, "Statistics Settings", "Statistics Settings");
+                    app.Host.Tap("Location Statistics > plus");
+                    Assert.True(app.Host.WaitFor("Create Statistics Pane"), app.Host.Screen());
+                    app.Host.Pick("Statistic Input", "D1");
+                    app.Host.Pick("Statistics Type", "Avg");
+                    app.Host.Tap("Create");
+                    Assert.True(app.Host.WaitFor("Avg D1"), app.Host.Screen());
+
+                    app.Host.Tap("Avg D1 > Edit");
+                    Assert.True(app.Host.WaitFor("Edit Statistics Pane"), app.Host.Screen());
+                    app.Host.Pick("Aggregation Type", "Max");
+                    app.Host.Tap("Save");
+                    Assert.True(app.Host.WaitFor("Max D1"), app.Host.Screen());
+
+                    app.Host.Tap("Sessions > Delete");
+                    app.Host.Answer("Yes");
+                    Assert.DoesNotContain("Sessions · Count", app.Host.Screen());
+                    app.Host.Tap("Project Statistics > reset");
+                    app.Host.Answer("Yes");
+                    Assert.True(app.Host.WaitFor("Sessions · Count"), app.Host.Screen());
+                    app.Host.Tap("Locations > Delete");
+                    app.Host.Answer("Yes");
+
+                    app.Host.Tap("Menu");
+                    app.Host.Tap("Home");
+                    app.Host.Tap("Projects");
+                    Open(app, "addProject50.png", "Create Project");
+                    app.Host.Tap("Create");
+                    Assert.True(app.Host.WaitFor("=== Project Summary ==="), app.Host.Screen());
+                    Assert.Contains("• Sessions · 0", app.Host.Screen());
+                    Assert.DoesNotContain("• Locations · 0", app.Host.Screen());
+                    app.Host.Tap("Sessions");
+                    Open(app, "addSession50.png", "Create Session");
+                    app.Host.Tap("Create");
+                    Assert.True(app.Host.WaitFor("=== Session Summary ==="), app.Host.Screen());
+                    Assert.Contains("• Drops · 0", app.Host.Screen());
+                    app.Host.Tap("Locations");
+                    Open(app, "addLocation50.png", "Create Location");
+                    app.Host.Tap("Create");
+                    Assert.True(app.Host.WaitFor("=== Location Summary ==="), app.Host.Screen());
+                    Assert.Contains("• Max D1", app.Host.Screen());
+                    Assert.Contains("• Images · 0", app.Host.Screen());
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("RALVITRA_GPS", null);
+            }
+        }
+
+        /// <summary>
+        /// A Pro user picks the E-modulus criterion with its targets; Save stores them and returns,
+        /// and each of the four formula popups opens and closes.
+        /// </summary>
+        [Fact]
+        public void CompactionCriteriaAreStoredAndTheirFormulasOpen()
+        {
+            using (var app = AppSession.Started(pro: true))
+            {
+                SeedPairedDevice(app);
+                OpenSettings(app);
+                Open(app, "Compaction Settings", "Compaction Settings");
+                app.Host.Tap("E-Modulus");
+                app.Host.Type("Target E-Modulus", "80");
+                app.Host.Type("Target E-Modulus Percentage", "0.9");
+                app.Host.Tap("E-Modulus Drops Required");
+                app.Host.Type("E-Modulus Drops", "4");
+                foreach (var popup in new[] { "E-Modulus", "Deflection", "Delta Deflection", "Corrected E-Modulus" })
+                {
+                    app.Host.Tap(popup + " Formula");
+                    Assert.True(app.Host.WaitFor("--- popup: "), app.Host.Screen());
+                    app.Host.Tap("Ok");
+                    Assert.DoesNotContain("--- popup: ", app.Host.Screen());
+                }
+                app.Host.Tap("Save");
+                Assert.True(app.Host.WaitFor("=== Settings ==="), app.Host.Screen());
+
+                app.Restart();
+                OpenSettings(app);
+                Open(app, "Compaction Settings", "Compaction Settings");
+                var screen = app.Host.Screen();
+                Assert.Contains("[Entry Target E-Modulus: 80]", screen);
+                Assert.Contains("[Entry Target E-Modulus Percentage: 0.9]", screen);
+                Assert.Contains("[Entry E-Modulus Drops: 4]", screen);
+                Assert.False(ViewModel<CompactionSettingsPageViewModel>(app).DisabledSelected);
+            }
+        }
+
+        /// <summary>
+        /// The combined device settings page, which App registers but no page links to, loads the
+        /// stored device settings and saves its edits.
+        /// </summary>
+        [Fact]
+        public void UserSettingsPageLoadsAndSavesTheDeviceSettings()
+        {
+            using (var app = AppSession.Started())
+            {
+                void OpenUserSettings()
+                {
+                    var navigation = ((PrismApplication)app.Host.App).NavigationService;
+                    Assert.True(app.Host.Invoke(() => navigation.NavigateAsync("RalvitraNavigationPage/UserSettingsPage")).Result.Success);
+                    Assert.True(app.Host.WaitFor("[Entry Sample Time"), app.Host.Screen());
+                }
+
+                OpenUserSettings();
+                Assert.Contains("[Entry Sample Time: 60]", app.Host.Screen());
+                Assert.Contains("[Picker Load Plate Diameter: 300]", app.Host.Screen());
+                app.Host.Type("Sample Time", "70");
+                app.Host.Pick("Load Plate Diameter", "150");
+                app.Host.Tap("Save");
+
+                app.Restart();
+                OpenUserSettings();
+                Assert.Contains("[Entry Sample Time: 70]", app.Host.Screen());
+                Assert.Contains("[Picker Load Plate Diameter: 150]", app.Host.Screen());
+            }
+        }
+
+        /// <summary>
+        /// UnitsUtils: imperial display values convert back to the stored metric ones, and text
+        /// that is not a number gives each conversion's default.
+        /// </summary>
+        [Fact]
+        public void UnitsConvertBothWaysAndUnreadableTextGivesTheDefaults()
+        {
+            var imperial = UnitSystem.Imperial;
+            Assert.Equal("224.8", UnitsUtils.ForceConvert(1, imperial, "F1"));
+            Assert.Equal(2.0, UnitsUtils.ForceConvertBack(UnitsUtils.ForceConvert(2, imperial), imperial), 9);
+            Assert.Equal("11.81", UnitsUtils.DistaceMmConvert(300, imperial, "F2"));
+            Assert.Equal(300, UnitsUtils.DistaceMmConvertBack("11.811", imperial), 1);
+            Assert.Equal("11.81", UnitsUtils.DistaceCmConvert(30, imperial, "F2"));
+            Assert.Equal(30, UnitsUtils.DistaceCmConvertBack("11.811", imperial), 2);
+            Assert.Equal("10", UnitsUtils.DeflectionConvert(254, imperial));
+            Assert.Equal(254, UnitsUtils.DeflectionConvertBack("10", imperial), 9);
+            Assert.Equal("29.01", UnitsUtils.PressureMpaConvert(200, imperial, "F2"));
+            Assert.Equal(200, UnitsUtils.PressureConvertBack(UnitsUtils.PressureMpaConvert(200, imperial), imperial), 9);
+            Assert.Equal("1.5", UnitsUtils.ForceConvert(1.5, UnitSystem.Metric));
+            Assert.Equal(1.5, UnitsUtils.ForceConvertBack("1.5", UnitSystem.Metric));
+
+            Assert.Equal(0.9, UnitsUtils.ForceConvertBack("", imperial));
+            Assert.Equal(300, UnitsUtils.DistaceMmConvertBack("x", imperial));
+            Assert.Equal(30, UnitsUtils.DistaceCmConvertBack(null, imperial));
+            Assert.Equal(50, UnitsUtils.DeflectionConvertBack("", imperial));
+            Assert.Equal(50, UnitsUtils.PressureConvertBack("", imperial));
+        }
+
+        /// <summary>
+        /// The trigger force and pre-trigger set on the acquisition page are what the app arms the
+        /// device with: it is paired the way the pairing page does it (scan, connect, pair through
+        /// AutoConectService) and the auto-connect loop then sends CTRL ARM.
+        /// </summary>
+        [Fact]
+        public async Task AcquisitionSettingsReachCtrlArm()
+        {
+            using (var app = AppSession.Started(device: true))
+            {
+                OpenSettings(app);
+                Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                app.Host.Type("Pre Sample Time", "12");
+                app.Host.Type("Trigger Level", "2");
+                app.Host.Tap("Save");
+
+                var sim = SimulatedDeflectometer.Current;
+                var service = app.Resolve<IAutoConectService>();
+                await service.Stop();
+                IScanResult found = null;
+                await service.ScanForDevicesCommand(TimeSpan.FromSeconds(10), r =>
+                {
+                    if (r.Name == sim.Name) found = r;
+                    return Task.CompletedTask;
+                });
+                Assert.NotNull(found);
+                var device = new PairedEquipment { DeviceName = found.Name, Uuid = found.Uuid.ToString() };
+                var state = await service.ConnectToPotentialRalvitra(TimeSpan.FromSeconds(30), found, ep =>
+                {
+                    device.DeviceSn = ep.DeviceSn;
+                    device.CalibrationDate = ep.CalibrationDate;
+                    device.CalibrationData = ep.CalibrationData;
+                    return Task.CompletedTask;
+                });
+                Assert.Equal(DeviceConnectionValidation.Validated, state);
+                Assert.True(await service.PairDeviceCommand(device));
+                await service.Start();
+
+                Assert.True(await sim.WaitForArmAsync(TimeSpan.FromSeconds(40)));
+                // 2 kN over the reference shunt value 0.0025, plus the load cell's zero reading 1000.
+                Assert.Equal(1800, sim.TriggerLevel);
+                Assert.Equal(12, sim.PretriggerMs);
+            }
+        }
+
+        /// <summary>
+        /// A known frame, calculated with the mechanical, formula and acquisition settings stored
+        /// through their pages: the plate diameter, offsets, Poisson ratio, stress distribution,
+        /// pulse base and number of geophones reach the drop's values, in Field and in Lab.
+        /// </summary>
+        [Fact]
+        public async Task StoredSettingsReachTheDropCalculation()
+        {
+            using (var app = AppSession.Started())
+            {
+                OpenSettings(app);
+                Open(app, "Mechanical Settings", "Mechanical Settings");
+                app.Host.Pick("Load Plate Diameter", "200");
+                app.Host.Type("Number of Geophones", "2");
+                app.Host.Type("Radial Offeset D2", "40");
+                app.Host.Back();
+                Open(app, "Calculation Settings", "Calculation Settings");
+                app.Host.Type("Poisson's Ratio v", "0.4");
+                app.Host.Type("Stress Distribution f", "2.5");
+                app.Host.Back();
+                Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                app.Host.Type("Pulse Base", "50");
+                app.Host.Back();
+
+                var models = app.Resolve<IModelProvider>();
+                var equipment = new PairedEquipment { EquipmentId = 1, DeviceSn = "SIM-0001" };
+                var drop = await DropUtils.StoreDrop(models, 1, 0, KnownFrame(), equipment, KnownCalibration());
+
+                // 2 kN on a 200 mm plate.
+                var pressure = 2.0 / (Math.PI * 0.1 * 0.1);
+                Assert.Equal(2.0, drop.PeakF, 6);
+                Assert.Equal(pressure, drop.PeakP, 6);
+                Assert.True(drop.PeakD1 > 0 && drop.PeakD2 > 0);
+                Assert.Equal((1 - 0.16) * 2.5 * pressure * 100 / drop.PeakD1, drop.E1, 6);
+                Assert.Equal((1 - 0.16) * pressure * 100 * 100 / (40 * 10 * drop.PeakD2), drop.E2, 6);
+                // The load is a 30 ms half-sine: above half its peak for 20 ms.
+                Assert.Equal(20, drop.LoadPulseDuration, 0);
+                Assert.Equal(2, drop.IndexEnd);
+
+                Open(app, "Calculation Settings", "Calculation Settings");
+                app.Host.Tap("Lab (Proctor mold)");
+                app.Host.Answer("OK");
+                app.Host.Type("Mold Height H", "120");
+                app.Host.Back();
+                var lab = await DropUtils.StoreDrop(models, 1, 1, KnownFrame(), equipment, KnownCalibration());
+                Assert.Equal((1 - 2 * 0.35 * 0.35 / (1 - 0.35)) * 120 * pressure / lab.PeakD1, lab.E1, 6);
+                Assert.Equal(0, lab.E2);
+            }
+        }
+
+        /// <summary>
+        /// An uncompressed device frame of 60 ms at 0.25 ms: a 30 ms half-sine load of 2 kN (800
+        /// counts over the shunt step of 2000 counts for 5 kN) and a geophone velocity pulse on
+        /// each channel.
+        /// </summary>
+        private static RawMeasurment KnownFrame()
+        {
+            var frame = new List<byte> { 1, 1, 0, 0, 0, 1, 0, 0 };
+            void Add(double v)
+            {
+                var s = (short)Math.Round(v);
+                frame.Add((byte)(s >> 8));
+                frame.Add((byte)s);
+            }
+            for (var i = 0; i < 240; i++)
+            {
+                var load = i >= 20 && i <= 140 ? Math.Sin(Math.PI * (i - 20) / 120) : 0;
+                var velocity = i >= 24 && i <= 144 ? -Math.Sin(2 * Math.PI * (i - 24) / 120) : 0;
+                Add(1000 + 800 * load);
+                Add(300 * velocity);
+                Add(100 * velocity);
+                Add(50 * velocity);
+            }
+            foreach (var v in new double[] { 3000, 1000, 0, 0 }) Add(v);
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes("AACK DATA OK\n"));
+            return CalibrationCalculation.ExtractMeasurment(frame.ToArray());
+        }
+
+        private static DeviceCalibration KnownCalibration()
+        {
+            var calibration = new DeviceCalibration { ForceSlope = 5, ForceOffset = 1000, LoadCellSerialNumber = "LC", GeophoneOneSerialNumber = "G1", GeophoneTwoSerialNumber = "G2", GeophoneThreeSerialNumber = "G3" };
+            for (var k = 0; k < 3; k++)
+            {
+                calibration.GeoSlope[k] = 1;
+                calibration.GeoResonanceFrequency[k] = 4.5;
+                calibration.GeoDamping[k] = 0.7;
+            }
+            return calibration;
+        }
+    }
+}
