@@ -131,6 +131,12 @@ namespace Ralvitra.Tests
                     app.Host.Tap("Locations");
                     Open(app, "addLocation50.png", "Create Location");
                     Assert.True(app.Host.WaitFor("[Entry Name: Spot 1]"), app.Host.Screen());
+
+                    // The data collection page offers the plates in inches and keeps the stored 300 mm.
+                    app.Host.Tap("Create");
+                    app.Host.Tap("Data Collection");
+                    Assert.True(app.Host.WaitFor("[Picker Load Plate Diameter: 11.81"), app.Host.Screen());
+                    Assert.Equal(300, app.Resolve<IModelProvider>().GetDeviceSettings().Result.LoadPlateDiameter, 2);
                 }
             }
             finally

@@ -526,12 +526,9 @@ namespace Ralvitra.ViewModels.DataCollection
                 }
             }
 
-            // The constructor always fills this list with metric labels, so this rebuild in the
-            // current units happens only if the list was set to null.
-            if (LoadPlateDiameters == null)
-            {
-                LoadPlateDiameters = new List<string>() { UnitsUtils.DistaceMmConvert(100, units), UnitsUtils.DistaceMmConvert(150, units), UnitsUtils.DistaceMmConvert(200, units), UnitsUtils.DistaceMmConvert(300, units) };
-            }
+            // The constructor fills this list with metric labels; it is rebuilt in the current
+            // units, which the setter below converts back with.
+            LoadPlateDiameters = new List<string>() { UnitsUtils.DistaceMmConvert(100, units), UnitsUtils.DistaceMmConvert(150, units), UnitsUtils.DistaceMmConvert(200, units), UnitsUtils.DistaceMmConvert(300, units) };
 
             ForceLabel = "Force (" + UnitsUtils.ForceLabel(units) + ")";
             PressLabel = "Press (" + UnitsUtils.PressureLabel(units) + ")";
@@ -937,15 +934,15 @@ namespace Ralvitra.ViewModels.DataCollection
             // before it is called.
             D1OffsetValue = UnitsUtils.DistaceCmConvert(drop.RalvitraDropSettings.RadialOffsetD1, units, "N1");
             D1deflectionValue = UnitsUtils.DeflectionConvert(drop.PeakD1, units, "N1");
-            D1emodVlaue = UnitsUtils.DeflectionConvert(drop.E1, units, "N1");
+            D1emodVlaue = UnitsUtils.PressureMpaConvert(drop.E1, units, "N1");
 
             D2OffsetValue = UnitsUtils.DistaceCmConvert(drop.RalvitraDropSettings.RadialOffsetD2, units, "N1");
             D2deflectionValue = UnitsUtils.DeflectionConvert(drop.PeakD2, units, "N1");
-            D2emodVlaue = UnitsUtils.DeflectionConvert(drop.E2, units, "N1");
+            D2emodVlaue = UnitsUtils.PressureMpaConvert(drop.E2, units, "N1");
 
             D3OffsetValue = UnitsUtils.DistaceCmConvert(drop.RalvitraDropSettings.RadialOffsetD3, units, "N1");
             D3deflectionValue = UnitsUtils.DeflectionConvert(drop.PeakD3, units, "N1");
-            D3emodVlaue = UnitsUtils.DeflectionConvert(drop.E3, units, "N1");
+            D3emodVlaue = UnitsUtils.PressureMpaConvert(drop.E3, units, "N1");
         }
 
         private string forceLabel;
