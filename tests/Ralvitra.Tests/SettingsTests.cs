@@ -26,16 +26,39 @@ namespace Ralvitra.Tests
         {
             app.Host.Tap("Menu");
             app.Host.Tap("Settings");
-            Assert.True(app.Host.WaitFor("Statistics Settings"), app.Host.Screen());
+            Shows(app, "Statistics Settings");
         }
 
-        private static void Open(AppSession app, string row, string title)
+        /// <summary>Opens a page and, when given, waits until its view model has loaded what it shows.</summary>
+        private static void Open(AppSession app, string row, string title, string loaded = null)
         {
             app.Host.Tap(row);
-            Assert.True(app.Host.WaitFor("=== " + title + " ==="), app.Host.Screen());
+            Shows(app, "=== " + title + " ===");
+            if (loaded != null) Shows(app, loaded);
         }
 
         private static T ViewModel<T>(AppSession app) => (T)app.Host.Invoke(() => app.Host.CurrentPage.BindingContext);
+
+        /// <summary>The settings row as stored in the private database now.</summary>
+        private static T Stored<T>(AppSession app) where T : new()
+        {
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(app.Home.Path, "Documents", "Ralvitra", "Ralvitra.db3")))
+            {
+                return db.Table<T>().First();
+            }
+        }
+
+        /// <summary>Lets the app run until its asynchronous work (a save, a load) is done.</summary>
+        private static void WaitUntil(AppSession app, Func<bool> done)
+        {
+            var end = DateTime.UtcNow.AddSeconds(10);
+            while (!done() && DateTime.UtcNow < end) app.Host.Wait(0.1);
+            Assert.True(done(), app.Host.Screen());
+        }
+
+        private static void Shows(AppSession app, string text) => Assert.True(app.Host.WaitFor(text), app.Host.Screen());
+
+        private static void Hides(AppSession app, string text) => WaitUntil(app, () => !app.Host.Screen().Contains(text));
 
         /// <summary>
         /// What pairing leaves for the simulated device: its PairedEquipment row. With the seeded
@@ -60,6 +83,8 @@ namespace Ralvitra.Tests
             using (var app = AppSession.Started())
             {
                 OpenSettings(app);
+                // The hub looks the licence up after it opens.
+                app.Host.Wait(1);
                 Assert.DoesNotContain("Compaction Settings", app.Host.Screen());
             }
 
@@ -81,7 +106,7 @@ namespace Ralvitra.Tests
                 {
                     Open(app, page.Key, page.Value);
                     app.Host.Back();
-                    Assert.True(app.Host.WaitFor("=== Settings ==="), app.Host.Screen());
+                    Shows(app, "=== Settings ===");
                 }
             }
         }
@@ -99,43 +124,46 @@ namespace Ralvitra.Tests
                 using (var app = AppSession.Started())
                 {
                     OpenSettings(app);
-                    Open(app, "General Settings", "General Settings");
+                    Open(app, "General Settings", "General Settings", "[Entry Project Name Template: Project {0}]");
                     app.Host.Type("Project Name Template", "Site {0}");
                     app.Host.Type("Session Name Template", "Day {0}");
                     app.Host.Type("Location Name Template", "Spot {0}");
                     app.Host.Pick("Measuring Units", "Imperial");
                     app.Host.Tap("Save");
+                    WaitUntil(app, () => Stored<AppSettings>(app).MeasuringUnits == UnitSystem.Imperial);
 
                     app.Restart();
                     OpenSettings(app);
                     Open(app, "General Settings", "General Settings");
-                    var screen = app.Host.Screen();
-                    Assert.Contains("[Entry Project Name Template: Site {0}]", screen);
-                    Assert.Contains("[Entry Location Name Template: Spot {0}]", screen);
-                    Assert.Contains("[Picker Measuring Units: Imperial]", screen);
+                        Shows(app, "[Entry Project Name Template: Site {0}]");
+                    Shows(app, "[Entry Location Name Template: Spot {0}]");
+                    Shows(app, "[Picker Measuring Units: Imperial]");
                     app.Host.Back();
                     Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
-                    Assert.Contains("[Entry Trigger Level: 202.32804879]", app.Host.Screen());
-                    Assert.Contains("lbf", app.Host.Screen());
+                    Shows(app, "[Entry Trigger Level: 202.32804879]");
+                    Shows(app, "lbf");
 
                     app.Host.Tap("Menu");
                     app.Host.Tap("Home");
                     app.Host.Tap("Projects");
                     Open(app, "addProject50.png", "Create Project");
-                    Assert.Contains("[Entry Title: Site 1]", app.Host.Screen());
+                    Shows(app, "[Entry Title: Site 1]");
                     app.Host.Tap("Create");
+                    Shows(app, "=== Project Summary ===");
                     app.Host.Tap("Sessions");
                     Open(app, "addSession50.png", "Create Session");
-                    Assert.Contains("[Entry Title: Day 1]", app.Host.Screen());
+                    Shows(app, "[Entry Title: Day 1]");
                     app.Host.Tap("Create");
+                    Shows(app, "=== Session Summary ===");
                     app.Host.Tap("Locations");
                     Open(app, "addLocation50.png", "Create Location");
-                    Assert.True(app.Host.WaitFor("[Entry Name: Spot 1]"), app.Host.Screen());
+                    Shows(app, "[Entry Name: Spot 1]");
 
                     // The data collection page offers the plates in inches and keeps the stored 300 mm.
                     app.Host.Tap("Create");
+                    Shows(app, "=== Location Summary ===");
                     app.Host.Tap("Data Collection");
-                    Assert.True(app.Host.WaitFor("[Picker Load Plate Diameter: 11.81"), app.Host.Screen());
+                    Shows(app, "[Picker Load Plate Diameter: 11.81");
                     Assert.Equal(300, app.Resolve<IModelProvider>().GetDeviceSettings().Result.LoadPlateDiameter, 2);
                 }
             }
@@ -155,24 +183,24 @@ namespace Ralvitra.Tests
             using (var app = AppSession.Started())
             {
                 OpenSettings(app);
-                Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                Open(app, "Data Acquisition Settings", "Data Acquisition Settings", "[Entry Trigger Level: 0.9]");
                 app.Host.Type("Pre Sample Time", "10");
                 app.Host.Type("Sample Time", "200");
-                Assert.Contains("[Entry Sample Time: 80]", app.Host.Screen());
+                Shows(app, "[Entry Sample Time: 80]");
                 app.Host.Type("Pulse Base", "5");
                 app.Host.Type("Trigger Level", "1.5");
                 app.Host.Type("Delay between Drops", "2500");
                 app.Host.Tap("Save");
+                WaitUntil(app, () => Stored<UserDeviceSettings>(app).DelayBetweenDrops == 2500);
 
                 app.Restart();
                 OpenSettings(app);
                 Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
-                var screen = app.Host.Screen();
-                Assert.Contains("[Entry Pre Sample Time: 10]", screen);
-                Assert.Contains("[Entry Sample Time: 80]", screen);
-                Assert.Contains("[Entry Pulse Base: 5]", screen);
-                Assert.Contains("[Entry Trigger Level: 1.5]", screen);
-                Assert.Contains("[Entry Delay between Drops: 2500]", screen);
+                Shows(app, "[Entry Pre Sample Time: 10]");
+                Shows(app, "[Entry Sample Time: 80]");
+                Shows(app, "[Entry Pulse Base: 5]");
+                Shows(app, "[Entry Trigger Level: 1.5]");
+                Shows(app, "[Entry Delay between Drops: 2500]");
             }
         }
 
@@ -185,23 +213,23 @@ namespace Ralvitra.Tests
             using (var app = AppSession.Started())
             {
                 OpenSettings(app);
-                Open(app, "Mechanical Settings", "Mechanical Settings");
+                Open(app, "Mechanical Settings", "Mechanical Settings", "[Picker Load Plate Diameter: 300]");
                 app.Host.Pick("Load Plate Diameter", "200");
                 app.Host.Type("Number of Geophones", "2");
                 app.Host.Type("Radial Offeset D1", "0");
                 app.Host.Type("Radial Offeset D2", "40");
                 app.Host.Type("Radial Offeset D3", "80");
                 app.Host.Back();
-                Assert.True(app.Host.WaitFor("=== Settings ==="), app.Host.Screen());
+                Shows(app, "=== Settings ===");
+                WaitUntil(app, () => Stored<UserDeviceSettings>(app).RadialOffsetD3 == 80);
 
                 app.Restart();
                 OpenSettings(app);
                 Open(app, "Mechanical Settings", "Mechanical Settings");
-                var screen = app.Host.Screen();
-                Assert.Contains("[Picker Load Plate Diameter: 200]", screen);
-                Assert.Contains("[Entry Number of Geophones: 2]", screen);
-                Assert.Contains("[Entry Radial Offeset D2: 40]", screen);
-                Assert.Contains("[Entry Radial Offeset D3: 80]", screen);
+                Shows(app, "[Picker Load Plate Diameter: 200]");
+                Shows(app, "[Entry Number of Geophones: 2]");
+                Shows(app, "[Entry Radial Offeset D2: 40]");
+                Shows(app, "[Entry Radial Offeset D3: 80]");
             }
         }
 
@@ -215,18 +243,19 @@ namespace Ralvitra.Tests
             using (var app = AppSession.Started())
             {
                 OpenSettings(app);
-                Open(app, "Calculation Settings", "Calculation Settings");
+                Open(app, "Calculation Settings", "Calculation Settings", "[Entry Mold Height H: 114]");
                 app.Host.Type("Stress Distribution f", "2.5");
                 app.Host.Tap("Lab (Proctor mold)");
-                Assert.True(app.Host.WaitFor("This calculation will only use Geophone 1"), app.Host.Screen());
+                Shows(app, "This calculation will only use Geophone 1");
                 app.Host.Answer("OK");
                 app.Host.Type("Mold Height H", "120");
 
                 app.Host.Tap("info.svg");
-                Assert.True(app.Host.WaitFor("--- popup: FormulaPopupPage ---"), app.Host.Screen());
+                Shows(app, "--- popup: FormulaPopupPage ---");
                 app.Host.Tap("Ok");
-                Assert.DoesNotContain("FormulaPopupPage", app.Host.Screen());
+                Hides(app, "FormulaPopupPage");
                 app.Host.Tap("Save");
+                WaitUntil(app, () => Stored<UserCalculationSettings>(app).LabMoldHight == 120);
 
                 app.Restart();
                 OpenSettings(app);
@@ -234,8 +263,8 @@ namespace Ralvitra.Tests
                 var vm = ViewModel<FormulaSettingsPageViewModel>(app);
                 Assert.True(vm.LablTapped);
                 Assert.Equal(CalculationType.Lab, vm.CalculationSettings.Calculation);
-                Assert.Contains("[Entry Stress Distribution f: 2.5]", app.Host.Screen());
-                Assert.Contains("[Entry Mold Height H: 120]", app.Host.Screen());
+                Shows(app, "[Entry Stress Distribution f: 2.5]");
+                Shows(app, "[Entry Mold Height H: 120]");
             }
         }
 
@@ -254,46 +283,45 @@ namespace Ralvitra.Tests
                     OpenSettings(app);
                     Open(app, "Statistics Settings", "Statistics Settings");
                     app.Host.Tap("Location Statistics > plus");
-                    Assert.True(app.Host.WaitFor("Create Statistics Pane"), app.Host.Screen());
+                    Shows(app, "| D1 |");
                     app.Host.Pick("Statistic Input", "D1");
                     app.Host.Pick("Statistics Type", "Avg");
                     app.Host.Tap("Create");
-                    Assert.True(app.Host.WaitFor("Avg D1"), app.Host.Screen());
+                    Shows(app, "Avg D1");
 
                     app.Host.Tap("Avg D1 > Edit");
-                    Assert.True(app.Host.WaitFor("Edit Statistics Pane"), app.Host.Screen());
+                    Shows(app, "[Picker Aggregation Type: Avg]");
                     app.Host.Pick("Aggregation Type", "Max");
                     app.Host.Tap("Save");
-                    Assert.True(app.Host.WaitFor("Max D1"), app.Host.Screen());
+                    Shows(app, "Max D1");
 
                     app.Host.Tap("Sessions > Delete");
                     app.Host.Answer("Yes");
-                    Assert.DoesNotContain("Sessions · Count", app.Host.Screen());
+                    Hides(app, "Sessions · Count");
                     app.Host.Tap("Project Statistics > reset");
                     app.Host.Answer("Yes");
-                    Assert.True(app.Host.WaitFor("Sessions · Count"), app.Host.Screen());
+                    Shows(app, "Sessions · Count");
                     app.Host.Tap("Locations > Delete");
                     app.Host.Answer("Yes");
+                    // The project's row goes; the session's Locations row stays.
+                    WaitUntil(app, () => app.Host.Screen().Split("• Locations · Count").Length == 2);
 
                     app.Host.Tap("Menu");
                     app.Host.Tap("Home");
                     app.Host.Tap("Projects");
-                    Open(app, "addProject50.png", "Create Project");
+                    Open(app, "addProject50.png", "Create Project", "[Entry Title: Project 1]");
                     app.Host.Tap("Create");
-                    Assert.True(app.Host.WaitFor("=== Project Summary ==="), app.Host.Screen());
-                    Assert.Contains("• Sessions · 0", app.Host.Screen());
+                    Shows(app, "• Sessions · 0");
                     Assert.DoesNotContain("• Locations · 0", app.Host.Screen());
                     app.Host.Tap("Sessions");
-                    Open(app, "addSession50.png", "Create Session");
+                    Open(app, "addSession50.png", "Create Session", "[Entry Title: Session 1]");
                     app.Host.Tap("Create");
-                    Assert.True(app.Host.WaitFor("=== Session Summary ==="), app.Host.Screen());
-                    Assert.Contains("• Drops · 0", app.Host.Screen());
+                    Shows(app, "• Drops · 0");
                     app.Host.Tap("Locations");
-                    Open(app, "addLocation50.png", "Create Location");
+                    Open(app, "addLocation50.png", "Create Location", "[Entry Name: Location 1]");
                     app.Host.Tap("Create");
-                    Assert.True(app.Host.WaitFor("=== Location Summary ==="), app.Host.Screen());
-                    Assert.Contains("• Max D1", app.Host.Screen());
-                    Assert.Contains("• Images · 0", app.Host.Screen());
+                    Shows(app, "• Images · 0");
+                    Shows(app, "• Max D1");
                 }
             }
             finally
@@ -313,7 +341,7 @@ namespace Ralvitra.Tests
             {
                 SeedPairedDevice(app);
                 OpenSettings(app);
-                Open(app, "Compaction Settings", "Compaction Settings");
+                Open(app, "Compaction Settings", "Compaction Settings", "Selected");
                 app.Host.Tap("E-Modulus");
                 app.Host.Type("Target E-Modulus", "80");
                 app.Host.Type("Target E-Modulus Percentage", "0.9");
@@ -322,20 +350,20 @@ namespace Ralvitra.Tests
                 foreach (var popup in new[] { "E-Modulus", "Deflection", "Delta Deflection", "Corrected E-Modulus" })
                 {
                     app.Host.Tap(popup + " Formula");
-                    Assert.True(app.Host.WaitFor("--- popup: "), app.Host.Screen());
+                    Shows(app, "--- popup: ");
                     app.Host.Tap("Ok");
-                    Assert.DoesNotContain("--- popup: ", app.Host.Screen());
+                    Hides(app, "--- popup: ");
                 }
                 app.Host.Tap("Save");
-                Assert.True(app.Host.WaitFor("=== Settings ==="), app.Host.Screen());
+                Shows(app, "=== Settings ===");
+                WaitUntil(app, () => Stored<UserCompactionSettings>(app).TargetEmoduliDropsRequiredCount == 4);
 
                 app.Restart();
                 OpenSettings(app);
                 Open(app, "Compaction Settings", "Compaction Settings");
-                var screen = app.Host.Screen();
-                Assert.Contains("[Entry Target E-Modulus: 80]", screen);
-                Assert.Contains("[Entry Target E-Modulus Percentage: 0.9]", screen);
-                Assert.Contains("[Entry E-Modulus Drops: 4]", screen);
+                Shows(app, "[Entry Target E-Modulus: 80]");
+                Shows(app, "[Entry Target E-Modulus Percentage: 0.9]");
+                Shows(app, "[Entry E-Modulus Drops: 4]");
                 Assert.False(ViewModel<CompactionSettingsPageViewModel>(app).DisabledSelected);
             }
         }
@@ -353,20 +381,21 @@ namespace Ralvitra.Tests
                 {
                     var navigation = ((PrismApplication)app.Host.App).NavigationService;
                     Assert.True(app.Host.Invoke(() => navigation.NavigateAsync("RalvitraNavigationPage/UserSettingsPage")).Result.Success);
-                    Assert.True(app.Host.WaitFor("[Entry Sample Time"), app.Host.Screen());
+                    Shows(app, "[Entry Sample Time");
                 }
 
                 OpenUserSettings();
-                Assert.Contains("[Entry Sample Time: 60]", app.Host.Screen());
-                Assert.Contains("[Picker Load Plate Diameter: 300]", app.Host.Screen());
+                Shows(app, "[Entry Sample Time: 60]");
+                Shows(app, "[Picker Load Plate Diameter: 300]");
                 app.Host.Type("Sample Time", "70");
                 app.Host.Pick("Load Plate Diameter", "150");
                 app.Host.Tap("Save");
+                WaitUntil(app, () => Stored<UserDeviceSettings>(app).SampleTime == 70);
 
                 app.Restart();
                 OpenUserSettings();
-                Assert.Contains("[Entry Sample Time: 70]", app.Host.Screen());
-                Assert.Contains("[Picker Load Plate Diameter: 150]", app.Host.Screen());
+                Shows(app, "[Entry Sample Time: 70]");
+                Shows(app, "[Picker Load Plate Diameter: 150]");
             }
         }
 
@@ -409,7 +438,7 @@ namespace Ralvitra.Tests
             using (var app = AppSession.Started(device: true))
             {
                 OpenSettings(app);
-                Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                Open(app, "Data Acquisition Settings", "Data Acquisition Settings", "[Entry Trigger Level: 0.9]");
                 app.Host.Type("Pre Sample Time", "12");
                 app.Host.Type("Trigger Level", "2");
                 app.Host.Tap("Save");
@@ -454,16 +483,16 @@ namespace Ralvitra.Tests
             using (var app = AppSession.Started())
             {
                 OpenSettings(app);
-                Open(app, "Mechanical Settings", "Mechanical Settings");
+                Open(app, "Mechanical Settings", "Mechanical Settings", "[Picker Load Plate Diameter: 300]");
                 app.Host.Pick("Load Plate Diameter", "200");
                 app.Host.Type("Number of Geophones", "2");
                 app.Host.Type("Radial Offeset D2", "40");
                 app.Host.Back();
-                Open(app, "Calculation Settings", "Calculation Settings");
+                Open(app, "Calculation Settings", "Calculation Settings", "[Entry Mold Height H: 114]");
                 app.Host.Type("Poisson's Ratio v", "0.4");
                 app.Host.Type("Stress Distribution f", "2.5");
                 app.Host.Back();
-                Open(app, "Data Acquisition Settings", "Data Acquisition Settings");
+                Open(app, "Data Acquisition Settings", "Data Acquisition Settings", "[Entry Trigger Level: 0.9]");
                 app.Host.Type("Pulse Base", "50");
                 app.Host.Back();
 
@@ -482,7 +511,7 @@ namespace Ralvitra.Tests
                 Assert.Equal(20, drop.LoadPulseDuration, 0);
                 Assert.Equal(2, drop.IndexEnd);
 
-                Open(app, "Calculation Settings", "Calculation Settings");
+                Open(app, "Calculation Settings", "Calculation Settings", "[Entry Poisson's Ratio v: 0.4]");
                 app.Host.Tap("Lab (Proctor mold)");
                 app.Host.Answer("OK");
                 app.Host.Type("Mold Height H", "120");

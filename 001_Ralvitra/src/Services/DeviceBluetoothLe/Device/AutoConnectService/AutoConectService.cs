@@ -64,9 +64,14 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
           {
                // The loop wakes every 6 seconds and keeps going until its own token source is
                // cancelled; a replaced source stops only the loop that read it.
-               while (!this.timerTokenSource.IsCancellationRequested)
+               var tokenSource = this.timerTokenSource;
+               while (!tokenSource.IsCancellationRequested)
                {
                     await Task.Delay(timerMilliseconds);
+                    if (tokenSource.IsCancellationRequested)
+                    {
+                         break;
+                    }
                     try
                     {
                          // Exceptions are logged so that one failed tick does not end the loop.
