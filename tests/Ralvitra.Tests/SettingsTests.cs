@@ -92,19 +92,10 @@ namespace Ralvitra.Tests
             {
                 SeedPairedDevice(app);
                 OpenSettings(app);
-                var pages = new Dictionary<string, string>
+                foreach (var title in new[] { "Licenses", "General Settings", "Data Acquisition Settings", "Mechanical Settings",
+                    "Calculation Settings", "Statistics Settings", "Compaction Settings" })
                 {
-                    ["Licenses"] = "Licenses",
-                    ["General Settings"] = "General Settings",
-                    ["Data Acquisition Settings"] = "Data Acquisition Settings",
-                    ["Mechanical Settings"] = "Mechanical Settings",
-                    ["Calculation Settings"] = "Calculation Settings",
-                    ["Statistics Settings"] = "Statistics Settings",
-                    ["Compaction Settings"] = "Compaction Settings",
-                };
-                foreach (var page in pages)
-                {
-                    Open(app, page.Key, page.Value);
+                    Open(app, title, title);
                     app.Host.Back();
                     Shows(app, "=== Settings ===");
                 }
