@@ -375,6 +375,15 @@ namespace Launcher
                 foreach (var c in Children(e)) foreach (var t in Texts(c)) yield return t;
             }
 
+            /// <summary>The file names of the visible images inside an element (any view with an ImageSource Source).</summary>
+            static IEnumerable<string> IconNames(Element e)
+            {
+                if (e == null || !Visible(e)) yield break;
+                var name = ImageName(e.GetType().GetProperty("Source")?.GetValue(e) as ImageSource);
+                if (!string.IsNullOrEmpty(name)) yield return name;
+                foreach (var c in Children(e)) foreach (var n in IconNames(c)) yield return n;
+            }
+
             static string ImageName(ImageSource source) =>
                 source is FileImageSource f ? f.File : source is UriImageSource u ? u.Uri?.ToString() : source != null ? "image" : null;
 
@@ -480,9 +489,12 @@ namespace Launcher
 
                 if (view != null && Taps(view).Any() && !Children(e).Any(Interactive))
                 {
-                    // A tappable card of labels/images: one line, found by any of its texts.
+                    // A tappable card of labels/images: one line, found by any of its texts; a card with no
+                    // text by the files of the images (icons) it shows, or else by its type.
                     var texts = Texts(e).ToList();
-                    var item = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + (texts.Count > 0 ? string.Join(" · ", texts) : e.GetType().Name) + "]", Tap = TapAction(view), Enabled = view.IsEnabled };
+                    if (texts.Count == 0) texts = IconNames(e).ToList();
+                    if (texts.Count == 0) texts.Add(e.GetType().Name);
+                    var item = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + string.Join(" · ", texts) + "]", Tap = TapAction(view), Enabled = view.IsEnabled };
                     item.Names.AddRange(texts);
                     item.Names.Add(string.Join(" ", texts));
                     Add(item);

@@ -204,6 +204,7 @@ namespace Prism.Navigation
 
         public async Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters)
         {
+            navigating++;
             try
             {
                 await NavigateCoreAsync(name, parameters ?? new NavigationParameters());
@@ -214,6 +215,10 @@ namespace Prism.Navigation
                 logger.Log($"NavigateAsync(\"{name}\") from {Page?.GetType().Name ?? "the application"} failed: {e}", Category.Exception, Priority.High);
                 return new NavigationResult { Success = false, Exception = e };
             }
+            finally
+            {
+                navigating--;
+            }
         }
 
         public Task<INavigationResult> GoBackAsync() => GoBackAsync(null);
@@ -221,6 +226,7 @@ namespace Prism.Navigation
         public async Task<INavigationResult> GoBackAsync(INavigationParameters parameters)
         {
             parameters = parameters ?? new NavigationParameters();
+            navigating++;
             try
             {
                 var current = Page ?? VisibleEntry(true) ?? throw new InvalidOperationException("There is no page to go back from.");
@@ -255,6 +261,27 @@ namespace Prism.Navigation
                 logger.Log($"GoBackAsync from {Page?.GetType().Name ?? "the application"} failed: {e}", Category.Exception, Priority.High);
                 return new NavigationResult { Success = false, Exception = e };
             }
+            finally
+            {
+                navigating--;
+            }
+        }
+
+        /// <summary>Above zero while this stand-in navigates: a NavigationPage popped meanwhile is its own doing.</summary>
+        static int navigating;
+
+        /// <summary>A NavigationPage popped a page by itself, i.e. on the device's Back key (Prism's
+        /// NavigationPageSystemGoBackBehavior): the popped page is left and destroyed, and the page now on
+        /// top (the selected tab of a TabbedPage) is navigated to.</summary>
+        static void SystemGoBack(object sender, NavigationEventArgs e)
+        {
+            if (navigating > 0) return;
+            var parameters = new NavigationParameters();
+            PageUtilities.OnNavigatedFrom(e.Page, parameters);
+            Page target = ((NavigationPage)sender).CurrentPage;
+            while (target is TabbedPage tabs && tabs.CurrentPage != null) target = tabs.CurrentPage;
+            PageUtilities.OnNavigatedTo(target, parameters);
+            PageUtilities.DestroyPage(e.Page);
         }
 
         async Task NavigateCoreAsync(string uri, INavigationParameters parameters)
@@ -292,7 +319,7 @@ namespace Prism.Navigation
                 if (first < 0 || (!work.More && first == 0)) throw new InvalidOperationException($"'{uri}' goes back past the first page of the NavigationPage.");
                 var leaving = stack.Skip(first).ToList();   // the entry, the pages under it that '..' removes, and any above it
                 if (work.More)
-                    await PushIntoAsync(nav, work);
+                    await PushIntoAsync(nav, work, false);
                 // The pages that leave are taken out from under the top page; then, with nothing pushed, the top is popped.
                 foreach (var page in leaving.Where(p => p != nav.CurrentPage && nav.Navigation.NavigationStack.Contains(p)))
                     nav.Navigation.RemovePage(page);
@@ -312,12 +339,12 @@ namespace Prism.Navigation
                 if (old != null) work.Removed.Add(old);
             }
             else if (current is NavigationPage navigationPage)
-                await PushIntoAsync(navigationPage, work);
+                await PushIntoAsync(navigationPage, work, true);
             else
             {
                 var nav = ContainingNavigationPage(current, out _);
                 if (nav != null)
-                    await PushIntoAsync(nav, work);
+                    await PushIntoAsync(nav, work, false);
                 else if (IsShown(current))
                     while (work.More)
                     {
@@ -334,10 +361,12 @@ namespace Prism.Navigation
             foreach (var page in work.Removed) PageUtilities.DestroyPage(page);
         }
 
-        /// <summary>Pushes the remaining segments, one page each, into nav.</summary>
-        async Task PushIntoAsync(NavigationPage nav, Work work)
+        /// <summary>Pushes the remaining segments, one page each, into nav. Only a navigation from the NavigationPage
+        /// itself (fromNavigationPage) clears its stack, for the first page pushed; the pages after it, and a page
+        /// pushed from a page inside the stack, go on top as Prism pushes them.</summary>
+        async Task PushIntoAsync(NavigationPage nav, Work work, bool fromNavigationPage)
         {
-            while (work.More)
+            for (var first = fromNavigationPage; work.More; first = false)
             {
                 var page = await BuildAsync(work);
                 if (await TryPushPopupAsync(page)) continue;
@@ -347,7 +376,7 @@ namespace Prism.Navigation
                     continue;
                 }
                 await nav.PushAsync(page, false);
-                if ((nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
+                if (first && (nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
                     foreach (var old in nav.Navigation.NavigationStack.Where(p => p != page).ToList())
                     {
                         nav.Navigation.RemovePage(old);
@@ -374,7 +403,7 @@ namespace Prism.Navigation
             NavigatingTo(page, segment.Parameters);
             work.Created.Add((page, segment.Parameters));
             if (page is NavigationPage nav)
-                await PushIntoAsync(nav, work);
+                await PushIntoAsync(nav, work, true);
             else if (page is MasterDetailPage masterDetail && work.More)
             {
                 masterDetail.Detail = await BuildAsync(work);
@@ -403,6 +432,7 @@ namespace Prism.Navigation
             }
             if (entry.ViewModelType != null && ViewModelLocator.GetAutowireViewModel(page) == null)
                 ViewModelLocator.SetAutowireViewModel(page, true);
+            if (page is NavigationPage navigationPage) navigationPage.Popped += SystemGoBack;
             return page;
         }
 
