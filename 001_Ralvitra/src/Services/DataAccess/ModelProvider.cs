@@ -83,7 +83,9 @@ namespace Ralvitra.Services.DataAccess
 
                 var appSettings = await GetAppSettings(state.AppSettingsId.GetValueOrDefault());
 
-                if (appSettings != null)
+                // Calls made while the first load ran keep the settings it cached, so every
+                // caller shares one instance.
+                if (appSettings != null && applicationSettings == null)
                 {
                     applicationSettings = appSettings;
                 }

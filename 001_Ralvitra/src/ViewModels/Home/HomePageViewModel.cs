@@ -293,10 +293,13 @@ namespace Ralvitra.ViewModels.Home
                                 //Bypass filding Locaitons and session in Project
                                 var lstPrjId = userSettings.LastProjectId;
                                 // LastProjectId is forced to the loaded project's id for the
-                                // duration of each location query and then restored.
+                                // duration of each location query and then restored. The query
+                                // reads it as it starts, so it is restored before the query is
+                                // awaited.
                                 userSettings.LastProjectId = id;
-                                var locs = await modelProvider.GetRalvitraLocations(s.RalvitraSessionId);
+                                var locsQuery = modelProvider.GetRalvitraLocations(s.RalvitraSessionId);
                                 userSettings.LastProjectId = lstPrjId;
+                                var locs = await locsQuery;
 
                                 if (locs != null)
                                 {

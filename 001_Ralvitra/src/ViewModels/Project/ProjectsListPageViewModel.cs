@@ -287,9 +287,12 @@ namespace Ralvitra.ViewModels.Project
                         {
                             // LastProjectId is set to the project being counted around the
                             // location query and restored right after; it is not saved here.
+                            // The query reads it as it starts, so it is restored before the
+                            // query is awaited and no other page sees the counted project.
                             appSetting.LastProjectId = prj.RalvitraProjectId;
-                            IQueryable<RalvitraLocation> locs = await modelProvider.GetRalvitraLocations(ses.RalvitraSessionId);
+                            var locsQuery = modelProvider.GetRalvitraLocations(ses.RalvitraSessionId);
                             appSetting.LastProjectId = lastProjectId;
+                            IQueryable<RalvitraLocation> locs = await locsQuery;
                             // A session whose location query returns null counts as zero
                             // locations.
                             if (locs != null)
