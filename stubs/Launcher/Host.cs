@@ -492,7 +492,13 @@ namespace Launcher
                 var children = Children(e).ToList();
                 if (children.Count == 0 && view != null && e.GetType().Name == "Map") { Line(indent + MapLine(e)); return; }
                 if (view != null && Taps(view).Any())
-                    Add(new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + "]", Names = { e.GetType().Name }, Tap = TapAction(view), Enabled = view.IsEnabled });
+                {
+                    // A tappable card that holds other controls: found by its type or by any of its texts.
+                    var texts = Texts(e).ToList();
+                    var card = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + (texts.Count > 0 ? ": " + texts[0] : "") + "]", Names = { e.GetType().Name }, Tap = TapAction(view), Enabled = view.IsEnabled };
+                    card.Names.AddRange(texts);
+                    Add(card);
+                }
                 foreach (var c in children) Walk(c, indent);
             }
 

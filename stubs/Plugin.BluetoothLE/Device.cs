@@ -198,7 +198,8 @@ namespace Plugin.BluetoothLE
             if (!Link.IsConnected()) return Observable.Throw<CharacteristicGattResult>(new InvalidOperationException("The device is not connected"));
             var copy = (byte[])value.Clone();
             Link.Peripheral.Receive(copy);
-            return Observable.Return(new CharacteristicGattResult(copy));
+            // The write response comes back later from the radio, never during the call.
+            return Observable.Return(new CharacteristicGattResult(copy), System.Reactive.Concurrency.TaskPoolScheduler.Default);
         });
     }
 }

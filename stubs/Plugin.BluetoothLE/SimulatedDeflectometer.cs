@@ -69,7 +69,8 @@ namespace Plugin.BluetoothLE
         /// <summary>Elastic modulus of the simulated ground under the plate, in MPa.</summary>
         public double SoilModulusMpa { get; set; }
         public double AdcSensitivity { get; private set; }
-        public int DropCount { get; private set; }
+        /// <summary>The drop counter the device keeps over its life (GET PROGRAM DropCount).</summary>
+        public int DropCount { get; set; }
         public bool PoweredOn { get; private set; }
         public bool Advertising => PoweredOn && !Link.IsConnected();
         public bool IsConnected => Link.IsConnected();
@@ -108,6 +109,12 @@ namespace Plugin.BluetoothLE
             OnRadio(() => Send(frame));
             Log($"drop {peakForceKn.ToString(CultureInfo.InvariantCulture)} kN -> {frame.Length} bytes");
             return true;
+        }
+
+        /// <summary>A calibration value as the device stores it, e.g. "ForceSlope" or "GeoDamping 2"; "?" when not set.</summary>
+        public string CalibrationValue(string name)
+        {
+            lock (gate) return Value(calibration, name);
         }
 
         /// <summary>Waits until the app has armed the device (true) or the timeout passed (false).</summary>

@@ -317,7 +317,7 @@ namespace Prism.Navigation
             {
                 var nav = ContainingNavigationPage(current, out _);
                 if (nav != null)
-                    await PushIntoAsync(nav, work);
+                    await PushIntoAsync(nav, work, clear: false);
                 else if (IsShown(current))
                     while (work.More)
                     {
@@ -334,10 +334,12 @@ namespace Prism.Navigation
             foreach (var page in work.Removed) PageUtilities.DestroyPage(page);
         }
 
-        /// <summary>Pushes the remaining segments, one page each, into nav.</summary>
-        async Task PushIntoAsync(NavigationPage nav, Work work)
+        /// <summary>Pushes the remaining segments, one page each, into nav. When clear, the first page pushed
+        /// replaces nav's stack if nav asks for that (navigating through the NavigationPage itself); a page
+        /// pushed from a page inside nav, or after another page of the same path, goes on top.</summary>
+        async Task PushIntoAsync(NavigationPage nav, Work work, bool clear = true)
         {
-            while (work.More)
+            for (var first = clear; work.More; first = false)
             {
                 var page = await BuildAsync(work);
                 if (await TryPushPopupAsync(page)) continue;
@@ -347,7 +349,7 @@ namespace Prism.Navigation
                     continue;
                 }
                 await nav.PushAsync(page, false);
-                if ((nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
+                if (first && (nav as INavigationPageOptions ?? nav.BindingContext as INavigationPageOptions)?.ClearNavigationStackOnNavigation == true)
                     foreach (var old in nav.Navigation.NavigationStack.Where(p => p != page).ToList())
                     {
                         nav.Navigation.RemovePage(old);

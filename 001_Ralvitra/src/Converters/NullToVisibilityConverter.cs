@@ -5,14 +5,14 @@ using Xamarin.Forms;
 namespace Ralvitra.Converters
 {
     /// <summary>
-    /// IsVisible from a reference: visible when the value is set. With ConverterParameter=Not the
-    /// result is reversed, visible only while the value is null.
+    /// IsVisible from a reference: visible while the value is null (a hint or placeholder). With
+    /// ConverterParameter=Not the result is reversed, visible only when the value is set.
     /// </summary>
     public class NullToVisibilityConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var visible = value != null;
+            var visible = value == null;
             if (IsNot(parameter))
                 visible = !visible;
             return visible;

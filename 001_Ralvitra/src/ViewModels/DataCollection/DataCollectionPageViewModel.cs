@@ -263,6 +263,7 @@ namespace Ralvitra.ViewModels.DataCollection
                             }
 
                             this.Drops.Remove(this.SelectedDrop);
+                            this.SelectedDrop = dp;
                         }
                     }
                     catch (Exception ex)

@@ -64,9 +64,14 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
           {
                // The loop wakes every 6 seconds and keeps going until its own token source is
                // cancelled; a replaced source stops only the loop that read it.
-               while (!this.timerTokenSource.IsCancellationRequested)
+               var timerToken = this.timerTokenSource.Token;
+               while (!timerToken.IsCancellationRequested)
                {
                     await Task.Delay(timerMilliseconds);
+                    if (timerToken.IsCancellationRequested)
+                    {
+                         break;
+                    }
                     try
                     {
                          // Exceptions are logged so that one failed tick does not end the loop.
@@ -923,6 +928,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
                                    {
                                         // pop off a request to scan
                                         _ = await this.ScanForDevicesCommand(attempTimout);
+                                        _ = this.locatedDevices.TryGetValue(this.Equipment.Uuid, out hardwareDevice);
                                    }
                               }
                               if (hardwareDevice != null)
