@@ -1,7 +1,7 @@
 // Stand-in for Prism.Forms (Prism.Navigation): navigation parameters, the navigation-aware interfaces and
 // PageNavigationService, which navigates Xamarin.Forms pages by URI as Prism does: "A/B" (pushes into the
 // current NavigationPage, or builds pages inside container pages), "../X", absolute "/A/B" (new MainPage),
-// NavigationPage / MasterDetailPage / TabbedPage (?createTab=&selectedTab=) segments, and GoBackAsync.
+// NavigationPage / MasterDetailPage / TabbedPage (?createTab=&selectedTab=) segments, GoBackAsync, and pops by the Back key.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -204,6 +204,7 @@ namespace Prism.Navigation
 
         public async Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters)
         {
+            serviceNavigations++;
             try
             {
                 await NavigateCoreAsync(name, parameters ?? new NavigationParameters());
@@ -214,6 +215,10 @@ namespace Prism.Navigation
                 logger.Log($"NavigateAsync(\"{name}\") from {Page?.GetType().Name ?? "the application"} failed: {e}", Category.Exception, Priority.High);
                 return new NavigationResult { Success = false, Exception = e };
             }
+            finally
+            {
+                serviceNavigations--;
+            }
         }
 
         public Task<INavigationResult> GoBackAsync() => GoBackAsync(null);
@@ -221,6 +226,7 @@ namespace Prism.Navigation
         public async Task<INavigationResult> GoBackAsync(INavigationParameters parameters)
         {
             parameters = parameters ?? new NavigationParameters();
+            serviceNavigations++;
             try
             {
                 var current = Page ?? VisibleEntry(true) ?? throw new InvalidOperationException("There is no page to go back from.");
@@ -255,6 +261,27 @@ namespace Prism.Navigation
                 logger.Log($"GoBackAsync from {Page?.GetType().Name ?? "the application"} failed: {e}", Category.Exception, Priority.High);
                 return new NavigationResult { Success = false, Exception = e };
             }
+            finally
+            {
+                serviceNavigations--;
+            }
+        }
+
+        /// <summary>Navigations and GoBacks of the services under way (they run on the main thread).</summary>
+        static int serviceNavigations;
+
+        /// <summary>
+        /// A page popped by the system (the Back key) rather than by a navigation service: as Prism's
+        /// system go-back behaviour does, the popped page is navigated from and destroyed and the page
+        /// now shown is navigated to.
+        /// </summary>
+        static void OnSystemGoBack(object sender, NavigationEventArgs e)
+        {
+            if (serviceNavigations > 0) return;
+            var parameters = new NavigationParameters();
+            NavigatedFrom(e.Page, parameters);
+            if (((NavigationPage)sender).CurrentPage is Page current) NavigatedTo(current, parameters);
+            PageUtilities.DestroyPage(e.Page);
         }
 
         async Task NavigateCoreAsync(string uri, INavigationParameters parameters)
@@ -376,7 +403,10 @@ namespace Prism.Navigation
             NavigatingTo(page, segment.Parameters);
             work.Created.Add((page, segment.Parameters));
             if (page is NavigationPage nav)
+            {
+                nav.Popped += OnSystemGoBack;
                 await PushIntoAsync(nav, work);
+            }
             else if (page is MasterDetailPage masterDetail && work.More)
             {
                 masterDetail.Detail = await BuildAsync(work);

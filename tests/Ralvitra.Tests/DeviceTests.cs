@@ -113,7 +113,8 @@ namespace Ralvitra.Tests
         }
 
         /// <summary>
-        /// With a Paid licence for the paired device and the E-Modulus criterion selected, each
+        /// After pairing (and a look at the device page, which stops the service until left), the
+        /// service connects and arms. With a Paid licence for the paired device and the E-Modulus criterion selected, each
         /// drop at a new location is stored and shown with its own force, deflection, E-modulus
         /// and graph; Previous/Next step through them, delete removes one; the Compaction tab
         /// shows the state the drops computed and opens the formula popup. A text line where the
@@ -135,6 +136,10 @@ namespace Ralvitra.Tests
                     ScanAndConnect(host);
                     host.Tap("Set As Default");
                     Assert.True(host.WaitFor("My Devices"), host.Screen());
+                    // The device page stops the service; leaving it with the Back key starts it again.
+                    host.Tap(Device.SerialNumber);
+                    Assert.True(host.WaitFor("Device Information"), host.Screen());
+                    host.Back();
 
                     host.Tap("Menu");
                     host.Tap("Settings");
