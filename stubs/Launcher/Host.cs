@@ -498,9 +498,12 @@ namespace Launcher
                 if (children.Count == 0 && view != null && e.GetType().Name == "Map") { Line(indent + MapLine(e)); return; }
                 if (view != null && Taps(view).Any())
                 {
-                    // A tappable card that holds controls is found by its type or by its first label (its heading).
+                    // A tappable card that holds controls is found by its type, its first label (its heading)
+                    // or any of its texts.
                     var heading = FirstLabel(e);
-                    Add(new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + (heading != null ? ": " + heading : "") + "]", Names = { e.GetType().Name, heading }, Tap = TapAction(view), Enabled = view.IsEnabled });
+                    var card = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + (heading != null ? ": " + heading : "") + "]", Names = { e.GetType().Name, heading }, Tap = TapAction(view), Enabled = view.IsEnabled };
+                    card.Names.AddRange(Texts(e));
+                    Add(card);
                 }
                 foreach (var c in children) Walk(c, indent);
             }
