@@ -928,6 +928,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
                                    {
                                         // pop off a request to scan
                                         _ = await this.ScanForDevicesCommand(attempTimout);
+                                        _ = this.locatedDevices.TryGetValue(this.Equipment.Uuid, out hardwareDevice);
                                    }
                               }
                               if (hardwareDevice != null)
