@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Launcher;
 using Microcharts;
+using Ralvitra.Model.Compaction;
 using Ralvitra.Model.Drop;
 using Ralvitra.Model.Location;
 using Ralvitra.Model.Project;
@@ -168,10 +169,11 @@ namespace Ralvitra.Tests
 
         /// <summary>
         /// J5: the project overview puts a pin for each location of every session at its position,
-        /// and its statistic cards count the sessions and locations.
+        /// its statistic cards count the sessions and locations, and its compaction chart counts
+        /// the locations that passed and failed.
         /// </summary>
         [Fact]
-        public void ProjectOverviewShowsLocationPinsAndStatisticCards()
+        public async Task ProjectOverviewShowsLocationPinsStatisticCardsAndCompactionChart()
         {
             using (var app = AppSession.Started())
             {
@@ -183,14 +185,22 @@ namespace Ralvitra.Tests
                 NewLocation(h, "Location 2", Bern);
                 h.Back();
                 h.Back();
+                var models = app.Resolve<IModelProvider>();
+                foreach (var (locationId, state) in new[] { (1, CompactionState.Passed), (2, CompactionState.Failed) })
+                {
+                    var compaction = new Compaction() { LocationId = locationId, Type = CustomCompactionType.Emoduli, State = state };
+                    Assert.True(await models.CreateCompaction(compaction));
+                }
                 // The overview reloads when its tab shows again, at most once in 2 s.
                 h.Wait(2);
                 h.Tap("Project Summary");
                 See(h, "[Map: Location 1, Location 2]");
                 See(h, "Sessions · 1");
                 See(h, "Locations · 2");
-                var pins = ViewModel<ProjectInfoPageViewModel>(h).Locations;
-                Assert.Equal(new[] { (47.3769, 8.5417), (46.948, 7.4474) }, pins.Select(p => (p.Position.Latitude, p.Position.Longitude)));
+                var overview = ViewModel<ProjectInfoPageViewModel>(h);
+                Assert.Equal(new[] { (47.3769, 8.5417), (46.948, 7.4474) }, overview.Locations.Select(p => (p.Position.Latitude, p.Position.Longitude)));
+                Assert.True(overview.DisplayCompactionStatistics);
+                Assert.Equal(new[] { 1f, 1f, 0f }, overview.CompactionChart.Entries.Select(e => e.Value));
             }
         }
 

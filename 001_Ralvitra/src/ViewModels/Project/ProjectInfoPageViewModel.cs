@@ -1,3 +1,4 @@
+using Ralvitra.Model.Compaction;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -326,9 +327,8 @@ namespace Ralvitra.ViewModels.Project
                     var locCount = 0;
                     var eastingAverage = new List<double>();
                     var depthAverage = new List<double>();
-                    // The compaction counters are reset on every load but are not incremented
-                    // anywhere in this method, so they stay zero here and
-                    // DisplayCompactionStatistics comes out false unless they are set elsewhere.
+                    // The compaction counters are reset on every load and count each location
+                    // below by the states of its compactions.
                     compactionNoAppliedLocationCount = 0;
                     compactionPassedLocationCount = 0;
                     compactionFailedLocationCount = 0;
@@ -354,6 +354,13 @@ namespace Ralvitra.ViewModels.Project
                                 };
 
                                 pins.Add(attnPin);
+
+                                // A location with a failed compaction fails, one with a passed
+                                // compaction passes, and one with neither has none applied.
+                                var states = (await modelProvider.GetCompactions(loc.RalvitraLocationId)).Select(c => c.State).ToList();
+                                if (states.Contains(CompactionState.Failed)) compactionFailedLocationCount++;
+                                else if (states.Contains(CompactionState.Passed)) compactionPassedLocationCount++;
+                                else compactionNoAppliedLocationCount++;
                             }
 
                             // The location count is added per session only when the locations list

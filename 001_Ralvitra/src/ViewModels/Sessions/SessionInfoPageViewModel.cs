@@ -1,3 +1,4 @@
+using Ralvitra.Model.Compaction;
 using Microcharts;
 using Microsoft.AppCenter.Crashes;
 using Prism.Commands;
@@ -389,9 +390,8 @@ namespace Ralvitra.ViewModels.Sessions
 
 						if (locs != null)
 						{
-							// The compaction counters are reset but never incremented in this
-							// loop, so projectHasCompaction stays false and the donut is not built
-							// here.
+							// The compaction counters are reset and count each location below by
+							// the states of its compactions.
 							this.compactionNoAppliedLocationCount = 0;
 							this.compactionPassedLocationCount = 0;
 							this.compactionFailedLocationCount = 0;
@@ -416,6 +416,13 @@ namespace Ralvitra.ViewModels.Sessions
 									Position = new Position(loc.Latitude, loc.Longitude),
 									Label = !string.IsNullOrEmpty(loc.Name) ? loc.Name : "N/A"
 								});
+
+								// A location with a failed compaction fails, one with a passed
+								// compaction passes, and one with neither has none applied.
+								var states = (await modelProvider.GetCompactions(loc.RalvitraLocationId)).Select(c => c.State).ToList();
+								if (states.Contains(CompactionState.Failed)) this.compactionFailedLocationCount++;
+								else if (states.Contains(CompactionState.Passed)) this.compactionPassedLocationCount++;
+								else this.compactionNoAppliedLocationCount++;
 
 								locCount++;
 							}
