@@ -198,11 +198,19 @@ namespace Ralvitra.Tests
 
                     app.Restart();
                     OpenLocation(app.Host);
+                    Assert.True(app.Host.WaitFor("Drops: 2"), app.Host.Screen());
                     app.Host.Tap("Data Collection");
                     Assert.True(app.Host.WaitFor("Drop - 2 ·"), app.Host.Screen());
                     Assert.True(app.Host.WaitFor("15.0"), app.Host.Screen());
                     app.Host.Tap("Previous Drop");
                     Assert.True(app.Host.WaitFor("10.0"), app.Host.Screen());
+
+                    // The location's stored averages are those of its two remaining drops.
+                    app.Host.Back();
+                    Assert.True(app.Host.WaitFor("Location 1 · 2"), app.Host.Screen());
+                    app.Host.Tap("Session Summary");
+                    Assert.True(app.Host.WaitFor($"Average E-Modulus: {(drops[0].E1 + drops[1].E1) / 2:F2}"), app.Host.Screen());
+                    Assert.True(app.Host.WaitFor($"Average Deflection: {(drops[0].PeakD1 + drops[1].PeakD1) / 2:F2}"), app.Host.Screen());
                 }
             }
             finally

@@ -116,6 +116,13 @@ namespace Ralvitra.Tests
                 var screen = app.Host.Screen();
                 var emod = screen.Split('\n').SkipWhile(l => l != "D1").Skip(3).First();
                 Assert.InRange(double.Parse(emod, System.Globalization.CultureInfo.InvariantCulture), 45, 55);
+
+                // The session overview averages the location's stored drop averages.
+                app.Host.Back();
+                app.Host.Tap("Session Summary");
+                Assert.True(app.Host.WaitFor("Average E-Modulus: "), app.Host.Screen());
+                var average = app.Host.Screen().Split('\n').Single(l => l.Contains("Average E-Modulus: ")).Split(": ")[1];
+                Assert.InRange(double.Parse(average, System.Globalization.CultureInfo.InvariantCulture), 45, 55);
             }
         }
 

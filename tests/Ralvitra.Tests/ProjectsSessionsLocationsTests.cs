@@ -377,6 +377,7 @@ namespace Ralvitra.Tests
                 NewLocation(h, "Location 1", Zurich, photo: true);
                 See(h, "Drops · 0");
                 See(h, "Images · 1");
+                See(h, "Pictures: 1");
 
                 Environment.SetEnvironmentVariable("RALVITRA_GPS", Bern);
                 h.Tap("New Location");

@@ -297,6 +297,7 @@ namespace Ralvitra.ViewModels.Common
 
                     await DropUtils.StoreDemoDrop(modelProvider, loc.RalvitraLocationId, i, extractedMeasurment, cal);
                 }
+                await DropUtils.UpdateLocationAverages(modelProvider, loc.RalvitraLocationId);
             }
             catch (Exception e)
             {

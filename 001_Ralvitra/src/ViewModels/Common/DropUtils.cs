@@ -7,6 +7,7 @@ using Ralvitra.Services.DeviceBluetoothLe.Calibration;
 using Ralvitra.Services.DeviceBluetoothLe.Device;
 using Microsoft.AppCenter.Crashes;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Ralvitra.ViewModels.Common
@@ -90,6 +91,7 @@ namespace Ralvitra.ViewModels.Common
                     dItem.DropId = drop.RalvitraDropId;
                 }
                 await modelProvider.CreateRalvitraDropMeasurment(drop.Measurments);
+                await UpdateLocationAverages(modelProvider, locationId);
                 // Compaction values are updated only for equipment whose serial has a pro license.
                 if (await AccountUtils.HasProLicense(modelProvider, equipment.DeviceSn))
                 {
@@ -173,6 +175,19 @@ namespace Ralvitra.ViewModels.Common
                 return drop;
             }
             return drop;
+        }
+
+        /// <summary>
+        /// Stores on the location the averages of its drops' E1 and PeakD1, as the demo data
+        /// service does; a location without drops gets 0 for both.
+        /// </summary>
+        public static async Task UpdateLocationAverages(IModelProvider modelProvider, int locationId)
+        {
+            var drops = (await modelProvider.GetRalvitraDrops(locationId)).ToList();
+            var location = await modelProvider.GetRalvitraLocation(locationId);
+            location.AverageE = drops.Any() ? drops.Average(t => t.E1) : 0;
+            location.AverageD = drops.Any() ? drops.Average(t => t.PeakD1) : 0;
+            await modelProvider.SaveRalvitraLocation(location);
         }
     }
 }

@@ -244,6 +244,7 @@ namespace Ralvitra.ViewModels.DataCollection
                         await this.modelProvider.DeleteRalvitraDropSettigns(this.SelectedDrop.DropSettingsId);
                         await this.modelProvider.DeleteRalvitraDropMeasurments(selectedDrop.RalvitraDropId);
                         await this.modelProvider.DeleteRalvitraDrop(selectedDrop.RalvitraDropId);
+                        await DropUtils.UpdateLocationAverages(this.modelProvider, this.Location.RalvitraLocationId);
                         // The steps run in this order: delete the settings, then the measurements,
                         // then the drop record. After that, the drop at position Count - 2 has its
                         // data loaded before the selected drop is removed from the list.

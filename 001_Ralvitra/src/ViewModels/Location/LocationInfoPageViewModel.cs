@@ -293,6 +293,8 @@ namespace Ralvitra.ViewModels.Location
                     {
                         var settings = await modelProvider.GetApplicationSettings();
                         var units = settings.MeasuringUnits;
+                        Location.DropCount = (await modelProvider.GetRalvitraDrops(location.RalvitraLocationId)).Count();
+                        ImagesCount = (await modelProvider.GetRalvitraLocationFiles(location.RalvitraLocationId)).Count();
                         var aggr = await AggregationUtils.ComputeAggregationsLocationLevel(location.RalvitraLocationId, modelProvider, units);
                         Aggregations = new ObservableCollection<Aggregation>(aggr.OrderBy(g => g.Order));
                     }

@@ -222,6 +222,10 @@ namespace Ralvitra.ViewModels.Location
             {
                 var query = await modelProvider.GetRalvitraLocations(Session.RalvitraSessionId);
                 var toList = query.ToList();
+                foreach (var location in toList)
+                {
+                    location.DropCount = (await modelProvider.GetRalvitraDrops(location.RalvitraLocationId)).Count();
+                }
                 HasData = toList.Any();
                 Locations = new ObservableCollection<RalvitraLocation>(toList);
             }
