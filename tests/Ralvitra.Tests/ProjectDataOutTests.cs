@@ -128,7 +128,8 @@ namespace Ralvitra.Tests
 
         /// <summary>
         /// Menu About opens the About, Privacy Policy and Version tabs; Version shows the
-        /// information provider's version and the patch notes.
+        /// information provider's version, which the manifest gives as About's version, and the
+        /// patch notes.
         /// </summary>
         [Fact]
         public void AboutShowsItsTabsAndTheVersion()
@@ -138,12 +139,14 @@ namespace Ralvitra.Tests
                 app.Host.Tap("Menu");
                 app.Host.Tap("About");
                 Assert.True(app.Host.WaitFor("Light Weight Deflectometer"), app.Host.Screen());
+                var about = app.Host.Screen().Split('\n').First(l => l.StartsWith("Version "));
                 app.Host.Tap("Privacy Policy");
                 Assert.Contains("[Privacy Policy]", app.Host.Screen());
                 app.Host.Tap("Version");
 
                 var screen = app.Host.Screen();
                 Assert.Contains("Version " + app.Resolve<IInformationProvider>().AppVersion + "\n", screen);
+                Assert.Contains(about + "\n", screen);
                 Assert.Contains("Patch Notes", screen);
                 Assert.Contains("Export option Fixed for West Cultures", screen);
             }

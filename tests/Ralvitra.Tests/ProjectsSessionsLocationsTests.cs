@@ -125,7 +125,8 @@ namespace Ralvitra.Tests
 
         /// <summary>
         /// J2-J4: the project list makes a project current, creates projects, and edits and deletes
-        /// them through EditProjectPage; deleting the current project leaves none current.
+        /// them through EditProjectPage; deleting the current project leaves none current. A delete
+        /// from a row keeps the counts of the remaining projects.
         /// </summary>
         [Fact]
         public async Task ProjectListChoosesCreatesEditsAndDeletesProjects()
@@ -164,6 +165,20 @@ namespace Ralvitra.Tests
                 Assert.Equal(new[] { "Bridge" }, (await models.GetRalvitraProjects()).Select(p => p.Name));
                 h.Tap("Home");
                 See(h, "Select a Project");
+
+                h.Tap("Projects");
+                h.Tap("Bridge");
+                See(h, "Project Summary");
+                NewSession(h, "Session 1");
+                h.Back();
+                h.Back();
+                NewProject(h, "Project 1");
+                h.Back();
+                See(h, "Bridge · 1 · 0");
+                h.Tap("Project 1 > Delete");
+                h.Answer("Yes");
+                Assert.True(Until(h, () => !h.Screen().Contains("Project 1 ·")), h.Screen());
+                See(h, "Bridge · 1 · 0");
             }
         }
 
@@ -206,10 +221,10 @@ namespace Ralvitra.Tests
 
         /// <summary>
         /// J7-J9: the session list opens a session, creates sessions, and edits and deletes them
-        /// through EditSessionPage.
+        /// through EditSessionPage; a session save reports its success.
         /// </summary>
         [Fact]
-        public void SessionListOpensCreatesEditsAndDeletesSessions()
+        public async Task SessionListOpensCreatesEditsAndDeletesSessions()
         {
             using (var app = AppSession.Started())
             {
@@ -231,6 +246,8 @@ namespace Ralvitra.Tests
                 h.Type("Title", "Morning");
                 h.Tap("Save");
                 See(h, "Morning · 0");
+                var models = app.Resolve<IModelProvider>();
+                Assert.True(await models.SaveRalvitraSession((await models.GetRalvitraSessions(1)).Single(s => s.Name == "Morning")));
 
                 h.Tap("Session 2 > Edit");
                 See(h, "[Entry Title: Session 2]");
@@ -478,7 +495,8 @@ namespace Ralvitra.Tests
 
         /// <summary>
         /// Name templates: the templates stored in the settings (a missing placeholder is
-        /// appended, a wrong one falls back to the default) name new projects, sessions and
+        /// appended after the text before any stray brace, a wrong one falls back to the default)
+        /// name new projects, sessions and
         /// locations with the first number not taken.
         /// </summary>
         [Fact]
@@ -491,7 +509,7 @@ namespace Ralvitra.Tests
                 var settings = await models.GetApplicationSettings();
                 settings.ProjectNameTemplate = "Site";
                 settings.SessionNameTemplate = "Run {1}";
-                settings.LocaionNameTemplate = "Point {0}";
+                settings.LocaionNameTemplate = "Point {x";
                 Assert.True(await models.SaveAppSettings(settings));
 
                 NewProject(h, "Site1");

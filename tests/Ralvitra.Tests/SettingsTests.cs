@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Prism.Unity;
 using Ralvitra.Model.App;
 using Ralvitra.Model.Hardware;
 using Ralvitra.Model.Settings;
@@ -117,7 +116,7 @@ namespace Ralvitra.Tests
                     OpenSettings(app);
                     Open(app, "General Settings", "General Settings", "[Entry Project Name Template: Project {0}]");
                     app.Host.Type("Project Name Template", "Site {0}");
-                    app.Host.Type("Session Name Template", "Day {0}");
+                    app.Host.Type("Session Name Template", "Day {x");
                     app.Host.Type("Location Name Template", "Spot {0}");
                     app.Host.Pick("Measuring Units", "Imperial");
                     app.Host.Tap("Save");
@@ -127,6 +126,7 @@ namespace Ralvitra.Tests
                     OpenSettings(app);
                     Open(app, "General Settings", "General Settings");
                         Shows(app, "[Entry Project Name Template: Site {0}]");
+                    Shows(app, "[Entry Session Name Template: Day {0}]");
                     Shows(app, "[Entry Location Name Template: Spot {0}]");
                     Shows(app, "[Picker Measuring Units: Imperial]");
                     app.Host.Back();
@@ -360,7 +360,7 @@ namespace Ralvitra.Tests
         }
 
         /// <summary>
-        /// The combined device settings page, which App registers but no page links to, loads the
+        /// The combined device settings page, which the menu's User Options opens, loads the
         /// stored device settings and saves its edits.
         /// </summary>
         [Fact]
@@ -370,8 +370,8 @@ namespace Ralvitra.Tests
             {
                 void OpenUserSettings()
                 {
-                    var navigation = ((PrismApplication)app.Host.App).NavigationService;
-                    Assert.True(app.Host.Invoke(() => navigation.NavigateAsync("RalvitraNavigationPage/UserSettingsPage")).Result.Success);
+                    app.Host.Tap("Menu");
+                    app.Host.Tap("User Options");
                     Shows(app, "[Entry Sample Time");
                 }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 
 namespace Android.Content
 {
@@ -81,12 +82,17 @@ namespace Android.Content.PM
         readonly Assembly app;
         internal PackageManager(Assembly app) { this.app = app; }
 
-        /// <summary>VersionName: the app assembly's informational version (without "+build"), else "1.0".</summary>
+        /// <summary>
+        /// VersionName: android:versionName of the AndroidManifest.xml that the app assembly
+        /// embeds, as a phone reads it from the APK's manifest; null without one.
+        /// </summary>
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
-            var v = app.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
-            if (!string.IsNullOrEmpty(v) && v.IndexOf('+') >= 0) v = v.Substring(0, v.IndexOf('+'));
-            return new PackageInfo { PackageName = packageName, VersionName = string.IsNullOrEmpty(v) ? "1.0" : v };
+            using (var manifest = app.GetManifestResourceStream("AndroidManifest.xml"))
+            {
+                var version = manifest == null ? null : (string)XDocument.Load(manifest).Root.Attribute(XName.Get("versionName", "http://schemas.android.com/apk/res/android"));
+                return new PackageInfo { PackageName = packageName, VersionName = version };
+            }
         }
     }
 

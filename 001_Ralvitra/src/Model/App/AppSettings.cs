@@ -81,9 +81,8 @@ namespace Ralvitra.Model.App
                     SetProperty(ref sessionNameTemplate, value);
                 else if (max == 0)
                 {
-                    // Unlike the project template, the whole value is kept here and "{0}" is
-                    // appended, so stray braces stay in the result.
-                    string tempValue = value + "{0}";
+                    // As for the project template, text from the first brace on is dropped.
+                    string tempValue = value.Split('{').First() + "{0}";
                     SetProperty(ref sessionNameTemplate, tempValue);
                 }
                 else
@@ -108,7 +107,7 @@ namespace Ralvitra.Model.App
                     SetProperty(ref locationNameTemplate, value);
                 else if (max == 0)
                 {
-                    string tempValue = value + "{0}";
+                    string tempValue = value.Split('{').First() + "{0}";
                     SetProperty(ref locationNameTemplate, tempValue);
                 }
                 else

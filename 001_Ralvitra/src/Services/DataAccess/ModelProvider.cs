@@ -1264,10 +1264,6 @@ namespace Ralvitra.Services.DataAccess
                     if (db != null)
                     {
                         int rowCount = await connection.UpdateAsync(session);
-                        // The connection may be closed twice on this path, because the close below
-                        // also runs.
-                        await connectionProvider.CloseAsyncConnection(connection);
-
                         returnState = rowCount > 0;
                     }
 

@@ -137,6 +137,7 @@ namespace Ralvitra.ViewModels.Base
             AboutCommand = new DelegateCommand(OnAboutCommand);
             HardwareCommand = new DelegateCommand(OnHardwareCommand);
             ChangeProjectCommand = new DelegateCommand(OnChangeProjectCommand);
+            UserOptionsCommand = new DelegateCommand(OnUserOptionsCommand);
 
             // Subscribed once here with no matching unsubscribe, unlike the Bluetooth handlers, so
             // it stays active across navigation away and back.
@@ -260,6 +261,18 @@ namespace Ralvitra.ViewModels.Base
             try
             {
                 await navigationService.NavigateAsync("RalvitraNavigationPage/MainSettingsPage");
+            }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
+        }
+
+        private async void OnUserOptionsCommand()
+        {
+            try
+            {
+                await navigationService.NavigateAsync("RalvitraNavigationPage/UserSettingsPage");
             }
             catch (Exception ex)
             {

@@ -97,26 +97,9 @@ namespace Ralvitra.ViewModels.Project
                         this.eventAggregator.GetEvent<ProjectSwitchedEvent>().Publish();
                         RefreshingList = true;
                         LoadProjectsCommand.RaiseCanExecuteChanged();
-                        try
-                        {
-                            // This reload does not fill SessionCount or LocationCount; those come
-                            // only from OnPageLoad.
-                            IQueryable<Model.Project.Project> objects = await this.modelProvider.GetRalvitraProjects();
-                            List<Model.Project.Project> update = objects.ToList();
-                            Projects = new ObservableCollection<Model.Project.Project>(update);
-                            // Reads the backing field, which the line above has just replaced.
-                            HasData = projects.Any();
-                            RefreshingList = false;
-                            LoadProjectsCommand.RaiseCanExecuteChanged();
-                        }
-                        catch (Exception e)
-                        {
-                            Crashes.TrackError(e);
-                            RefreshingList = false;
-                            LoadProjectsCommand.RaiseCanExecuteChanged();
-                        }
-                        // Reached even when the reload failed, because the inner catch swallows
-                        // the error.
+                        await OnPageLoad();
+                        // Reached even when the reload failed, because OnPageLoad catches the
+                        // error.
                         DeletingProject = false;
                         ProjectDeleteCommand.RaiseCanExecuteChanged();
                     }
