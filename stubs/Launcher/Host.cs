@@ -210,6 +210,8 @@ namespace Launcher
             public List<string> Names = new List<string>();
             public bool Enabled = true;
             public bool Active = true;
+            /// <summary>A card that holds controls: found by its texts only when no control has the text as its own.</summary>
+            public bool Holds;
             public Action Tap;
             public Action<string> Set;
         }
@@ -220,6 +222,7 @@ namespace Launcher
             readonly List<Item> items = new List<Item>();
             readonly StringBuilder text = new StringBuilder();
             string lastLabel;
+            string heading;
             bool active = true;
             public Page Top;
 
@@ -326,7 +329,8 @@ namespace Launcher
             {
                 name = (name ?? "").Trim();
                 var candidates = Active.Where(filter).ToList();
-                var found = candidates.FirstOrDefault(i => i.Names.Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)));
+                var exact = candidates.Where(i => i.Names.Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase))).ToList();
+                var found = exact.FirstOrDefault(i => !i.Holds) ?? exact.FirstOrDefault();
                 if (found != null) return found;
                 var partial = candidates.Where(i => i.Names.Any(n => n.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
                 if (partial.Count == 1) return partial[0];
@@ -414,7 +418,7 @@ namespace Launcher
                         Add(new Item
                         {
                             Kind = Kind.Input, Line = indent + "[" + input.GetType().Name + " " + (name ?? "") + ": " + (value ?? "") + "]" + (input.IsEnabled && !input.IsReadOnly ? "" : " (read-only)"),
-                            Names = { placeholder, lastLabel }, Enabled = input.IsEnabled && !input.IsReadOnly,
+                            Names = { placeholder, lastLabel, Under(placeholder), Under(lastLabel) }, Enabled = input.IsEnabled && !input.IsReadOnly,
                             Set = v => TypeInto(input, v),
                         });
                         return;
@@ -496,17 +500,21 @@ namespace Launcher
 
                 var children = Children(e).ToList();
                 if (children.Count == 0 && view != null && e.GetType().Name == "Map") { Line(indent + MapLine(e)); return; }
+                var outer = heading;
                 if (view != null && Taps(view).Any())
                 {
                     // A tappable card that holds controls is found by its type, its first label (its heading)
-                    // or any of its texts.
-                    var heading = FirstLabel(e);
-                    var card = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + (heading != null ? ": " + heading : "") + "]", Names = { e.GetType().Name, heading }, Tap = TapAction(view), Enabled = view.IsEnabled };
+                    // or any of its texts; its fields also by "<heading> > <field>".
+                    heading = FirstLabel(e);
+                    var card = new Item { Kind = Kind.Tappable, Line = indent + "[tap: " + e.GetType().Name + (heading != null ? ": " + heading : "") + "]", Names = { e.GetType().Name, heading }, Tap = TapAction(view), Enabled = view.IsEnabled, Holds = true };
                     card.Names.AddRange(Texts(e));
                     Add(card);
                 }
                 foreach (var c in children) Walk(c, indent);
+                heading = outer;
             }
+
+            string Under(string name) => heading == null || string.IsNullOrEmpty(name) ? null : heading + " > " + name;
 
             static string Picture(Element e) =>
                 ImageName(e.GetType().GetProperty("Source")?.GetValue(e) as ImageSource) ?? Children(e).Where(Visible).Select(Picture).FirstOrDefault(p => p != null);

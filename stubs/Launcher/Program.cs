@@ -2,7 +2,7 @@
 // starts the app (default RalvitraDroid), prints the screen after each action and whenever it
 // changes, and reads one action a line from stdin:
 //   tap <visible text>            (`tap <row> > <action>` for a list row's context action)
-//   type <field> <text>           (field: placeholder or label; the longest one that prefixes the rest)
+//   type <field> <text>           (field: placeholder or label, or `<card heading> > <label>`; the longest one that prefixes the rest)
 //   pick <picker> <item>          toggle <label>        answer <alert button>
 //   back    drop <peak force>    wait <seconds>    quit
 // EOF on stdin quits. A command that cannot be done prints one line starting with "error:".
