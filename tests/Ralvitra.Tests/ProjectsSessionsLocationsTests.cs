@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Launcher;
 using Microcharts;
+using Ralvitra.Model.App;
 using Ralvitra.Model.Compaction;
 using Ralvitra.Model.Drop;
 using Ralvitra.Model.Location;
@@ -673,7 +674,7 @@ namespace Ralvitra.Tests
         /// project stays whole.
         /// </summary>
         [Fact]
-        public async Task DeletingASessionOrAProjectTakesWhatLiesBelowWithIt()
+        public void DeletingASessionOrAProjectTakesWhatLiesBelowWithIt()
         {
             using (var app = AppSession.Started())
             {
@@ -710,7 +711,11 @@ namespace Ralvitra.Tests
                 Assert.DoesNotContain("Project 2", h.Screen());
                 Assert.False(Directory.Exists(ProjectFolder(app, 2)));
                 Assert.Single(Directory.GetFiles(ProjectFolder(app, 1), "*.jpg"));
-                Assert.Null((await app.Resolve<IModelProvider>().GetApplicationSettings()).LastProjectId);
+                // No project is stored as current (the list's count reload holds it as 0 in memory).
+                using (var settings = new SQLiteConnection(Path.Combine(app.Home.Path, "Documents", "Ralvitra", "Ralvitra.db3")))
+                {
+                    Assert.Null(settings.Table<AppSettings>().First().LastProjectId);
+                }
                 using (var one = ProjectDatabase(app, 1))
                 {
                     Assert.Equal((1, 1, 1), (one.Table<RalvitraSession>().Count(), one.Table<RalvitraLocation>().Count(), one.Table<RalvitraLocationFile>().Count()));
