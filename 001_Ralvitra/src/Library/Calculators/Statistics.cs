@@ -366,8 +366,6 @@ namespace Ralvitra.Library.Calculators
 				i++;
 			}
 
-			samples.Add(signal.Samples[signal.Samples.Length - 1]);
-			lengths.Add(signal.Tos[signal.Tos.Length - 1] - stations1[stations1.Count - 1]);
 			stations2.Add(signal.Tos[signal.Tos.Length - 1]);
 
 			avg.Add(MeanWeighted(samples.ToArray(), lengths.ToArray()));
