@@ -312,10 +312,10 @@ namespace Ralvitra.Library.DataTypes
 			if (startIndex < 0)
 				startIndex = 0;
 
-			// Upper clamp leaves the last sample unused, and a result longer than the signal gives
-			// a negative start.
-			if (startIndex > signal.Samples.Length - 1 - resultSamples)
-				startIndex = signal.Samples.Length - 1 - resultSamples;
+			// Upper clamp lets the slice end on the last sample, and a result longer than the signal
+			// gives a negative start.
+			if (startIndex > signal.Samples.Length - resultSamples)
+				startIndex = signal.Samples.Length - resultSamples;
 
 			for (var i = 0; i < ary.Length; i++)
 			{
@@ -332,10 +332,10 @@ namespace Ralvitra.Library.DataTypes
 			if (arrayStart < 0)
 				arrayStart = 0;
 
-			// The shifted start also leaves the last sample out, for example 10 samples and a
-			// slice of 4 start at 5.
+			// The shifted start keeps the last sample in, for example 10 samples and a
+			// slice of 4 start at 6.
 			if (arrayStart + result.Length > samples.Length)
-				arrayStart = samples.Length - result.Length - 1;
+				arrayStart = samples.Length - result.Length;
 
 			for (var i = 0; i < result.Length; i++)
 			{
@@ -394,7 +394,7 @@ namespace Ralvitra.Library.DataTypes
 			var d = Math.Pow(x0 / x1, 2);
 			var e = Math.Pow(x0 / x2, 2);
 			var f = (x0 - (x1 * d)) / (x0 - (x2 * e));
-			var numerator = y0 - (y1 * d) - (f * (y0 + (y2 * e)));
+			var numerator = y0 - (y1 * d) - (f * (y0 - (y2 * e)));
 			var denominator = 1 - d - (f * (1 - e));
 			return numerator / denominator;
 		}
@@ -495,12 +495,12 @@ namespace Ralvitra.Library.DataTypes
 		/// <summary>
 		/// Scales every geo signal in place by the mean ratio of absolute reference peak to geo
 		/// peak, then returns a weighted peak error plus the summed squared difference per sample.
-		/// The first two ratios are left out of the sum, yet the division still uses Ref.Length.
+		/// Every ratio is included in the sum, which is divided by Ref.Length.
 		/// </summary>
 		public static double Compare(Signal[] geo, Signal[] Ref)
 		{
 			var kontsum = 0.0;
-			for (var i = 2; i < Ref.Length; i++)
+			for (var i = 0; i < Ref.Length; i++)
 			{
 				var a1 = GetPeak(geo[i].Samples, true);
 				var a2 = GetPeak(Ref[i].Samples, true);
