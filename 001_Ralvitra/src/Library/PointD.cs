@@ -93,6 +93,8 @@ namespace Ralvitra.Library
             // angle is clamped to 0.
             if (q > 1)
                 return 0;
+            if (q < -1)
+                return Math.PI;
             // The result is unsigned, between 0 and PI; the sign comes from AngleAbsolute.
             return Math.Acos(q);
         }
