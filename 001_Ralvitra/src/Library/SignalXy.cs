@@ -120,8 +120,8 @@ namespace Ralvitra.Library
             double medianDifference = Calculators.Statistics.Median(differences);
             var extraX = new List<double>();
             var extraY = new List<double>();
-            // Starts at 1, so the gap between the first two points is never filled.
-            for (int i = 1; i < differences.Length; i++)
+            // Starts at 0, so the gap between the first two points is filled too.
+            for (int i = 0; i < differences.Length; i++)
             {
                 // exact numbers to be inserted between the old ones, excluding ends of range differences.
                 var missingSamplesCount = (Convert.ToInt32(Math.Round(differences[i] / medianDifference, 3))) - 1;
