@@ -357,6 +357,11 @@ namespace Ralvitra.Model.Hardware.Implementation
                 _telegramManager.SynchExecuteCommand(BT_SETPOWERSAVETIMEOUT, BitConverter.GetBytes(Convert.ToInt16(-1)), ct);
             }
 
+            if (ct.IsCancellationRequested)
+            {
+                return;
+            }
+
             ConnectionStatus = EquipmentStatus.Initialized;
 
             RALVITRAInitialized = true;
