@@ -27,7 +27,7 @@ namespace Ralvitra.Model.Hardware.Implementation
 
             //varning CommandEcho (command = [3] samt excuteCommand (command = [4] )) 
             //Kolla om meddelande är retur av kommandot ska rensa bort kommando och CRC8 från buffer och returnera enbart data
-            if ( receivedBuffer.Length >= 4 && receivedBuffer[CommandIndex] == command)
+            if ( receivedBuffer.Length >= BASESIZE && receivedBuffer[CommandIndex] == command)
             {
                 var returnBuffer = new byte[receivedBuffer.Length - BASESIZE];
                 Array.Copy(receivedBuffer, CommandIndex + 1, returnBuffer, 0, receivedBuffer.Length - BASESIZE);
@@ -49,7 +49,7 @@ namespace Ralvitra.Model.Hardware.Implementation
             var receivedBuffer = await telegramTransmiter.ReceiveData(ct);
 
             //Kolla om meddelande är retur av kommandot ska rensa bort kommando och CRC8 från buffer och returnera enbart data
-            if (receivedBuffer.Length >= 4 && receivedBuffer[CommandIndex] == command)
+            if (receivedBuffer.Length >= BASESIZE && receivedBuffer[CommandIndex] == command)
             {
                 var returnBuffer = new byte[receivedBuffer.Length - BASESIZE];
                 Array.Copy(receivedBuffer, CommandIndex + 1, returnBuffer, 0, receivedBuffer.Length - BASESIZE);
@@ -71,7 +71,7 @@ namespace Ralvitra.Model.Hardware.Implementation
             var receivedBuffer = telegramTransmiter.SynchReceiveData();
 
             //Kolla om meddelande är retur av kommandot ska rensa bort kommando och CRC8 från buffer och returnera enbart data
-            if (receivedBuffer.Length >= 4 && receivedBuffer[CommandIndex] == command)
+            if (receivedBuffer.Length >= BASESIZE && receivedBuffer[CommandIndex] == command)
             {
                 var returnBuffer = new byte[receivedBuffer.Length - BASESIZE];
                 Array.Copy(receivedBuffer, CommandIndex + 1, returnBuffer, 0, receivedBuffer.Length - BASESIZE);
