@@ -66,7 +66,7 @@ namespace Ralvitra.Pages.Base
 			{
 				try
 				{
-					PageUtilities.OnNavigatedTo(page, parameters);
+					PageUtilities.OnNavigatingTo(page, parameters);
 				}
 				catch (Exception exception)
 				{
