@@ -32,6 +32,7 @@ namespace Ralvitra.Pages.Location
                 // Detaches the handler so the map stops following the location once the page is
                 // left.
                 binding.PropertyChanged -= Binding_PropertyChanged;
+                binding = null;
             }
         }
 
