@@ -29,7 +29,10 @@ namespace Ralvitra.Pages.Location
         {
             // Unsubscribing stops the location from calling into this page once it is left.
             if (binding != null)
+            {
                 binding.PropertyChanged -= Binding_PropertyChanged;
+                binding = null;
+            }
         }
 
         public void OnNavigatedTo(INavigationParameters parameters)
