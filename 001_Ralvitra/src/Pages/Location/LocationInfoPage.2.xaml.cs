@@ -61,8 +61,9 @@ namespace Ralvitra.Pages.Location
 
             if (query.Count>0)
                 {
-                latitude = query[0].Item.Item1;
-                longitude = query[0].Item.Item2;
+                var cell = coord.Where(t => new Tuple<int, int>((int)t.Latitude / 20, (int)t.Longitude / 20).Equals(query[0].Item)).ToList();
+                latitude = cell.Average(t => t.Latitude);
+                longitude = cell.Average(t => t.Longitude);
             }
             try
 
