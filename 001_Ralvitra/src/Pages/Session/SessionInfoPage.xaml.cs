@@ -27,6 +27,7 @@ namespace Ralvitra.Pages.Session
             if (binding != null)
             {
                 binding.PropertyChanged -= Binding_PropertyChanged;
+                binding = null;
             }
         }
 
