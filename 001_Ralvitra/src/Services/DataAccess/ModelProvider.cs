@@ -600,9 +600,8 @@ namespace Ralvitra.Services.DataAccess
             try
             {
                 var info = await GetApllicationInformation();
-                // The rows deleted are the ones whose AppSettingsId equals the AppSystemId of the
-                // application information.
-                var settings = await con.Table<AppSettings>().Where(t => t.AppSettingsId == info.AppSystemId).ToListAsync();
+                // The rows deleted are the ones whose AppSettingsId equals the given id.
+                var settings = await con.Table<AppSettings>().Where(t => t.AppSettingsId == appId).ToListAsync();
 
                 int rowCount = 0;
                 foreach (var res in settings)
@@ -1893,22 +1892,32 @@ namespace Ralvitra.Services.DataAccess
         }
 
         /// <summary>
-        /// Sessions come from the given project's database, but locations and files are read
-        /// through the last opened project's database. The result is the flat list of file paths,
+        /// Sessions, locations and files are all read from the given project's database. The
+        /// result is the flat list of file paths,
         /// sessions first and then locations in order. Any null query result throws here.
         /// </summary>
         public async Task<List<string>> GetLocationFilePaths(int projectId)
         {
             List<string> allLocFiles = new List<string>();
             var sessions = (await GetRalvitraSessions(projectId)).ToList();
-            foreach (var ses in sessions)
+            var connection = await connectionProvider.GetAsyncConnection(projectId);
+            try
             {
-                var locations = (await GetRalvitraLocations(ses.RalvitraSessionId)).ToList();
-                foreach (var loc in locations)
+                foreach (var ses in sessions)
                 {
-                    var locfiles = (await GetRalvitraLocationFiles(loc.RalvitraLocationId)).ToList();
-                    allLocFiles.AddRange(locfiles.Select(r => r.Path));
+                    var sessionId = ses.RalvitraSessionId;
+                    var locations = await connection.Table<RalvitraLocation>().Where(t => t.RalvitraSessionId == sessionId).ToListAsync();
+                    foreach (var loc in locations)
+                    {
+                        var locationId = loc.RalvitraLocationId;
+                        var locfiles = await connection.Table<RalvitraLocationFile>().Where(t => t.LocationId == locationId).ToListAsync();
+                        allLocFiles.AddRange(locfiles.Select(r => r.Path));
+                    }
                 }
+            }
+            finally
+            {
+                await connectionProvider.CloseAsyncConnection(connection);
             }
 
             return allLocFiles;
