@@ -34,6 +34,7 @@ namespace Ralvitra.Services.DataAccess
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", AppConfiguration.B64JustCred);
                 using (var resp = await client.GetAsync(endpoint))
                 {
+                    resp.EnsureSuccessStatusCode();
                     using (var content = resp.Content)
                     {
                         string contentResponse = await content.ReadAsStringAsync();
