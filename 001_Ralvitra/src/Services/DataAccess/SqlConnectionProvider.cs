@@ -55,7 +55,7 @@ namespace Ralvitra.Services.DataAccess
         public async System.Threading.Tasks.Task<SQLiteAsyncConnection> GetAsyncCompressedConnection(int projectId)
         {
             var path = GetDbPath(projectId);
-            var connectionString = path + ";PRAGMA journal_mode=DELETE;";
+            var connectionString = path;
 
             // Every public getter waits on the same lock, so a caller holding a public connection
             // blocks until CloseAsyncConnection runs.
