@@ -79,9 +79,10 @@ namespace Ralvitra.Services.DemoDataService
                     TargetPercentageEmoduli = s.TargetPercentageEmoduli,
                     State = CompactionState.Passed
                 };
-                // The compaction object was built before this call, so it holds whatever
-                // loc1.RalvitraLocationId was before the location was created.
+                // The compaction object was built before this call, so its location id is set
+                // again once the location has been created.
                 overallState &= await modelProvider.CreateRalvitraLocation(loc1);
+                compaction.LocationId = loc1.RalvitraLocationId;
                 overallState &= await modelProvider.CreateCompaction(compaction);
                 var userSettings = await modelProvider.GetDeviceSettings();
                 var userCalculationSettings = await modelProvider.GetCalculationSettings();
