@@ -208,6 +208,7 @@ namespace Ralvitra.Services.DeviceBluetooth
             {
                 connectionTokenSource?.Cancel();
                 connectionTokenSource = new CancellationTokenSource();
+                var tokenSource = connectionTokenSource;
                 State = DeviceState.Connecting;
                 LastConnectedDevice = deviceId;
 
@@ -259,7 +260,9 @@ namespace Ralvitra.Services.DeviceBluetooth
                     else
                     {
                         // On timeout the source is cancelled and cleared. SynchInit gets the
-                        // cancel, but SynchOpenConnection in this method takes no token.
+                        // cancel, but SynchOpenConnection in this method takes no token. A source
+                        // already cleared or replaced belongs to a Disconnect or a newer attempt.
+                        if (connectionTokenSource != tokenSource) return;
                         connectionTokenSource.Cancel();
                         connectionTokenSource = null;
                         State = DeviceState.Disconnected;
@@ -370,10 +373,6 @@ namespace Ralvitra.Services.DeviceBluetooth
 
                 listeningFroDrops = new Task(() =>
                 {
-                    // State is set inside the task, so right after StartDropDetection returns it
-                    // may still read Connected.
-                    State = DeviceState.ListeningForDrops;
-
                     // One buffer is reused for every drop. Each DropArgs gets the same array, so a
                     // handler must copy it before the next read overwrites it.
                     byte[] rdata = new byte[4096];
@@ -393,6 +392,8 @@ namespace Ralvitra.Services.DeviceBluetooth
                     // disconnect path then overwrites it.
                     State = DeviceState.Connected;
                 });
+                // State is set before the task starts, so a second start or a stop sees it at once.
+                State = DeviceState.ListeningForDrops;
                 listeningFroDrops.Start();
             }
         }
@@ -442,9 +443,9 @@ namespace Ralvitra.Services.DeviceBluetooth
             datamodel.UserSettings.radialOffsetD1 = s.RadialOffsetD1;
             datamodel.UserSettings.radialOffsetD2 = s.RadialOffsetD2;
             datamodel.UserSettings.radialOffsetD3 = s.RadialOffsetD3;
-            // The parameter named radius is halved again, unlike the diameter in
-            // OnUserSettingsChanges. For example 150 becomes 75.
-            datamodel.UserSettings.loadPlateRadius = s.LoadPlateRadius / 2;
+            // The parameter is already a radius, unlike the diameter in
+            // OnUserSettingsChanges, so it is stored as is.
+            datamodel.UserSettings.loadPlateRadius = s.LoadPlateRadius;
             datamodel.UserSettings.poissonsRatio = s.PoissonsRatio;
         }
 
@@ -462,6 +463,7 @@ namespace Ralvitra.Services.DeviceBluetooth
             {
                 connectionTokenSource?.Cancel();
                 connectionTokenSource = new CancellationTokenSource();
+                var tokenSource = connectionTokenSource;
                 State = DeviceState.Connecting;
                 LastConnectedDevice = deviceId;
 
@@ -521,7 +523,9 @@ namespace Ralvitra.Services.DeviceBluetooth
                     else
                     {
                         // Unlike Connect, the source is not nulled here, so a late success still
-                        // finds it non-null.
+                        // finds it non-null. A cleared or replaced source means a Disconnect or a
+                        // newer attempt already owns the state.
+                        if (connectionTokenSource != tokenSource) return;
                         connectionTokenSource?.Cancel();
                         State = DeviceState.Disconnected;
                         OnDeviceDisconnectedEventArgs(new RemoteDeviceArgs
