@@ -201,7 +201,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Calibration
 			var xSensorOneTemp = CalibrationCalculation.GetDeflectionFromGeophone(
 				new Signal(
 					measurement.GeophoneOneSignal.Samples
-					.Select(v => (v - calibration.GeoOffset[0]) * calibration.GeoSlope[0] * AppConfiguration.RalvitraAdcSensetivity)
+					.Select(v => ((v * calibration.GeoSlope[0]) - calibration.GeoOffset[0]) * AppConfiguration.RalvitraAdcSensetivity)
 					.ToArray(),
 					measurement.GeophoneOneSignal.SampleInterval),
 				sensorOneResonanceFrequency,
@@ -294,9 +294,9 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Calibration
 
 			result.LoadPulseDuration = loadPulseDuration;
 			result.NoOfSamples = Press.Length;
-			// The "hh" format gives a 12-hour clock with no AM/PM marker.
-			result.TimeStamp = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
-			result.TimeStampUtc = DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss");
+			// The "HH" format gives a 24-hour clock.
+			result.TimeStamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+			result.TimeStampUtc = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
 			result.PeakF = peakF;
 			result.PeakP = peakPress;
 			result.ClientCode = "no code";
