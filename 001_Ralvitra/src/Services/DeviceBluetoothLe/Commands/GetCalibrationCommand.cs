@@ -64,8 +64,8 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Commands
                     return true;
 
             // Tokens[3] exists only when a position was given. If this instance has three tokens,
-            // a four-token request throws here.
-            if (tokens.Count == 4)
+            // a four-token request does not match.
+            if (tokens.Count == 4 && Tokens.Count == 4)
                 if (tokens[0].Value == Tokens[0].Value && tokens[1].Value == Tokens[1].Value &&
                     tokens[2].Value == Tokens[2].Value && tokens[3].Value == Tokens[3].Value)
                     return true;
