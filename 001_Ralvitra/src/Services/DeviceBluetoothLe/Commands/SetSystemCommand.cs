@@ -36,7 +36,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Commands
 		/// </summary>
 		public override bool IsValidCommand(List<IToken> tokens)
 		{
-			if (tokens.Count == 3 && 
+			if (tokens.Count >= 3 && 
 				tokens[0].Value == Tokens[0].Value && 
 				tokens[1].Value == Tokens[1].Value && 
 				tokens[2].Value == Tokens[2].Value)
