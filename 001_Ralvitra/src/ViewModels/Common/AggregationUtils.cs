@@ -959,11 +959,9 @@ namespace Ralvitra.ViewModels.Common
                     break;
             }
 
-            // The data is read from the project stored as LastProjectId in the application
-            // settings, not from the id passed to ComputeAggregationsProjectLevel. When no last
-            // project is set, GetValueOrDefault gives 0.
+            // The data is read from the project that the aggregation belongs to.
             var appSettings = await modelProvider.GetApplicationSettings ();
-            var projectId = appSettings.LastProjectId.GetValueOrDefault ();
+            var projectId = pa.ProjectId;
             
             // The entry found here decides the label, the unit text and the formatting of the
             // result. If pa.Input and pa.Type match no entry, the value is never computed.
