@@ -154,7 +154,7 @@ namespace Ralvitra.ViewModels.Common
                 {
                     enoughDrops = drops.Count >= compaction.TargetEmoduliDropsRequiredCount;
                 }
-                if (!enoughDrops)
+                if (!enoughDrops || drops.Count < 1)
                 {
                     // Too few drops resets the state and value, so a result computed earlier does
                     // not linger.
@@ -190,7 +190,7 @@ namespace Ralvitra.ViewModels.Common
                 {
                     enoughDrops = drops.Count >= compaction.TargetDeflectionDropsRequiredCount;
                 }
-                if (!enoughDrops)
+                if (!enoughDrops || drops.Count < 1)
                 {
                     compaction.State = CompactionState.NotComputed;
                     compaction.CompactionValue = 0.0;
@@ -223,7 +223,7 @@ namespace Ralvitra.ViewModels.Common
                 {
                     enoughDrops = drops.Count >= compaction.DeltaDeflectionDropsRequiredCount;
                 }
-                if (!enoughDrops)
+                if (!enoughDrops || drops.Count < 2)
                 {
                     compaction.State = CompactionState.NotComputed;
                     compaction.CompactionValue = 0.0;
@@ -257,7 +257,7 @@ namespace Ralvitra.ViewModels.Common
                 {
                     enoughDrops = drops.Count >= compaction.TargetCorrectedEmoduliDropsRequiredCount;
                 }
-                if (!enoughDrops)
+                if (!enoughDrops || drops.Count < 1)
                 {
                     compaction.State = CompactionState.NotComputed;
                     compaction.CompactionValue = 0.0;
