@@ -165,7 +165,7 @@ namespace Ralvitra.ViewModels.Common
         /// </summary>
         public static async Task<bool> AddDemoProject(IModelProvider modelProvider)
         {
-            bool overallState = false;
+            bool overallState = true;
             try
             {
                 var project = new Model.Project.Project()
