@@ -452,6 +452,15 @@ namespace Ralvitra.ViewModels.Compaction {
                     // HasCompactionData hides them.
                     if (await AccountUtils.HasProData(modelProvider, Location.RalvitraLocationId)) {
                         HasCompactionData = true;
+                        HasEmoduliCompaction          = false;
+                        HasDeflectionCompaction       = false;
+                        HasDeltaDeflectionCompaction  = false;
+                        HasCorrectedEmoduliCompaction = false;
+                        EmoduliCompaction             = null;
+                        DeflectionCompaction          = null;
+                        DeltaDeflectionCompaction     = null;
+                        CorrectedEmoduliCompaction    = null;
+                        ShowGraph                     = false;
 
                         var compactions =
                             await modelProvider
@@ -463,9 +472,8 @@ namespace Ralvitra.ViewModels.Compaction {
                             if (compactions.Any()) {
                                 NotSelectedCompactions = false;
                                 // When several compactions share a type, the last one in the list
-                                // wins. The Has* flags are only ever set to true here, so a type
-                                // shown for an earlier location stays visible until the view model
-                                // is recreated.
+                                // wins. The Has* flags and the graph are cleared before each load,
+                                // so only the types of the current location are shown.
                                 foreach (var compaction in compactions) {
                                     if (compaction.Type == CustomCompactionType.Emoduli) {
                                         HasEmoduliCompaction = true;
