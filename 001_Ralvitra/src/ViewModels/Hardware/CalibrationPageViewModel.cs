@@ -79,9 +79,9 @@ namespace Ralvitra.ViewModels.Hardware
             {
                 // Parsed with en-US rules so a dot is always the decimal separator whatever the
                 // phone's locale, matching the invariant-culture text shown on load.
-                if (double.TryParse(SelectedGeoOffset, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out double geoOffset))
+                if (double.TryParse(SelectedGeoOffset, NumberStyles.Float, CultureInfo.CreateSpecificCulture("en-US"), out double geoOffset))
                 {
-                    if (double.TryParse(SelectedGeoGain, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out double geoGain))
+                    if (double.TryParse(SelectedGeoGain, NumberStyles.Float, CultureInfo.CreateSpecificCulture("en-US"), out double geoGain))
                     {
                         // The code must be exactly 8 characters, each from this set; anything else
                         // is rejected before decoding.
@@ -179,9 +179,9 @@ namespace Ralvitra.ViewModels.Hardware
             if (!UpdateLCellCalibration)
             {
 
-                if (double.TryParse(LoadcellOffset, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out double lcO))
+                if (double.TryParse(LoadcellOffset, NumberStyles.Float, CultureInfo.CreateSpecificCulture("en-US"), out double lcO))
                 {
-                    if (double.TryParse(LoadcellGain, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out double lcg))
+                    if (double.TryParse(LoadcellGain, NumberStyles.Float, CultureInfo.CreateSpecificCulture("en-US"), out double lcg))
                     {
                         var result = await dialogService.DisplayAlertAsync("Warning", "Are you sure you want to change the Load Cell Calibration values? Setting wrong calibration values mey result in rendering the RALVITRA unusable.", "Ok", "Cancel");
                         if (result)
@@ -277,10 +277,9 @@ namespace Ralvitra.ViewModels.Hardware
                 GeophoneThreeChannelOffset = calibValues.GeoOffset[2].ToString("F4", CultureInfo.InvariantCulture); 
                 GeophoneThreeGain = calibValues.GeoSlope[2].ToString("F4", CultureInfo.InvariantCulture); 
 
-                // Matches the default GeophoneIndex of 0, since the setter that normally fills
-                // these fields has not run yet.
-                SelectedGeoGain = GeophoneOneGain;
-                SelectedGeoOffset = GeophoneOneChannelOffset;
+                // Runs the GeophoneIndex setter again so these fields match the channel that is
+                // currently selected.
+                GeophoneIndex = geophoneIndex;
             }
             
             // Automatic connection is stopped while on this page and restarted in OnNavigatedFrom.
