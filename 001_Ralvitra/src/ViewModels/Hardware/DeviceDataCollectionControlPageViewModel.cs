@@ -468,6 +468,7 @@ namespace Ralvitra.ViewModels.Hardware
                         if (bleService.ArmedState == DeviceConnectedArmStates.Idle)
                         {
                             Armed = false;
+                            DeviceState = "Idle";
                             Disarming = false;
                             DisarmDeviceCommand.RaiseCanExecuteChanged();
                             CheckBatteryLevelCommand.RaiseCanExecuteChanged();
@@ -556,8 +557,12 @@ namespace Ralvitra.ViewModels.Hardware
                 }
                 catch (Exception exception)
                 {
-                    // An exception here leaves Disarming set, which keeps the command disabled.
+                    // An exception here clears Disarming so the commands are enabled again.
                     Crashes.TrackError(exception);
+                    Disarming = false;
+                    DisarmDeviceCommand.RaiseCanExecuteChanged();
+                    CheckBatteryLevelCommand.RaiseCanExecuteChanged();
+                    DropCountRefreshCommand.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -621,8 +626,12 @@ namespace Ralvitra.ViewModels.Hardware
                 }
                 catch (Exception exception)
                 {
-                    // An exception here leaves Arming set, so the arm command stays disabled.
+                    // An exception here clears Arming so the commands are enabled again.
                     Crashes.TrackError(exception);
+                    Arming = false;
+                    ArmDeviceCommand.RaiseCanExecuteChanged();
+                    CheckBatteryLevelCommand.RaiseCanExecuteChanged();
+                    DropCountRefreshCommand.RaiseCanExecuteChanged();
                 }
             }
         }
