@@ -90,8 +90,8 @@ namespace Ralvitra.ViewModels.Hardware
         private async  void OnSetVersion()
         {
             // SelectedDevice is set only in OnNavigatedTo, and only when the service has one. A
-            // null device here throws before the try.
-            if (!SettingVersion && SelectedDevice.ConnectState == DeviceState.Connected)
+            // null device here skips the send.
+            if (!SettingVersion && SelectedDevice?.ConnectState == DeviceState.Connected)
             {
                 SettingVersion = true;
                 SetVersion.RaiseCanExecuteChanged();
