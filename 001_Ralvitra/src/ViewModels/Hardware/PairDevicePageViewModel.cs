@@ -90,7 +90,7 @@ namespace Ralvitra.ViewModels.Hardware
                 if (!Pairing && this.Device != null)
                 {
 
-                    if (this.Device.CanPair)
+                    if (this.Device.CanPair && this.FoundDevices.TryGetValue(this.SelectedScanResult, out IScanResult selected) && selected.Uuid.ToString() == this.Device.Uuid)
                     {
                         // Pairing is raised before the await so a second tap while the service
                         // call runs is ignored.
