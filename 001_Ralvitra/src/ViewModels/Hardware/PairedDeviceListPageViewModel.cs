@@ -74,15 +74,16 @@ namespace Ralvitra.ViewModels.Hardware
                         // load the app settings so we can clear the last selected device
                         var appsettings = await this.modelProvider.GetApplicationSettings();
 
-                        // Settings are loaded before the delete and saved after it, whatever the
-                        // delete result.
+                        // Settings are loaded before the delete and saved after it, only when the
+                        // deleted device was the last used one.
                         var state = await this.modelProvider.DeletePairedEquipment(obj.PairedEquipmentId);
 
-                        // remvoe that we are using this device from the app settings
-                        appsettings.LastUsedDeviceId = 0;
-                        // LastUsedDeviceId is reset even when the deleted device was not the last
-                        // used one, so the default is cleared on every confirmed delete.
-                        await this.modelProvider.SaveAppSettings(appsettings);
+                        if (state && appsettings.LastUsedDeviceId == obj.PairedEquipmentId)
+                        {
+                            // remvoe that we are using this device from the app settings
+                            appsettings.LastUsedDeviceId = 0;
+                            await this.modelProvider.SaveAppSettings(appsettings);
+                        }
 
                         if (state)
                         {
@@ -162,6 +163,14 @@ namespace Ralvitra.ViewModels.Hardware
                     this.SwappingDevices = false;
                     this.PairDeviceCommand.RaiseCanExecuteChanged();
                     Crashes.TrackError(ex);
+                    try
+                    {
+                        await this.bleService.Start();
+                    }
+                    catch (Exception startEx)
+                    {
+                        Crashes.TrackError(startEx);
+                    }
                     await this.dialogService.DisplayAlertAsync("Device setup", "This device was not set as default", "Ok");
                 }
 
@@ -274,8 +283,8 @@ namespace Ralvitra.ViewModels.Hardware
                     }
                     else
                     {
-                        // PairedDevices is left unchanged when the store is empty, so after
-                        // deleting the last device the old entries stay in the collection.
+                        // PairedDevices is emptied when the store is empty.
+                        this.PairedDevices = new ObservableCollection<PairedEquipment>();
                         this.CurrentPairedDevice = null;
                         this.HasData = false;
                     }
