@@ -77,9 +77,9 @@ namespace Ralvitra.ViewModels.Location
     public override void OnNavigatedTo(INavigationParameters parameters)
     {
       base.OnNavigatedTo(parameters);
-      // Reading and resizing run off the calling thread, so File and FileStream are set from a
-      // background task, and exceptions inside it are not observed.
-      Task.Factory.StartNew(async () =>
+      // The loading task starts on the calling thread, so File and FileStream are set on that
+      // thread's context after each await, and exceptions inside it are not observed.
+      new Func<Task>(async () =>
       {
         if (parameters.ContainsKey("LocationFile"))
         {
@@ -113,7 +113,7 @@ namespace Ralvitra.ViewModels.Location
             }
           }
         }
-      });
+      })();
 
     }
 
