@@ -47,7 +47,7 @@ namespace Ralvitra.ViewModels.Location
             Aggregations = new ObservableCollection<Aggregation>();
 
             // The handler is detached in OnNavigatedFrom and Destroy so a page that has been left
-            // no longer reloads when tabs switch.
+            // no longer reloads when tabs switch; OnNavigatedTo attaches it again.
             IsActiveChanged += HandleIsActiveTrue;
 
             CreateLocationCommand = new DelegateCommand(OnCreateLocationCommand, () => !creatingLocation);
@@ -211,7 +211,7 @@ namespace Ralvitra.ViewModels.Location
         /// <summary>
         /// Navigates to site creation only after location permission is granted, passing the
         /// current session id and this view model's name as the parent. The create command stays
-        /// disabled until navigation finishes or the request is denied.
+        /// disabled until navigation finishes or the request is not granted.
         /// </summary>
         private async void OnCreateLocationCommand()
         {
@@ -248,6 +248,11 @@ namespace Ralvitra.ViewModels.Location
                     creatingLocation = false;
                     CreateLocationCommand.RaiseCanExecuteChanged();
                 }
+                else
+                {
+                    creatingLocation = false;
+                    CreateLocationCommand.RaiseCanExecuteChanged();
+                }
             }
             catch (Exception e)
             {
@@ -274,6 +279,8 @@ namespace Ralvitra.ViewModels.Location
             }
 
             base.OnNavigatedTo(parameters);
+            IsActiveChanged -= HandleIsActiveTrue;
+            IsActiveChanged += HandleIsActiveTrue;
             await OnPageLoad();
         }
 
