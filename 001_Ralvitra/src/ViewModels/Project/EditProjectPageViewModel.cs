@@ -112,10 +112,9 @@ namespace Ralvitra.ViewModels.Project
 			}
 
 			var items = await modelProvider.GetRalvitraProjects();
-			// Collects every other project's name, leaving out this project's current name. This
-			// line uses the project field directly, so a missing or invalid "Project" parameter
-			// makes it throw.
-			NotAllowedProjectNames = items.Where(r => r.RalvitraProjectId != project.RalvitraProjectId).Select(r => r.Name).ToList();
+			// Collects every other project's name, leaving out this project's current name. When
+			// the "Project" parameter is missing or invalid, every name is collected.
+			NotAllowedProjectNames = items.Where(r => project == null || r.RalvitraProjectId != project.RalvitraProjectId).Select(r => r.Name).ToList();
 		}
 
 		public bool DeletingProject
