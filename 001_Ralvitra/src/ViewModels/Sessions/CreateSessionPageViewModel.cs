@@ -168,12 +168,11 @@ namespace Ralvitra.ViewModels.Sessions
                 parent = parameters["parent"] as string;
             }
             
-            // appSettings is dereferenced here before its null check further down, so a null
-            // result throws at this line.
+            // appSettings may be null; the name fallback further down covers that case.
             var appSettings = await modelProvider.GetApplicationSettings();
             
             // Determine what the name of the session may be
-            var projectId = appSettings.LastProjectId.GetValueOrDefault();
+            var projectId = (appSettings?.LastProjectId).GetValueOrDefault();
             CreatedSession.ProjectId = 1;
 
             // Existing names are read from LastProjectId, or project 0 when it is unset, while the
