@@ -135,7 +135,7 @@ namespace Ralvitra.ViewModels.Sessions
 
 			//remove the name of the current session from the not allowed list
 			this.NotAllowedSessionNames = sessions.Where(
-				(RalvitraSession s) => { return s.RalvitraSessionId != this.Session.RalvitraSessionId; })
+				(RalvitraSession s) => { return s.RalvitraSessionId != this.Session?.RalvitraSessionId; })
 				.Select(r => r.Name).ToList();
 		}
 
