@@ -90,9 +90,11 @@ namespace Ralvitra.ViewModels.Settings
             // stay in step only if both started equal, which OnPageLoad ensures by copying from
             // the model.
             TargetCorrectedEmoduliSelected = !TargetCorrectedEmoduliSelected;
-            // This has no null check, so a tap before settings load throws a
-            // NullReferenceException out of the command.
-            CompactionSettings.TargetCorrectedEmoduliSelected = !CompactionSettings.TargetCorrectedEmoduliSelected;
+            // The model write is skipped while CompactionSettings is null.
+            if (CompactionSettings != null)
+            {
+                CompactionSettings.TargetCorrectedEmoduliSelected = !CompactionSettings.TargetCorrectedEmoduliSelected;
+            }
         }
 
         private void OnDeltaDeflectionDropsRequiredTapped()
@@ -188,8 +190,11 @@ namespace Ralvitra.ViewModels.Settings
             // delta deflection enable
             this.DisabledSelected = false;
             this.DeltaDeflectionSelected = !this.DeltaDeflectionSelected;
-            // The same null case applies here: with CompactionSettings unset, this line throws.
-            this.CompactionSettings.DeltaDeflectionSelected = !this.CompactionSettings.DeltaDeflectionSelected;
+            // The same null case applies here: with CompactionSettings unset, the model write is skipped.
+            if (this.CompactionSettings != null)
+            {
+                this.CompactionSettings.DeltaDeflectionSelected = !this.CompactionSettings.DeltaDeflectionSelected;
+            }
         }
 
         public bool DisabledSelected
@@ -207,7 +212,10 @@ namespace Ralvitra.ViewModels.Settings
             // deflection enable
             this.DeflectionSelected = !this.DeflectionSelected;
             this.DisabledSelected = false;
-            this.CompactionSettings.TargetDeflectionSelected = !this.CompactionSettings.TargetDeflectionSelected; 
+            if (this.CompactionSettings != null)
+            {
+                this.CompactionSettings.TargetDeflectionSelected = !this.CompactionSettings.TargetDeflectionSelected; 
+            }
         }
 
         public bool EmoduliSelected
@@ -221,7 +229,10 @@ namespace Ralvitra.ViewModels.Settings
             // emoduli enable
             EmoduliSelected = !EmoduliSelected;
             DisabledSelected = false;
-            this.CompactionSettings.TargetEmoduliSelected = !this.CompactionSettings.TargetEmoduliSelected;
+            if (this.CompactionSettings != null)
+            {
+                this.CompactionSettings.TargetEmoduliSelected = !this.CompactionSettings.TargetEmoduliSelected;
+            }
         }
 
         /// <summary>
@@ -234,10 +245,13 @@ namespace Ralvitra.ViewModels.Settings
             DisabledSelected = !DisabledSelected;
             if (DisabledSelected)
             {
-                this.CompactionSettings.DeltaDeflectionSelected = false;
-                this.CompactionSettings.TargetEmoduliSelected = false;
-                this.CompactionSettings.TargetDeflectionSelected = false;
-                this.CompactionSettings.TargetCorrectedEmoduliSelected = false;
+                if (this.CompactionSettings != null)
+                {
+                    this.CompactionSettings.DeltaDeflectionSelected = false;
+                    this.CompactionSettings.TargetEmoduliSelected = false;
+                    this.CompactionSettings.TargetDeflectionSelected = false;
+                    this.CompactionSettings.TargetCorrectedEmoduliSelected = false;
+                }
                 this.EmoduliSelected = false;
                 this.DeflectionSelected = false;
                 this.DeltaDeflectionSelected = false;
