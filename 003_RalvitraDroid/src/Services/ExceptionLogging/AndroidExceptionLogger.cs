@@ -41,8 +41,13 @@ namespace Ralvitra.Droid.Services.ExceptionLogging
 
                 var path = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, AppConfiguration.CrashLogsFileName);
 
-                // Throws if no crash log exists yet; async void means the exception is not
-                // returned to a caller.
+                // Nothing to export if no crash log exists yet; async void means an exception
+                // would not be returned to a caller.
+                if (!File.Exists(errorFilePath))
+                {
+                    return;
+                }
+
                 var bytes = File.ReadAllBytes(errorFilePath);
                 File.WriteAllBytes(path, bytes);
 
