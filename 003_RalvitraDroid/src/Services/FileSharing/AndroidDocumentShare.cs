@@ -101,8 +101,10 @@ namespace Ralvitra.Droid.Services.FileSharing
                         }
                     });
 
-                    // WaitingForActivation means the inner task is still writing, so "Export
-                    // Complete" can show before the file is fully written.
+                    await Task.WhenAny(task);
+
+                    // The inner task has finished here, so its status reflects whether the file
+                    // was fully written.
                     if (task.Status == TaskStatus.RanToCompletion || task.Status == TaskStatus.WaitingForActivation)
                     {
                         Snackbar.Make(
@@ -197,6 +199,8 @@ namespace Ralvitra.Droid.Services.FileSharing
                             }
                         }
                     });
+
+                    await Task.WhenAny(task);
 
                     if (task.Status == TaskStatus.RanToCompletion || task.Status == TaskStatus.WaitingForActivation)
                     {
