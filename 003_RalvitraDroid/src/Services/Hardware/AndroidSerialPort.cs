@@ -117,7 +117,14 @@ namespace Ralvitra.Droid.Services.Hardware
             // current offset until the buffer is full.
             while (read < noOfBytesToRead)
             {
-                read += await this.comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read));
+                int n = await this.comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read));
+                if (n == 0)
+                {
+                    OnConnectionLost();
+                    throw new System.IO.EndOfStreamException();
+                }
+
+                read += n;
             }
 
             return buffer;
@@ -135,7 +142,14 @@ namespace Ralvitra.Droid.Services.Hardware
             int read = await comport.InputStream.ReadAsync(buffer, 0, (int)noOfBytesToRead, ct);
             while (read < noOfBytesToRead)
             {
-                read += await comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read), ct);
+                int n = await comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read), ct);
+                if (n == 0)
+                {
+                    OnConnectionLost();
+                    throw new System.IO.EndOfStreamException();
+                }
+
+                read += n;
             }
 
             return buffer;
@@ -185,7 +199,14 @@ namespace Ralvitra.Droid.Services.Hardware
                 int read = comport.InputStream.Read(buffer, 0, (int)noOfBytesToRead);
                 while (read < noOfBytesToRead)
                 {
-                    read += comport.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read));
+                    int n = comport.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read));
+                    if (n == 0)
+                    {
+                        OnConnectionLost();
+                        throw new System.IO.EndOfStreamException();
+                    }
+
+                    read += n;
                 }
 
                 return buffer;
@@ -207,18 +228,26 @@ namespace Ralvitra.Droid.Services.Hardware
 
                 // 60 * 1000 ms gives a 60 second upper bound on the wait.
                 var timeout = Task.Delay(60 * 1000);
+                var socket = comport;
                 var readAll = new Task<byte[]>(
                     () =>
                     {
                         byte[] buffer = new byte[noOfBytesToRead];
 
-                        int read = comport.InputStream.Read(buffer, 0, (int)noOfBytesToRead);
+                        int read = socket.InputStream.Read(buffer, 0, (int)noOfBytesToRead);
                         // Cancellation is only checked between reads, so an in-progress blocking
                         // Read still waits for data; a cancelled read returns a partly filled
                         // buffer that the caller never sees because null is returned.
                         while ((read < noOfBytesToRead) && (!ct.IsCancellationRequested))
                         {
-                            read += comport.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read));
+                            int n = socket.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read));
+                            if (n == 0)
+                            {
+                                OnConnectionLost();
+                                throw new System.IO.EndOfStreamException();
+                            }
+
+                            read += n;
                         }
 
                         return buffer;
@@ -237,6 +266,12 @@ namespace Ralvitra.Droid.Services.Hardware
                 }
                 catch
                 {
+                }
+
+                if (!readAll.IsCompleted)
+                {
+                    socket.Close();
+                    IsOpen = comport.IsConnected;
                 }
 
                 return null;
