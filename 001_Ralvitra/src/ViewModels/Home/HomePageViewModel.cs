@@ -241,13 +241,15 @@ namespace Ralvitra.ViewModels.Home
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            IsActiveChanged -= HandleIsActiveTrue;
+            IsActiveChanged += HandleIsActiveTrue;
 
             await OnPageLoad();
         }
 
         /// <summary>
-        /// Unsubscribes on leaving, so later tab activations no longer reload this page until a new
-        /// subscription exists.
+        /// Unsubscribes on leaving, so later tab activations no longer reload this page until
+        /// OnNavigatedTo subscribes again.
         /// </summary>
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {

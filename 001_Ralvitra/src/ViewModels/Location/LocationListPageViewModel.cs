@@ -192,6 +192,8 @@ namespace Ralvitra.ViewModels.Location
                 Session = parameters["Session"] as Model.Session.RalvitraSession;
             }
             base.OnNavigatedTo(parameters);
+            IsActiveChanged -= HandleIsActiveTrue;
+            IsActiveChanged += HandleIsActiveTrue;
             await OnPageLoad();
         }
 

@@ -210,6 +210,8 @@ namespace Ralvitra.ViewModels.Project
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            this.IsActiveChanged -= HandleIsActiveTrue;
+            this.IsActiveChanged += HandleIsActiveTrue;
             await OnPageLoad();
         }
         public override void OnNavigatedFrom(INavigationParameters parameters)

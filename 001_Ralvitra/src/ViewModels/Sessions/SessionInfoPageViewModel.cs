@@ -360,6 +360,8 @@ namespace Ralvitra.ViewModels.Sessions
 				this.Session = parameters["Session"] as RalvitraSession;
 			}
 			base.OnNavigatedTo(parameters);
+			this.IsActiveChanged -= this.HandleIsActiveTrue;
+			this.IsActiveChanged += this.HandleIsActiveTrue;
 			await this.OnPageLoad();
 		}
 

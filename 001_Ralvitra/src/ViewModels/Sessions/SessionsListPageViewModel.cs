@@ -283,14 +283,16 @@ namespace Ralvitra.ViewModels.Sessions
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            IsActiveChanged -= HandleIsActiveTrue;
+            IsActiveChanged += HandleIsActiveTrue;
             await OnPageLoad();
 
 
         }
 
         /// <summary>
-        /// Unsubscribing here means that returning to this page through navigation relies on
-        /// OnNavigatedTo to reload, because tab activation no longer triggers it.
+        /// Unsubscribing here stops tab activation from reloading a page that has been left;
+        /// OnNavigatedTo reloads it and subscribes again on return.
         /// </summary>
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
