@@ -23,7 +23,10 @@ namespace Ralvitra.Pages.Project
         public void OnNavigatedFrom(Prism.Navigation.INavigationParameters parameters)
         {
             if(binding!=null)
+            {
                binding.PropertyChanged -= new PropertyChangedEventHandler(Binding_PropertyChanged);
+               binding = null;
+            }
         }
 
         /// <summary>
