@@ -89,8 +89,8 @@ namespace Ralvitra.ViewModels.Hardware
         }
 
         /// <summary>
-        /// The saved last-used device id is cleared even when the delete reports failure. The page
-        /// only closes when the delete succeeds.
+        /// The saved last-used device id is cleared only when this device was the last used one
+        /// and the delete succeeds. The page only closes when the delete succeeds.
         /// </summary>
         private async void OnDeviceDeleteCommand()
         {
@@ -101,8 +101,11 @@ namespace Ralvitra.ViewModels.Hardware
                 {
                     var appsettings = await modelProvider.GetApplicationSettings();
                     var state = await modelProvider.DeletePairedEquipment(Equipment.PairedEquipmentId);
-                    appsettings.LastUsedDeviceId = 0;
-                    await modelProvider.SaveAppSettings(appsettings);
+                    if (state && appsettings.LastUsedDeviceId == Equipment.PairedEquipmentId)
+                    {
+                        appsettings.LastUsedDeviceId = 0;
+                        await modelProvider.SaveAppSettings(appsettings);
+                    }
                     if (state)
                     {
                         await navigationService.GoBackAsync();
