@@ -27,9 +27,10 @@ namespace Ralvitra.Tests
 
         /// <summary>
         /// Pairing is refused while no licence data names the device; once the Equipment row of a
-        /// licence sync is there, "Set As Default" pairs it. The information page then reads
-        /// battery and drop count from the device, 10 taps on the serial number open calibration,
-        /// a wrong code is refused, a geophone code and the load cell values reach the device and
+        /// licence sync is there, "Set As Default" pairs it, and deleting another paired device
+        /// keeps it the default. The information page then reads battery and drop count from the
+        /// device, 10 taps on the serial number open calibration, a wrong code and a gain with a
+        /// comma are refused, a geophone code and the load cell values reach the device and
         /// the stored calibration, and unpairing removes the device.
         /// </summary>
         [Fact]
@@ -53,6 +54,17 @@ namespace Ralvitra.Tests
                 Assert.True(host.WaitFor("My Devices"), host.Screen());
                 var paired = models.GetPairedEquipments().Result.Single();
                 Assert.Equal(Device.SerialNumber, paired.DeviceSn);
+                Assert.Equal(paired.PairedEquipmentId, models.GetApplicationSettings().Result.LastUsedDeviceId);
+
+                // Deleting another paired device keeps the default.
+                Assert.True(models.CreatePairedEquipment(new PairedEquipment() { DeviceSn = "SPARE1" }).Result);
+                host.Tap(Device.SerialNumber);
+                Assert.True(host.WaitFor("Device Information"), host.Screen());
+                host.Back();
+                host.Tap("SPARE1 > Delete");
+                host.Answer("Yes");
+                Assert.True(host.WaitFor("My Devices"), host.Screen());
+                Assert.Single(models.GetPairedEquipments().Result);
                 Assert.Equal(paired.PairedEquipmentId, models.GetApplicationSettings().Result.LastUsedDeviceId);
 
                 // Device information: both values come from the device when refreshed.
@@ -79,8 +91,13 @@ namespace Ralvitra.Tests
 
                 // The code of a 10 Hz geophone with damping 0.6.
                 host.Pick("Geophone", "Geophone 2");
-                host.Type("Geophone Gain", "98000");
                 host.Type("Calibration Code", "@>NBBHVF");
+                // A comma is no decimal mark here, so "9,8" is refused rather than read as 98.
+                host.Type("Geophone Gain", "9,8");
+                host.Tap("Set Geophone Calibration");
+                Assert.True(host.WaitFor("Geophone 2 Gain value is not set"), host.Screen());
+                host.Answer("Ok");
+                host.Type("Geophone Gain", "98000");
                 host.Tap("Set Geophone Calibration");
                 host.Answer("Ok");
                 Assert.True(host.WaitFor("Geophone Calibration was saved on the device", 60), host.Screen());
