@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-namespace Ralvitra.Pages.Hardware {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DeviceInformationPage : ContentPage {
-    }
-}
