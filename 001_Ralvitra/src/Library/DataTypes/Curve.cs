@@ -441,15 +441,15 @@ namespace Ralvitra.Library.DataTypes
 		/// </summary>
 		public static double Rms(Signal signal)
 		{
-			var rssdp = 0d;
+			var rootMeanSquare = 0d;
 			for (var i = 0; i < signal.Samples.Length; i++)
 			{
-				rssdp += Math.Pow(signal.Samples[i], 2);
+				rootMeanSquare += Math.Pow(signal.Samples[i], 2);
 			}
 
-			rssdp /= signal.Samples.Length;
-			rssdp = Math.Sqrt(rssdp);
-			return rssdp;
+			rootMeanSquare /= signal.Samples.Length;
+			rootMeanSquare = Math.Sqrt(rootMeanSquare);
+			return rootMeanSquare;
 		}
 
 		/// <summary>

@@ -62,7 +62,7 @@ namespace Ralvitra.Pages.Project
                     Android = true
                 };
 
-                var sl = new Grid()
+                var cardGrid = new Grid()
                 {
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -70,10 +70,10 @@ namespace Ralvitra.Pages.Project
                 };
                 // Rows: 0 title, 1 subtitle, 2 a star row that takes the leftover height, 3 value.
                 // The empty star row pushes the value to the bottom.
-                sl.RowDefinitions.Add(new RowDefinition() { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
-                sl.RowDefinitions.Add(new RowDefinition() { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
-                sl.RowDefinitions.Add(new RowDefinition());
-                sl.RowDefinitions.Add(new RowDefinition() { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+                cardGrid.RowDefinitions.Add(new RowDefinition() { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+                cardGrid.RowDefinitions.Add(new RowDefinition() { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+                cardGrid.RowDefinitions.Add(new RowDefinition());
+                cardGrid.RowDefinitions.Add(new RowDefinition() { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
 
                 // The resource indexer throws if "Grey50" or the style key is missing from the
                 // application resources.
@@ -84,34 +84,34 @@ namespace Ralvitra.Pages.Project
                 l.SetValue(View.VerticalOptionsProperty, LayoutOptions.StartAndExpand);
                 l.SetValue(Grid.MarginProperty, new Thickness(8, 8, 8, 4));
                 l.SetBinding(Label.TextProperty, new Binding { Path = "Label" });
-                sl.Children.Add(l);
+                cardGrid.Children.Add(l);
 
-                var sl2 = new Label() { TextColor = (Color)Application.Current.Resources["Grey50"], Style = (Style)Application.Current.Resources["NormalLabelStyle"], LineBreakMode = LineBreakMode.TailTruncation };
-                sl2.SetValue(Grid.RowProperty, 1);
-                sl2.SetValue(Grid.ColumnProperty, 0);
-                sl2.SetValue(View.HorizontalOptionsProperty, LayoutOptions.StartAndExpand);
-                sl2.SetValue(View.VerticalOptionsProperty, LayoutOptions.StartAndExpand);
-                sl2.SetValue(Grid.MarginProperty, new Thickness(8, 0, 8, 4));
-                sl2.SetBinding(Label.TextProperty, new Binding { Path = "SubLabel" });
-                sl.Children.Add(sl2);
+                var subLabel = new Label() { TextColor = (Color)Application.Current.Resources["Grey50"], Style = (Style)Application.Current.Resources["NormalLabelStyle"], LineBreakMode = LineBreakMode.TailTruncation };
+                subLabel.SetValue(Grid.RowProperty, 1);
+                subLabel.SetValue(Grid.ColumnProperty, 0);
+                subLabel.SetValue(View.HorizontalOptionsProperty, LayoutOptions.StartAndExpand);
+                subLabel.SetValue(View.VerticalOptionsProperty, LayoutOptions.StartAndExpand);
+                subLabel.SetValue(Grid.MarginProperty, new Thickness(8, 0, 8, 4));
+                subLabel.SetBinding(Label.TextProperty, new Binding { Path = "SubLabel" });
+                cardGrid.Children.Add(subLabel);
 
                 // Value and units sit side by side, centred in the last row.
-                var scsl = new StackLayout() { Orientation = StackOrientation.Horizontal };
-                scsl.SetValue(Grid.RowProperty, 3);
-                scsl.SetValue(Grid.ColumnProperty, 0);
-                scsl.SetValue(View.HorizontalOptionsProperty, LayoutOptions.CenterAndExpand);
-                scsl.SetValue(View.VerticalOptionsProperty, LayoutOptions.EndAndExpand);
-                scsl.SetValue(Grid.MarginProperty, new Thickness(8));
-                var ssl2 = new Label() { TextColor = (Color)Application.Current.Resources["Grey50"], Style = (Style)Application.Current.Resources["LargeLabelStyle"], LineBreakMode = LineBreakMode.TailTruncation };
-                ssl2.SetBinding(Label.TextProperty, new Binding { Path = "Value" });
-                scsl.Children.Add(ssl2);
-                var ssldl2 = new Label() { TextColor = (Color)Application.Current.Resources["Grey50"], Style = (Style)Application.Current.Resources["LargeLabelStyle"], LineBreakMode = LineBreakMode.TailTruncation };
-                ssldl2.SetBinding(Label.TextProperty, new Binding { Path = "UnitsLabel" });
-                scsl.Children.Add(ssldl2);
+                var valueRow = new StackLayout() { Orientation = StackOrientation.Horizontal };
+                valueRow.SetValue(Grid.RowProperty, 3);
+                valueRow.SetValue(Grid.ColumnProperty, 0);
+                valueRow.SetValue(View.HorizontalOptionsProperty, LayoutOptions.CenterAndExpand);
+                valueRow.SetValue(View.VerticalOptionsProperty, LayoutOptions.EndAndExpand);
+                valueRow.SetValue(Grid.MarginProperty, new Thickness(8));
+                var valueLabel = new Label() { TextColor = (Color)Application.Current.Resources["Grey50"], Style = (Style)Application.Current.Resources["LargeLabelStyle"], LineBreakMode = LineBreakMode.TailTruncation };
+                valueLabel.SetBinding(Label.TextProperty, new Binding { Path = "Value" });
+                valueRow.Children.Add(valueLabel);
+                var unitsLabel = new Label() { TextColor = (Color)Application.Current.Resources["Grey50"], Style = (Style)Application.Current.Resources["LargeLabelStyle"], LineBreakMode = LineBreakMode.TailTruncation };
+                unitsLabel.SetBinding(Label.TextProperty, new Binding { Path = "UnitsLabel" });
+                valueRow.Children.Add(unitsLabel);
 
-                sl.Children.Add(scsl);
+                cardGrid.Children.Add(valueRow);
 
-                fr.Content = sl;
+                fr.Content = cardGrid;
                 cv.Content = fr;
                 viewCell.View = cv;
 

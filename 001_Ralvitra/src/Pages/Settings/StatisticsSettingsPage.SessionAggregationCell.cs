@@ -49,7 +49,7 @@ namespace Ralvitra.Pages.Settings
 
                 // Nothing is placed in row 2. Its star height takes up the spare space and pushes
                 // the value row down to the bottom of the card.
-                Grid vview = new Grid
+                Grid cardGrid = new Grid
                 {
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -64,7 +64,7 @@ namespace Ralvitra.Pages.Settings
 
                 // Each missing resource key throws here whenever a cell is built, not when the
                 // page is constructed.
-                Label vLabel = new Label
+                Label nameLabel = new Label
                 {
                     Style = (Style)Application.Current.Resources["LargeLabelStyle"],
                     TextColor = (Color)Application.Current.Resources["Grey50"],
@@ -73,11 +73,11 @@ namespace Ralvitra.Pages.Settings
                     VerticalOptions = LayoutOptions.StartAndExpand,
                     Margin = new Thickness(8, 8, 8, 4),
                 };
-                Grid.SetRow(vLabel, 0);
-                Grid.SetColumn(vLabel, 0);
-                vLabel.SetBinding(Label.TextProperty, new Binding("Label"));
+                Grid.SetRow(nameLabel, 0);
+                Grid.SetColumn(nameLabel, 0);
+                nameLabel.SetBinding(Label.TextProperty, new Binding("Label"));
 
-                Label vvLabel = new Label
+                Label subLabel = new Label
                 {
                     Style = (Style)Application.Current.Resources["NormalLabelStyle"],
                     TextColor = (Color)Application.Current.Resources["Grey50"],
@@ -86,48 +86,48 @@ namespace Ralvitra.Pages.Settings
                     VerticalOptions = LayoutOptions.StartAndExpand,
                     Margin = new Thickness(8, 0, 8, 4),
                 };
-                Grid.SetRow(vvLabel, 1);
-                Grid.SetColumn(vvLabel, 0);
-                vvLabel.SetBinding(Label.TextProperty, new Binding("SubLabel"));
+                Grid.SetRow(subLabel, 1);
+                Grid.SetColumn(subLabel, 0);
+                subLabel.SetBinding(Label.TextProperty, new Binding("SubLabel"));
 
                 // The value and its units sit side by side, centred in the last row.
-                StackLayout vvStackLayout = new StackLayout
+                StackLayout valueRow = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     VerticalOptions = LayoutOptions.EndAndExpand,
                     Margin = new Thickness(8),
                 };
-                Grid.SetRow(vvStackLayout, 3);
-                Grid.SetColumn(vvStackLayout, 0);
+                Grid.SetRow(valueRow, 3);
+                Grid.SetColumn(valueRow, 0);
 
-                Label vvvLabel = new Label
+                Label valueLabel = new Label
                 {
                     Style = (Style)Application.Current.Resources["LargeLabelStyle"],
                     TextColor = (Color)Application.Current.Resources["Grey50"],
                     LineBreakMode = LineBreakMode.TailTruncation,
                 };
-                vvvLabel.SetBinding(Label.TextProperty, new Binding("Value"));
+                valueLabel.SetBinding(Label.TextProperty, new Binding("Value"));
 
 
-                Label vvvvLabel = new Label
+                Label unitsLabel = new Label
                 {
                     Style = (Style)Application.Current.Resources["LargeLabelStyle"],
                     TextColor = (Color)Application.Current.Resources["Grey50"],
                     LineBreakMode = LineBreakMode.TailTruncation,
                 };
-                vvvvLabel.SetBinding(Label.TextProperty, new Binding("UnitsLabel"));
+                unitsLabel.SetBinding(Label.TextProperty, new Binding("UnitsLabel"));
 
 
-                vvStackLayout.Children.Add(vvvLabel);
-                vvStackLayout.Children.Add(vvvvLabel);
+                valueRow.Children.Add(valueLabel);
+                valueRow.Children.Add(unitsLabel);
 
 
-                vview.Children.Add(vLabel);
-                vview.Children.Add(vvLabel);
-                vview.Children.Add(vvStackLayout);
+                cardGrid.Children.Add(nameLabel);
+                cardGrid.Children.Add(subLabel);
+                cardGrid.Children.Add(valueRow);
 
-                vviewFrame.Content = vview;
+                vviewFrame.Content = cardGrid;
 
                 // The 90 degree rotation is applied to the wrapper rather than the frame. The
                 // frame's layout and margins are still computed unrotated.

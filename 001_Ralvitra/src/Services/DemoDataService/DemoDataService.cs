@@ -178,10 +178,10 @@ namespace Ralvitra.Services.DemoDataService
                 var dbLoc = await modelProvider.GetRalvitraLocation(loc1.RalvitraLocationId);
                 // If no raw entry gave a measurement, drops is empty and Average throws, which the
                 // outer catch logs without setting the result to false.
-                var jotE = drops.Select(t => t.E1).ToList();
-                dbLoc.AverageE = jotE.Average();
-                var jotD = drops.Select(t => t.PeakD1).ToList();
-                dbLoc.AverageD = jotD.Average();
+                var eModuli = drops.Select(t => t.E1).ToList();
+                dbLoc.AverageE = eModuli.Average();
+                var deflections = drops.Select(t => t.PeakD1).ToList();
+                dbLoc.AverageD = deflections.Average();
                 overallState &= await modelProvider.SaveRalvitraLocation(dbLoc);
             }
             catch (Exception err)

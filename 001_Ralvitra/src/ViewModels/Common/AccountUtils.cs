@@ -105,18 +105,18 @@ namespace Ralvitra.ViewModels.Common
                         var drops = await modelProvider.GetRalvitraDrops(locationId);
                         // True when any drop at the location came from equipment that owns an
                         // unexpired license.
-                        var dd = drops.Any(k => nonexpired.Any(j => j.EquipmentId == k.EquipmentId));
+                        var hasLicensedDrop = drops.Any(k => nonexpired.Any(j => j.EquipmentId == k.EquipmentId));
 
-                        if (!dd)
+                        if (!hasLicensedDrop)
                         {
                             //// proccess daylight drops
                             var pairedDevices   = await modelProvider.GetPairedEquipments();
                             // Drops from any paired device also count, even when that device holds
                             // no unexpired license.
-                            dd = drops.Any(k => pairedDevices.Any(j => j.EquipmentId == k.EquipmentId));
+                            hasLicensedDrop = drops.Any(k => pairedDevices.Any(j => j.EquipmentId == k.EquipmentId));
                         }
 
-                        return dd;
+                        return hasLicensedDrop;
                     }
                 }
             }
@@ -217,9 +217,9 @@ namespace Ralvitra.ViewModels.Common
             {
                 // Stored equipment whose Guid is absent from the incoming list is treated as
                 // removed; its pairing is deleted before the equipment itself.
-                var rdq = storedEquipments
+                var removedEquipments = storedEquipments
                     .Where(j => devices.All(i => i.Guid != j.Guid)).ToList();
-                foreach (var rm in rdq)
+                foreach (var rm in removedEquipments)
                 {
                     var pe = paired.FirstOrDefault(g => g.EquipmentId == rm.EquipmentId);
                     if (pe != null) await modelProvider.DeletePairedEquipment(pe.PairedEquipmentId);

@@ -292,7 +292,7 @@ namespace Ralvitra.ViewModels.DataCollection
 
             model.PlotAreaBorderColor = OxyColor.FromArgb(255, 158, 158, 158);
 
-            var tserAxis = new LinearAxis()
+            var timeAxis = new LinearAxis()
             {
                 Key = "tser 1",
                 StartPosition = 0,
@@ -304,7 +304,7 @@ namespace Ralvitra.ViewModels.DataCollection
                 MajorGridlineStyle = LineStyle.Solid,
                 MinorGridlineStyle = LineStyle.Dot
             };
-            tserAxis.Key = "tser 1";
+            timeAxis.Key = "tser 1";
             var deltAxis = new LinearAxis
             {
                 Title = "[" + UnitsUtils.DeflectionLabel(this.units) + "]",
@@ -332,8 +332,8 @@ namespace Ralvitra.ViewModels.DataCollection
                 MinorGridlineStyle = LineStyle.Dot
             };
 
-            tserAxis.IsPanEnabled = false;
-            tserAxis.IsZoomEnabled = false;
+            timeAxis.IsPanEnabled = false;
+            timeAxis.IsZoomEnabled = false;
             deltAxis.IsPanEnabled = false;
             deltAxis.IsZoomEnabled = false;
             fAxis.IsPanEnabled = false;
@@ -344,7 +344,7 @@ namespace Ralvitra.ViewModels.DataCollection
             model.LegendOrientation = LegendOrientation.Horizontal;
 
 
-            model.Axes.Add(tserAxis);
+            model.Axes.Add(timeAxis);
             model.Axes.Add(deltAxis);
             model.Axes.Add(fAxis);
 
@@ -394,7 +394,7 @@ namespace Ralvitra.ViewModels.DataCollection
                 {
                     Title = "F",
                     YAxisKey = fAxis.Key,
-                    XAxisKey = tserAxis.Key,
+                    XAxisKey = timeAxis.Key,
                     ItemsSource = points,
                     Color = OxyColor.FromArgb(255, 244, 67, 54)
                 };
@@ -404,7 +404,7 @@ namespace Ralvitra.ViewModels.DataCollection
                 {
                     Title = "D1",
                     YAxisKey = deltAxis.Key,
-                    XAxisKey = tserAxis.Key,
+                    XAxisKey = timeAxis.Key,
                     ItemsSource = points2,
                     Color = OxyColor.FromArgb(255, 33, 150, 243) //blue
                 });
@@ -414,7 +414,7 @@ namespace Ralvitra.ViewModels.DataCollection
                     {
                         Title = "D2",
                         YAxisKey = deltAxis.Key,
-                        XAxisKey = tserAxis.Key,
+                        XAxisKey = timeAxis.Key,
                         ItemsSource = points3,
                         Color = OxyColor.FromArgb(255, 139, 195, 74) //green
                     });
@@ -425,7 +425,7 @@ namespace Ralvitra.ViewModels.DataCollection
                     {
                         Title = "D3",
                         YAxisKey = deltAxis.Key,
-                        XAxisKey = tserAxis.Key,
+                        XAxisKey = timeAxis.Key,
                         ItemsSource = points4,
                         Color = OxyColor.FromArgb(255, 156, 39, 176) //purple
                     });

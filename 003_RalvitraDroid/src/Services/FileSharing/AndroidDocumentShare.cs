@@ -92,10 +92,10 @@ namespace Ralvitra.Droid.Services.FileSharing
                             string downloadPath = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads);
                             if (Path.GetDirectoryName(downloadPath) != null)
                             {
-                                using (FileStream qfs = File.Create(System.IO.Path.Combine(downloadPath, archiveName)))
+                                using (FileStream downloadFile = File.Create(System.IO.Path.Combine(downloadPath, archiveName)))
                                 {
                                     zipStream.Position = 0;
-                                    await zipStream.CopyToAsync(qfs);
+                                    await zipStream.CopyToAsync(downloadFile);
                                 }
                             }
                         }
@@ -191,10 +191,10 @@ namespace Ralvitra.Droid.Services.FileSharing
                             string downloadPath = System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads);
                             if (Path.GetDirectoryName(downloadPath) != null)
                             {
-                                using (FileStream qfs = File.Create(System.IO.Path.Combine(downloadPath, archiveName)))
+                                using (FileStream downloadFile = File.Create(System.IO.Path.Combine(downloadPath, archiveName)))
                                 {
                                     zipStream.Position = 0;
-                                    await zipStream.CopyToAsync(qfs);
+                                    await zipStream.CopyToAsync(downloadFile);
                                 }
                             }
                         }
