@@ -6,7 +6,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Commands
 	public enum CommpressionType
 	{
 		NoCompression,
-		HoffmanCompression
+		HuffmanCompression
 	}
 
 	/// <summary>

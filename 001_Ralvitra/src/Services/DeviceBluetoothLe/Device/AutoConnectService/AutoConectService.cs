@@ -504,7 +504,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
                     {
                          return false;
                     }
-                    comandResponse = await this.SendCommand(new SetCompressionCommand(CommpressionType.HoffmanCompression), token, 3);
+                    comandResponse = await this.SendCommand(new SetCompressionCommand(CommpressionType.HuffmanCompression), token, 3);
                     if (comandResponse.State == CommandResponseState.Failure)
                     {
                          return false;
