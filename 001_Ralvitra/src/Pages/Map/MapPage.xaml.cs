@@ -24,8 +24,7 @@ namespace Ralvitra.Pages.Map
         {
             // BindingContext is the view model Prism's ViewModelLocator attaches; if it is not an
             // IMapPageViewModel the page stays an empty map with no error.
-            var pageModel = BindingContext;
-            if (pageModel is IMapPageViewModel vm)
+            if (BindingContext is IMapPageViewModel vm)
             {
                 var appSettings = await vm.ModelProvider.GetApplicationSettings();
                 // A null LastProjectId becomes project 0 through GetValueOrDefault, so sessions

@@ -55,12 +55,11 @@ namespace Ralvitra.Services.DataAccess
         public async System.Threading.Tasks.Task<SQLiteAsyncConnection> GetAsyncCompressedConnection(int projectId)
         {
             var path = GetDbPath(projectId);
-            var connectionString = path;
 
             // Every public getter waits on the same lock, so a caller holding a public connection
             // blocks until CloseAsyncConnection runs.
             await publicConnecitonLock.WaitAsync();
-            var asynConn = new SQLiteAsyncConnection(connectionString, SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.FullMutex);
+            var asynConn = new SQLiteAsyncConnection(path, SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.FullMutex);
             return asynConn;
         }
 

@@ -51,7 +51,6 @@ namespace Ralvitra.ViewModels.Common
                     {
                         foreach (var proj in projects)
                         {
-                            string recentName = proj.Name;
                             List<string> files = await modelProvider.GetProjectFiles(proj.RalvitraProjectId);
                             projectFiles.AddRange(files);
                         }

@@ -557,9 +557,8 @@ namespace Ralvitra.ViewModels.Location
             if (parameters.ContainsKey("SessionId"))
             {
                 var sesId = parameters["SessionId"];
-                if (sesId is int)
+                if (sesId is int session)
                 {
-                    int session = (int)sesId;
                     this.SessionId = session;
                 }
             }

@@ -210,7 +210,7 @@ namespace Ralvitra.Model.Hardware.Implementation
 
             if (waitingForDrop && CommPort.IsOpen)
             {
-                await _telegramManager.ExecuteCommand(RALVITRA_STOPWAITFORDROP, new Byte[0], ct);
+                await _telegramManager.ExecuteCommand(RALVITRA_STOPWAITFORDROP, NODATA, ct);
 
                 await FlashToggle(ct, false);
             }
@@ -450,7 +450,7 @@ namespace Ralvitra.Model.Hardware.Implementation
 
             if (waitingForDrop && CommPort.IsOpen)
             {
-                _telegramManager.SynchExecuteCommandSendOnly(RALVITRA_STOPWAITFORDROP, new Byte[0]);
+                _telegramManager.SynchExecuteCommandSendOnly(RALVITRA_STOPWAITFORDROP, NODATA);
                 waitingForDrop = false;
                 success = true;
             }
@@ -466,7 +466,7 @@ namespace Ralvitra.Model.Hardware.Implementation
             if (waitingForDrop && CommPort.IsOpen)
             {
                 SynchFlashToggle(ct, false);
-                _telegramManager.SynchExecuteCommand(RALVITRA_STOPWAITFORDROP, new Byte[0], ct);
+                _telegramManager.SynchExecuteCommand(RALVITRA_STOPWAITFORDROP, NODATA, ct);
                 success = true;
             }
 

@@ -138,7 +138,7 @@ namespace Ralvitra.Model.Hardware.Implementation
             var buffer = new byte[4096];
 
             // Receive 2 bytes telegram size
-            ushort telegramSize = 65535;
+            ushort telegramSize = PING;
 
             do
             {
@@ -150,7 +150,7 @@ namespace Ralvitra.Model.Hardware.Implementation
 
                     telegramSize = BitConverter.ToUInt16(sizeBuffer, 0);
                 }
-            } while (telegramSize == 65535);
+            } while (telegramSize == PING);
 
             if (telegramSize > buffer.Length)
             {
@@ -186,7 +186,7 @@ namespace Ralvitra.Model.Hardware.Implementation
             var buffer = new byte[4096];
 
             // Receive 2 bytes telegram size
-            ushort telegramSize = 65535;
+            ushort telegramSize = PING;
 
             do
             {
@@ -208,7 +208,7 @@ namespace Ralvitra.Model.Hardware.Implementation
 
                     telegramSize = BitConverter.ToUInt16(sizeBuffer, 0);
                 }
-            } while ((telegramSize == 65535) && (!ct.IsCancellationRequested));
+            } while ((telegramSize == PING) && (!ct.IsCancellationRequested));
 
             if (ct.IsCancellationRequested)
             {

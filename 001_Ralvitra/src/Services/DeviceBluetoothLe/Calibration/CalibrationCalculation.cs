@@ -78,7 +78,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Calibration
 					resonance = Convert.ToSingle(Math.Sqrt(res / 1.3422));
 				}
 
-				var resonanceFrequency = (float)Convert.ToSingle(resonance / (2 * Math.PI));
+				var resonanceFrequency = Convert.ToSingle(resonance / (2 * Math.PI));
 
 				var d = 0.0;
 
@@ -245,7 +245,7 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Calibration
 				var E1 = Emodule(
 					peakPress,
 					peakDeflectionSensorOne,
-					(double)dropSettings.RadialOffsetD1,
+					dropSettings.RadialOffsetD1,
 					calculationSettings.FieldStressDistribution,
 					calculationSettings.FieldPoissonsRatio,
 					dropSettings.LoadPlateRadius
