@@ -117,14 +117,7 @@ namespace Ralvitra.Droid.Services.Hardware
             // current offset until the buffer is full.
             while (read < noOfBytesToRead)
             {
-                int n = await this.comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read));
-                if (n == 0)
-                {
-                    OnConnectionLost();
-                    throw new System.IO.EndOfStreamException();
-                }
-
-                read += n;
+                read += BytesOrConnectionLost(await this.comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read)));
             }
 
             return buffer;
@@ -142,14 +135,7 @@ namespace Ralvitra.Droid.Services.Hardware
             int read = await comport.InputStream.ReadAsync(buffer, 0, (int)noOfBytesToRead, ct);
             while (read < noOfBytesToRead)
             {
-                int n = await comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read), ct);
-                if (n == 0)
-                {
-                    OnConnectionLost();
-                    throw new System.IO.EndOfStreamException();
-                }
-
-                read += n;
+                read += BytesOrConnectionLost(await comport.InputStream.ReadAsync(buffer, read, (int)(noOfBytesToRead - read), ct));
             }
 
             return buffer;
@@ -199,14 +185,7 @@ namespace Ralvitra.Droid.Services.Hardware
                 int read = comport.InputStream.Read(buffer, 0, (int)noOfBytesToRead);
                 while (read < noOfBytesToRead)
                 {
-                    int n = comport.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read));
-                    if (n == 0)
-                    {
-                        OnConnectionLost();
-                        throw new System.IO.EndOfStreamException();
-                    }
-
-                    read += n;
+                    read += BytesOrConnectionLost(comport.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read)));
                 }
 
                 return buffer;
@@ -240,14 +219,7 @@ namespace Ralvitra.Droid.Services.Hardware
                         // buffer that the caller never sees because null is returned.
                         while ((read < noOfBytesToRead) && (!ct.IsCancellationRequested))
                         {
-                            int n = socket.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read));
-                            if (n == 0)
-                            {
-                                OnConnectionLost();
-                                throw new System.IO.EndOfStreamException();
-                            }
-
-                            read += n;
+                            read += BytesOrConnectionLost(socket.InputStream.Read(buffer, read, (int)(noOfBytesToRead - read)));
                         }
 
                         return buffer;
@@ -332,6 +304,21 @@ namespace Ralvitra.Droid.Services.Hardware
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// A stream read of zero bytes means the connection has ended, so it is reported and
+        /// thrown rather than read again forever.
+        /// </summary>
+        private int BytesOrConnectionLost(int count)
+        {
+            if (count == 0)
+            {
+                OnConnectionLost();
+                throw new System.IO.EndOfStreamException();
+            }
+
+            return count;
         }
 
         protected virtual void OnConnectionLost()
