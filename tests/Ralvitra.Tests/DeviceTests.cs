@@ -136,7 +136,7 @@ namespace Ralvitra.Tests
         /// and graph; Previous/Next step through them, delete removes one; the Compaction tab
         /// shows the state the drops computed and opens the formula popup. A text line where the
         /// drop frame belongs stores nothing and drops the link. The drops are still there after a
-        /// restart.
+        /// restart, and deleting them leaves none selected.
         /// </summary>
         [Fact]
         public void DropsAtALocationAreStoredShownAndUpdateTheCompaction()
@@ -175,6 +175,9 @@ namespace Ralvitra.Tests
                         DropWhenArmed(host, forces[i]);
                         Assert.True(host.WaitFor($"Drop - {i + 1} ·"), host.Screen());
                     }
+                    // The message shown while a drop comes in can be dismissed at once.
+                    host.Tap("Dismiss");
+                    Assert.DoesNotContain("Retrieving Data", host.Screen());
                     var dataCollection = (DataCollectionPageViewModel)host.Invoke(() => host.CurrentPage.BindingContext);
                     Assert.True(host.WaitFor("20.0"), host.Screen());
                     var drops = dataCollection.Drops.ToList();
@@ -228,6 +231,29 @@ namespace Ralvitra.Tests
                     app.Host.Tap("Session Summary");
                     Assert.True(app.Host.WaitFor($"Average E-Modulus: {(drops[0].E1 + drops[1].E1) / 2:F2}"), app.Host.Screen());
                     Assert.True(app.Host.WaitFor($"Average Deflection: {(drops[0].PeakD1 + drops[1].PeakD1) / 2:F2}"), app.Host.Screen());
+
+                    // Deleting the first of two drops selects the other one; deleting the only drop
+                    // leaves none listed and none selected.
+                    app.Host.Tap("Locations");
+                    app.Host.Tap("Location 1");
+                    app.Host.Tap("Data Collection");
+                    Assert.True(app.Host.WaitFor("15.0"), app.Host.Screen());
+                    app.Host.Tap("Previous Drop");
+                    Assert.True(app.Host.WaitFor("10.0"), app.Host.Screen());
+                    var remaining = (DataCollectionPageViewModel)app.Host.Invoke(() => app.Host.CurrentPage.BindingContext);
+                    app.Host.Tap("Delete Drop");
+                    app.Host.Answer("Yes");
+                    Assert.True(app.Host.WaitFor("15.0"), app.Host.Screen());
+                    Assert.Equal("Drop - 2", remaining.SelectedDrop.Name);
+                    Assert.DoesNotContain("Drop - 1 ·", app.Host.Screen());
+                    app.Host.Tap("Delete Drop");
+                    app.Host.Answer("Yes");
+                    for (var i = 0; i < 20 && remaining.Drops.Any(); i++)
+                    {
+                        app.Host.Wait(0.5);
+                    }
+                    Assert.Empty(remaining.Drops);
+                    Assert.Null(remaining.SelectedDrop);
                 }
             }
             finally

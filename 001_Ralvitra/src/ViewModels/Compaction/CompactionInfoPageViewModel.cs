@@ -234,16 +234,16 @@ namespace Ralvitra.ViewModels.Compaction {
                 else
                 {
                     
-                    // When the status is Unknown, creatingLocation stays true and the command
-                    // stays disabled until the page is created again.
+                    // When the status is Unknown, no alert is shown; the command is enabled again
+                    // either way.
                     if (status != PermissionStatus.Unknown)
                     {
                         await dialogService.DisplayAlertAsync("Location Denied",
                             "Cannot create new location due to locaiton permissions.",
                             "OK");
-                        creatingLocation = false;
-                        CreateLocationCommand.RaiseCanExecuteChanged();
                     }
+                    creatingLocation = false;
+                    CreateLocationCommand.RaiseCanExecuteChanged();
                 }
             }
             catch (Exception e)

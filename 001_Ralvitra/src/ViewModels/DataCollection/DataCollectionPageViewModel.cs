@@ -143,6 +143,12 @@ namespace Ralvitra.ViewModels.DataCollection
                     CreateLocationCommand.RaiseCanExecuteChanged();
                     return;
                 }
+                else
+                {
+                    // An Unknown status shows no alert, and the command is enabled again.
+                    this.creatingLocation = false;
+                    CreateLocationCommand.RaiseCanExecuteChanged();
+                }
             }
             catch (Exception ex)
             {
@@ -246,11 +252,12 @@ namespace Ralvitra.ViewModels.DataCollection
                         await this.modelProvider.DeleteRalvitraDrop(selectedDrop.RalvitraDropId);
                         await DropUtils.UpdateLocationAverages(this.modelProvider, this.Location.RalvitraLocationId);
                         // The steps run in this order: delete the settings, then the measurements,
-                        // then the drop record. After that, the drop at position Count - 2 has its
-                        // data loaded before the selected drop is removed from the list.
+                        // then the drop record. After that, the last drop other than the deleted one
+                        // has its data loaded before the selected drop is removed from the list.
+                        RalvitraDrop dp = null;
                         if (this.Drops.Count() > 1)
                         {
-                            var dp = drops.ElementAt(drops.Count - 2);
+                            dp = drops.Last(d => d != this.SelectedDrop);
                             if (dp.Measurments == null || dp.Measurments.Count == 0)
                             {
                                 var measurements = await modelProvider.GetRalvitraDropMeasurments(dp.RalvitraDropId);
@@ -262,10 +269,11 @@ namespace Ralvitra.ViewModels.DataCollection
                                 var dropSettings = await this.modelProvider.GetDropSettings(dp.DropSettingsId);
                                 dp.RalvitraDropSettings = dropSettings;
                             }
-
-                            this.Drops.Remove(this.SelectedDrop);
-                            this.SelectedDrop = dp;
                         }
+
+                        // Deleting the only drop leaves nothing selected.
+                        this.Drops.Remove(this.SelectedDrop);
+                        this.SelectedDrop = dp;
                     }
                     catch (Exception ex)
                     {
@@ -653,8 +661,8 @@ namespace Ralvitra.ViewModels.DataCollection
         {
             // OnPageLoad is started from OnNavigatingTo, OnNavigatedTo and HandleIsActiveTrue,
             // often close together. This flag makes any call that arrives while a load is running
-            // return at once, so the drops are not fetched several times and SelectedDrop is not
-            // set more than once.
+            // wait for that load instead, so the drops are not fetched several times, SelectedDrop
+            // is not set more than once, and every caller finds userSettings loaded.
             if (!this.loading)
             {
                 this.loading = true;
@@ -708,6 +716,13 @@ namespace Ralvitra.ViewModels.DataCollection
                 }
 
                 this.loading = false;
+            }
+            else
+            {
+                while (this.loading)
+                {
+                    await Task.Delay(50);
+                }
             }
         }
 
@@ -877,7 +892,7 @@ namespace Ralvitra.ViewModels.DataCollection
         public bool ShowMessage
         {
             get => showMessage;
-            set => SetProperty(ref showMessage, value);
+            set => SetProperty(ref showMessage, value, () => DismissMessageCommand.RaiseCanExecuteChanged());
         }
 
         public bool RetrievingData
