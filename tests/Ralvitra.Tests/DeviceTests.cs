@@ -135,8 +135,9 @@ namespace Ralvitra.Tests
         /// drop at a new location is stored and shown with its own force, deflection, E-modulus
         /// and graph; Previous/Next step through them, delete removes one; the Compaction tab
         /// shows the state the drops computed and opens the formula popup. A text line where the
-        /// drop frame belongs stores nothing and drops the link. The drops are still there after a
-        /// restart, and deleting them leaves none selected.
+        /// drop frame belongs stores nothing and drops the link, and a link lost without a word is
+        /// found and armed again. The drops are still there after a restart, and deleting them
+        /// leaves none selected.
         /// </summary>
         [Fact]
         public void DropsAtALocationAreStoredShownAndUpdateTheCompaction()
@@ -215,6 +216,13 @@ namespace Ralvitra.Tests
                     Assert.True(host.WaitFor("Device State: Disconnected"), host.Screen());
                     Assert.False(Device.IsConnected);
                     Assert.Equal(2, dataCollection.Drops.Count);
+
+                    // The phone's Bluetooth going off while the device is armed loses the link
+                    // without a word from the device; the timer connects and arms it again.
+                    Assert.True(Device.WaitForArmAsync(TimeSpan.FromSeconds(40)).Result, host.Screen());
+                    CrossBleAdapter.Current.SetAdapterState(false);
+                    Assert.False(Device.IsArmed);
+                    Assert.True(Device.WaitForArmAsync(TimeSpan.FromSeconds(40)).Result, host.Screen());
 
                     app.Restart();
                     OpenLocation(app.Host);

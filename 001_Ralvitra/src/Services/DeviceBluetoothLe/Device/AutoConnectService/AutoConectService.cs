@@ -159,6 +159,8 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
                {
                     this.timerTokenSource.Cancel();
                }
+               // The arm chain stops reading first, so the abort's reply reaches the abort alone.
+               this.armTokenSoruce?.Cancel();
                // An armed device is aborted before disconnecting; the abort is given 6 seconds,
                // and the disconnect goes ahead whether or not the abort worked.
                if (this.DeviceState == DeviceMode.Armed)
@@ -216,9 +218,12 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
                                    _ = await this.Disconnect(TimeSpan.FromMilliseconds(this.disconnectTimeMiliseconds));
                               }
                               // A link that the device has closed is torn down so that the state
-                              // and queues are reset before the next connect.
+                              // and queues are reset before the next connect. An arm chain on that
+                              // link ends with it, so the device is armed again once reconnected.
                               if (this.connection != null && this.connection.IsDisconnected())
                               {
+                                   this.armTokenSoruce?.Cancel();
+                                   this.DeviceState = DeviceMode.Idle;
                                    _ = await this.Disconnect(TimeSpan.FromMilliseconds(this.disconnectTimeMiliseconds));
                               }
                               this.Equipment = device;
@@ -290,10 +295,18 @@ namespace Ralvitra.Services.DeviceBluetoothLe.Device.AutoConnectService
                                              trigtime = 5;
                                         }
 
-                                        if (!await this.Arm(trignumber, trigtime, this.armTokenSoruce.Token))
+                                        // The arm chain is not awaited: it waits for drops as long as
+                                        // the device stays armed, and the timer goes on checking the
+                                        // link meanwhile. A chain that fails closes the link, unless
+                                        // it was cancelled on purpose.
+                                        var armToken = this.armTokenSoruce.Token;
+                                        _ = this.Arm(trignumber, trigtime, armToken).ContinueWith(async armed =>
                                         {
-                                             _ = await this.Disconnect(TimeSpan.FromMilliseconds(this.disconnectTimeMiliseconds));
-                                        }
+                                             if (!armed.Result && !armToken.IsCancellationRequested)
+                                             {
+                                                  _ = await this.Disconnect(TimeSpan.FromMilliseconds(this.disconnectTimeMiliseconds));
+                                             }
+                                        });
                                    }
                               }
                          }
