@@ -122,7 +122,8 @@ namespace Ralvitra.Services.DataAccess
 
         /// <summary>
         /// Each step runs on its own so that one failure does not stop the rest; an exception is
-        /// logged and leaves the result unchanged, while zero affected rows sets it to false.
+        /// logged and leaves the result unchanged. Zero affected rows is no failure either: DDL
+        /// reports none, and a table to clear may already be empty.
         /// </summary>
         private async Task<bool> UpdateTo201()
         {
@@ -131,7 +132,7 @@ namespace Ralvitra.Services.DataAccess
             try
             {
                 var alter = await privateConneciton.ExecuteAsync("ALTER TABLE User ADD COLUMN AccountType Integer");
-                state &= alter > 0;
+                state &= alter >= 0;
             }
             catch (Exception err)
             {
@@ -141,7 +142,7 @@ namespace Ralvitra.Services.DataAccess
             try
             {
                 var alter = await privateConneciton.ExecuteAsync("DROP TABLE AdalTokenCache");
-                state &= alter > 0;
+                state &= alter >= 0;
             }
             catch (Exception err)
             {
@@ -153,7 +154,7 @@ namespace Ralvitra.Services.DataAccess
                 // User and token-cache rows are cleared, so the user has to sign in again after
                 // the migration.
                 var alter = await privateConneciton.ExecuteAsync("DELETE FROM User");
-                state &= alter > 0;
+                state &= alter >= 0;
             }
             catch (Exception err)
             {
@@ -163,7 +164,7 @@ namespace Ralvitra.Services.DataAccess
             try
             {
                 var alter = await privateConneciton.ExecuteAsync("DELETE FROM MsalTokenCache");
-                state &= alter > 0;
+                state &= alter >= 0;
             }
             catch (Exception err)
             {
@@ -175,7 +176,7 @@ namespace Ralvitra.Services.DataAccess
                 // The AppSystem row is removed, so no version is stored until a new one is
                 // written.
                 var alter = await privateConneciton.ExecuteAsync("DELETE FROM AppSystem");
-                state &= alter > 0;
+                state &= alter >= 0;
             }
             catch (Exception err)
             {
