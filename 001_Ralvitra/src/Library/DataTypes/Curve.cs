@@ -265,7 +265,8 @@ namespace Ralvitra.Library.DataTypes
 
 		/// <summary>
 		/// Only the reversed search is handled; otherwise -1 is returned. A hit counts when a
-		/// sample is within 0.00001 of value or when it and its right neighbour differ in sign.
+		/// sample is within 0.00001 of value or when it and its right neighbour lie on opposite sides
+		/// of value.
 		/// </summary>
 		public static int GetIndexOfNthCrossOver(double[] curve, double value, int n, bool reversed)
 		{
@@ -286,7 +287,7 @@ namespace Ralvitra.Library.DataTypes
 					}
 					else
 					{
-						if (curve[i] * curve[i + 1] < 0)
+						if ((curve[i] - value) * (curve[i + 1] - value) < 0)
 						{
 							z = z + 1;
 						}
