@@ -68,10 +68,11 @@ namespace Ralvitra.Model.Hardware.Implementation
             data.CopyTo(toBeSentBuffer, CommandIndex + 1);
             telegramTransmiter.SynchSendData(command, toBeSentBuffer, length);
 
-            var receivedBuffer = telegramTransmiter.SynchReceiveData();
+            // A cancelled receive gives null, which is handed back as it is.
+            var receivedBuffer = telegramTransmiter.SynchReceiveData(ct);
 
             //Kolla om meddelande är retur av kommandot ska rensa bort kommando och CRC8 från buffer och returnera enbart data
-            if (receivedBuffer.Length >= BASESIZE && receivedBuffer[CommandIndex] == command)
+            if (receivedBuffer?.Length >= BASESIZE && receivedBuffer[CommandIndex] == command)
             {
                 var returnBuffer = new byte[receivedBuffer.Length - BASESIZE];
                 Array.Copy(receivedBuffer, CommandIndex + 1, returnBuffer, 0, receivedBuffer.Length - BASESIZE);
